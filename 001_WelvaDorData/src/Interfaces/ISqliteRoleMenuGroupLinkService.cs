@@ -1,0 +1,13 @@
+using WelvaDor.Data.Models.Sqlite;
+using WelvaDor.Data.Models.SqlServer;
+
+namespace WelvaDor.Data.Interfaces
+{
+    public interface ISqliteRoleMenuGroupLinkService
+    {
+        /// <summary>
+        /// Loads all Sqlite role menu group links from SqlServer.
+        /// </summary>
+        Task<IEnumerable<SqliteRoleMenuGroupLink>> LoadSqliteRoleMenuGroupLinksFromSqlServerAsync();
+    }
+}

@@ -1,0 +1,11 @@
+namespace CalraNex.Models;
+
+/// <summary>
+/// Card colours; values follow declaration order from zero.
+/// </summary>
+public enum CardColour
+{
+    Yellow,
+    Green,
+    Red
+}

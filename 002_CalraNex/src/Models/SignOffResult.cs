@@ -1,0 +1,6 @@
+namespace CalraNex.Models;
+
+/// <summary>
+/// The name and remarks confirmed by a signatory.
+/// </summary>
+public record SignOffResult(string Name, string Remarks);

@@ -1,0 +1,16 @@
+using CalraNex.PageModels;
+
+namespace CalraNex.Pages.AffiliateAdmin;
+
+public partial class AffiliateMemberDetailsPage : ContentPage
+{
+    /// <summary>
+    /// The page model is injected, so the page must be resolved through dependency injection.
+    /// </summary>
+    public AffiliateMemberDetailsPage(FederationAdminProvisionMemberPageModel viewModel)
+    {
+        InitializeComponent();
+        // All XAML bindings resolve against this page model.
+        BindingContext = viewModel;
+    }
+}

@@ -1,0 +1,8 @@
+namespace CalraNex.Pages.TechTable;
+
+public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttributable
+{
+    private sealed partial class CapturedState
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using CalraNex.PageModels;
+using CalraNexData.Models.FederationAdminModels;
+using CalraNexData.Models.FederationUserMemberModels;
+using Microsoft.Maui.Controls;
+using System.Net.NetworkInformation;
+using System.Reflection.Metadata;
+
+namespace CalraNex.Pages.TechTable
+{
+    public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttributable
+    {
+
+    }
+}
