@@ -1,3 +1,4 @@
+using WelvaDor.Data.Models;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using Microsoft.EntityFrameworkCore;
@@ -14,7 +15,7 @@ namespace WelvaDor.Data.Context
     /// EF Core context for the offline SQLite copy of league data. Each entity below is given an
     /// explicit key and table name, so renaming a DbSet does not rename its table.
     /// </summary>
-    public class SqliteDbContext : DbContext
+    public class SqliteDbContext : Microsoft.EntityFrameworkCore.DbContext
     {
         public SqliteDbContext(DbContextOptions<SqliteDbContext> options)
             : base(options) { }
@@ -54,6 +55,16 @@ namespace WelvaDor.Data.Context
         public DbSet<SqliteMemberOtp> SqliteMemberOtps { get; set; }
         public DbSet<SqliteFixturePenaltyStrokeEvent> SqliteFixturePenaltyStrokeEvents { get; set; }
         public DbSet<SqliteLeagueStandings> SqliteLeagueStandings { get; set; }
+        public DbSet<OfficialPin> OfficialPins { get; set; }
+        public DbSet<LocalRemoteDatabaseLoaded> LocalRemoteDatabaseLoaded { get; set; }
+        public DbSet<SqliteAffiliateMember> SqliteAffiliateMembers { get; set; }
+        public DbSet<SqliteAssociation> SqliteAssociations { get; set; }
+        public DbSet<SqliteAssociationFederation> SqliteAssociationFederations { get; set; }
+        public DbSet<SqliteCalendarSeasonAffiliateMember> SqliteCalendarSeasonAffiliateMembers { get; set; }
+        public DbSet<SqliteCalendarSeasonFixture> SqliteCalendarSeasonFixtures { get; set; }
+        public DbSet<SqliteCalendarSeasonFixtureMember> SqliteCalendarSeasonFixtureMembers { get; set; }
+        public DbSet<SqliteCalendarSeasonFixtureMemberHome> SqliteCalendarSeasonFixtureMembersHome { get; set; }
+        public DbSet<SqliteMemberMovement> SqliteMemberMovements { get; set; }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -273,6 +284,43 @@ namespace WelvaDor.Data.Context
                 entity.Property(e => e.RowVersion)
                       .IsRowVersion()
                       .IsConcurrencyToken();
+            });
+
+            // Entities the services reach through Set<T>(). The raw-SQL table names the services
+            // create (Associations, CalendarSeasonFixtures, ...) are kept.
+            modelBuilder.Entity<OfficialPin>(entity => entity.HasKey(e => e.OfficialPinId));
+            modelBuilder.Entity<LocalRemoteDatabaseLoaded>(entity => entity.HasKey(e => e.LocalRemoteDatabaseLoadedId));
+            modelBuilder.Entity<SqliteAffiliateMember>(entity =>
+            {
+                entity.HasKey(e => e.AssociationFederationAffiliateId);
+                entity.ToTable("SqliteAffiliateMembers");
+            });
+            modelBuilder.Entity<SqliteAssociation>(entity =>
+            {
+                entity.HasKey(e => e.AssociationId);
+                entity.ToTable("Associations");
+            });
+            modelBuilder.Entity<SqliteAssociationFederation>(entity =>
+            {
+                entity.HasKey(e => e.AssociationFederationId);
+                entity.ToTable("AssociationFederations");
+            });
+            modelBuilder.Entity<SqliteCalendarSeasonAffiliateMember>(entity => entity.HasKey(e => e.CalendarSeasonAffiliateMemberId));
+            modelBuilder.Entity<SqliteCalendarSeasonFixture>(entity =>
+            {
+                entity.HasKey(e => e.CalendarSeasonFixtureId);
+                entity.ToTable("CalendarSeasonFixtures");
+            });
+            modelBuilder.Entity<SqliteCalendarSeasonFixtureMember>(entity =>
+            {
+                entity.HasKey(e => e.CalendarSeasonFixtureMemberId);
+                entity.ToTable("CalendarSeasonFixtureMembers");
+            });
+            modelBuilder.Entity<SqliteCalendarSeasonFixtureMemberHome>(entity => entity.HasKey(e => e.CalendarSeasonFixtureMemberId));
+            modelBuilder.Entity<SqliteMemberMovement>(entity =>
+            {
+                entity.HasKey(e => e.MemberMovementId);
+                entity.ToTable("SqliteMemberMovements");
             });
 
             modelBuilder.Entity<SqliteAppChangesApplied>(entity =>

@@ -1,6 +1,6 @@
 using WelvaDor.Data.Models.SqlServer;
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Reads affiliate admin members from the server for offline use and returns the locally stored

@@ -1,7 +1,7 @@
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Keeps the local list of affiliate admins; the overloads differ only in how the server load
@@ -34,6 +34,10 @@ namespace WelvaDor.Data.Interfaces
         /// </summary>
         Task AddAsync(SqliteAffiliateAdmin admin);
         Task DeleteAsync(int affiliateAdminId);
+        /// <summary>
+        /// Marks the admin as deleted locally until the server confirms the delete.
+        /// </summary>
+        Task FlagDeleteAsync(int affiliateAdminId);
         Task<IEnumerable<SqliteAffiliateAdmin>> LoadSqliteAffiliateAdminsFromSqlServerAsync(int calendarSeasonId, string userEmail);
         Task<IEnumerable<SqliteAffiliateAdmin>> LoadSqliteAffiliateAdminsFromSqlServerAsync(int calendarSeasonId);
         /// <summary>

@@ -2,7 +2,7 @@ using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.Sqlite;
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Keeps the leagues each affiliate enters in a season, and tracks which ones still need

@@ -2,7 +2,7 @@ using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Keeps calendar seasons locally; the current season id is nullable when no current season can

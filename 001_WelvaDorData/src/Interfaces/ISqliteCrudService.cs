@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using WelvaDor.Data.Services.ForSyncing;
 
-namespace WelvaDor.Data.Interfaces;
+namespace WelvaDor.Data.Services.Sqlite.Interface;
 
 /// <summary>
 /// Generic local store operations for one entity type; the table-level methods act on the type

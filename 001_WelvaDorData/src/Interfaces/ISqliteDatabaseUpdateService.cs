@@ -1,7 +1,7 @@
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Records when the local store was last refreshed from the server, so the app can decide

@@ -1,6 +1,6 @@
 using WelvaDor.Data.Models.Sqlite;
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// A queue of local changes, tagged by entity type, waiting to be pushed to the server.

@@ -1,5 +1,5 @@
 using WelvaDor.Data.Models.Sqlite;
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Keeps federation broadcasts locally; add, update and delete report success as a boolean.

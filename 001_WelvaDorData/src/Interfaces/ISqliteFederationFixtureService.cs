@@ -1,7 +1,7 @@
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Keeps federation fixtures for one federation and season, and finds the ones edited locally

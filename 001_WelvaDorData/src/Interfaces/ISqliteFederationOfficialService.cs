@@ -1,6 +1,6 @@
 using WelvaDor.Data.Models.Sqlite;
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Keeps federation officials locally; the two loads wipe the table first, so any unsynced

@@ -1,6 +1,6 @@
 using WelvaDor.Data.Models.Sqlite;
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Keeps federation venues locally; add, update and delete report success as a boolean.

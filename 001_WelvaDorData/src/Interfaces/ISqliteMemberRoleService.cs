@@ -1,6 +1,6 @@
 using WelvaDor.Data.Models.Sqlite;
 
-namespace WelvaDor.Data.Interfaces
+namespace WelvaDor.Data.Services.Sqlite.Interface
 {
     /// <summary>
     /// Keeps member roles locally; the role id is a string key matching the ids in

@@ -35,6 +35,14 @@ namespace WelvaDor.Data.Services
             return await _sqliteAffiliateAdminService.LoadSqliteAffiliateAdminsFromSqlServerAsync(calendarSeasonId).ConfigureAwait(false);
         }
         /// <summary>
+        /// Loads admins through the unscoped LoadSqliteAffiliateAdminsFromSqlServerAsync, after emptying the table.
+        /// </summary>
+        public async Task<IEnumerable<SqliteAffiliateAdmin>> RecreateAndLoadSqliteAffiliateAdminsAsync()
+        {
+            await _sqliteDropAndRecreateTableService.DropAndRecreateTableAsync<SqliteAffiliateAdmin>().ConfigureAwait(false);
+            return await _sqliteAffiliateAdminService.LoadSqliteAffiliateAdminsFromSqlServerAsync().ConfigureAwait(false);
+        }
+        /// <summary>
         /// Loads only the admins matching both the season and the user email.
         /// </summary>
         public async Task<IEnumerable<SqliteAffiliateAdmin>> RecreateAndLoadSqliteAffiliateAdminsAsync(int calendarSeasonId, string userEmail)

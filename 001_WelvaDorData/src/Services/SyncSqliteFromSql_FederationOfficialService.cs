@@ -1,4 +1,5 @@
 using WelvaDor.Data.Models.Sqlite;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Services.ForSyncing.Interfaces;
 using WelvaDor.Data.Services.ForSyncingDatabase.Interfaces;
 

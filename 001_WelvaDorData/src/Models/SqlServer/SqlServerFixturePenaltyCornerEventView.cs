@@ -1,6 +1,5 @@
 using System;
 using System.Text.Json.Serialization;
-using WelvaDor.Data.Utils;
 
 namespace WelvaDor.Data.Models.SqlServer;
 

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
-using WelvaDor.Data.Utils;
 
 namespace WelvaDor.Data.Models.SqlServer;
 

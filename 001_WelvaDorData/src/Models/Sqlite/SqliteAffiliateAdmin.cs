@@ -62,6 +62,12 @@ namespace WelvaDor.Data.Models.Sqlite
         [Column("SyncRequired")]
         public bool? SyncRequired { get; set; } = false;
 
+        /// <summary>
+        /// Set by FlagDeleteAsync while the server delete is pending (column added by the app's
+        /// migration in DataSyncDownService).
+        /// </summary>
+        public bool IsDelete { get; set; }
+
         public event PropertyChangedEventHandler? PropertyChanged;
 
         /// <summary>

@@ -88,11 +88,16 @@ public class SqliteFederationFixture : ISyncableEntity
     [Column("IsSyncToSqlServerSuccess")]
     public bool? IsSyncToSqlServerSuccess { get; set; }
 
+    [Column("IsDelete")]
+    public bool? IsDelete { get; set; }
+
     public int? FixtureStatusId { get; set; }
     
     public string? FixtureStatus { get; set; }
 
     public DateTime? CreatedDateTime { get; set; }
+
+    public int? CreatedByMemberId { get; set; }
 
     public DateTime? LastChangeDateTime { get; set; }
 

@@ -2,7 +2,6 @@ using WelvaDor.Data.Constants;
 using WelvaDor.Data.Models;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.Interfaces;
-using WelvaDor.Data.Helpers;
 using Microsoft.Extensions.Configuration;
 using System.Net.Http.Json;
 using System.Text.Json;

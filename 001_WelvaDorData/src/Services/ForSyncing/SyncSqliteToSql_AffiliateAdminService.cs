@@ -72,4 +72,24 @@ public class SyncSqliteToSql_AffiliateAdminService : ISyncSqliteToSql_AffiliateA
             throw;
         }
     }
+
+    /// <summary>
+    /// Deletes the admin on the server by affiliate, V1 member id and season; any failure gives false.
+    /// </summary>
+    public async Task<bool> DeleteAffiliateAdminAsync(int associationFederationAffiliateId, int affiliateMemberV1Id, int calendarSeasonId)
+    {
+        var apiUrl = $"{_baseUrl}/AffiliateAdmin/DeleteAffiliateAdminByProperties?associationFederationAffiliateId={associationFederationAffiliateId}" +
+                     $"&affiliateMemberV1Id={affiliateMemberV1Id}&calendarSeasonId={calendarSeasonId}";
+        try
+        {
+            using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+            var result = await _retryPolicy.ExecuteAsync(() => _http.DeleteAsync(apiUrl, cts.Token)).ConfigureAwait(false);
+            return result.IsSuccessStatusCode;
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Error deleting affiliate admin: {ex.Message}");
+            return false;
+        }
+    }
 }

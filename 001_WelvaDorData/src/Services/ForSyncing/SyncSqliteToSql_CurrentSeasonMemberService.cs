@@ -1,3 +1,4 @@
+using WelvaDor.Data.Models.Dto;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.ForSyncing.Interfaces;

@@ -23,11 +23,11 @@ public class SqlServerAffiliateAdminMemberService : ISqlServerAffiliateAdminMemb
         _baseUrl = config.GetSection("Api")["BaseUrl"] ?? "https://www.app.example/api";
     }
 
-    public async Task<IEnumerable<SqlServerAffiliateAdmin>> GetSqlServerAffiliateAdminMembersFromApiAsync()
+    public async Task<IEnumerable<SqlServerAffiliateAdminMemberView>> GetSqlServerAffiliateAdminMembersFromApiAsync()
     {
         Console.WriteLine("Entering GetSqlServerAffiliateAdminsFromApiAsync");
 
-        var url = _baseUrl + "/AffiliateAdmin/by-email";
+        var url = _baseUrl + "/AffiliateAdminMember/GetAffiliateAdminMembers";
 
         try
         {
@@ -38,19 +38,19 @@ public class SqlServerAffiliateAdminMemberService : ISqlServerAffiliateAdminMemb
             // The status code is never checked. An error body that does not deserialise throws and
             // yields an empty list, and a literal JSON null also yields an empty list.
             var json = await response.Content.ReadAsStringAsync();
-            return JsonSerializer.Deserialize<List<SqlServerAffiliateAdmin>>(json)
-                   ?? new List<SqlServerAffiliateAdmin>();
+            return JsonSerializer.Deserialize<List<SqlServerAffiliateAdminMemberView>>(json)
+                   ?? new List<SqlServerAffiliateAdminMemberView>();
         }
         catch (Exception ex)
         {
             Console.WriteLine($"Error: {ex}");
-            return new List<SqlServerAffiliateAdmin>();
+            return new List<SqlServerAffiliateAdminMemberView>();
         }
     }
 
     public async Task<IEnumerable<SqlServerAffiliateAdminMemberView>> GetSqlServerAffiliateAdminMembersFromApiAsync(int calendarSeasonId, string userEmail)
     {
-        Console.WriteLine("Entering GetSqlServerAffiliateAdminMembersFromApiAsync");
+        Console.WriteLine("Entering GetSqlServerAffiliateAdminsFromApiAsync");
 
         var url = $"{_baseUrl}/AffiliateMember/affiliateMembers-by-AffiliateAdmin-email?calendarSeasonId={calendarSeasonId}";
 

@@ -1,7 +1,7 @@
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.AuthServices;
 using WelvaDor.Data.Services.SqlServer.Interface;
-using WelvaDor.Data.Services.Sqlite_db.Interface;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using System.Text;
 using System.Text.Json;
 

@@ -170,6 +170,30 @@ namespace WelvaDor.Data.Services.SqlServer
             }
         }
 
+        /// <summary>
+        /// Members of one affiliate league. A 404 is not retried and throws HttpRequestException,
+        /// so the caller can fall back to its local rows.
+        /// </summary>
+        public async Task<IEnumerable<SqlServerAffiliateLeagueMemberView>> GetSqlServerAffiliateLeagueMembersFromApiAsync(int affiliateLeagueV1Id)
+        {
+            var apiUrl = $"{_baseUrl}/AffiliateLeagueMember/GetAffiliateLeagueMembers?affiliateLeagueV1Id={affiliateLeagueV1Id}";
+            try
+            {
+                using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+                var response = await _retryPolicy.ExecuteAsync(async () =>
+                    await _http.GetAsync(apiUrl, cts.Token).ConfigureAwait(false)
+                ).ConfigureAwait(false);
+                response.EnsureSuccessStatusCode();
+
+                return await response.Content.ReadFromJsonAsync<IEnumerable<SqlServerAffiliateLeagueMemberView>>().ConfigureAwait(false)
+                       ?? Array.Empty<SqlServerAffiliateLeagueMemberView>();
+            }
+            catch (TaskCanceledException tce)
+            {
+                throw new TimeoutException("The server took too long to respond. Please try again later.", tce);
+            }
+        }
+
         #region  Existing Methods
         /// <summary>
         /// Calls the same endpoint as the admin lookup, sending these ids under the

@@ -1,10 +1,9 @@
 using WelvaDor.Data.Context;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Models.Dto;
-using WelvaDor.Data.Models.Main;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.Interfaces;
 using WelvaDor.Data.Services.SqlServer.Interface;
-using WelvaDor.Data.Settings.Interface;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Http.Json;
 
@@ -43,4 +42,19 @@ public class SqliteAffiliateAdminMemberService : ISqliteAffiliateAdminMemberServ
             sqlServerViews,
             s => _mapper.MapSqlToSqliteAffiliateAdminMember(s)).ConfigureAwait(false);
     }
+
+    /// <summary>
+    /// Loads the admin members of every season and admin from the server into SQLite.
+    /// </summary>
+    public async Task<IEnumerable<SqliteAffiliateAdminMember>> LoadSqliteAffiliateAdminMembersFromSqlServerAsync()
+    {
+        var sqlServerViews = await _sqlServerAffiliateAdminMemberService
+            .GetSqlServerAffiliateAdminMembersFromApiAsync()
+            .ConfigureAwait(false);
+        return await _crud.SyncSqliteFromSqlServerAsync<SqlServerAffiliateAdminMemberView, SqliteAffiliateAdminMember>(
+            sqlServerViews,
+            s => _mapper.MapSqlToSqliteAffiliateAdminMember(s)).ConfigureAwait(false);
+    }
+
+    public async Task<IEnumerable<SqliteAffiliateAdminMember>> GetSqliteAffiliateAdminMembersAsync() => await _crud.GetAllAsync().ConfigureAwait(false);
 }

@@ -1,8 +1,7 @@
 using WelvaDor.Data.Context;
-using WelvaDor.Data.Models.Main;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.SqlServer.Interface;
-using WelvaDor.Data.Settings.Interface;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
@@ -124,6 +123,16 @@ public class SqliteAffiliateAdminService : ISqliteAffiliateAdminService
         var item = await _crud.GetByIdAsync(affiliateAdminId).ConfigureAwait(false);
         if (item != null)
             await _crud.DeleteAsync(item).ConfigureAwait(false);
+    }
+
+    public async Task FlagDeleteAsync(int affiliateAdminId)
+    {
+        var item = await _crud.GetByIdAsync(affiliateAdminId).ConfigureAwait(false);
+        if (item != null)
+        {
+            item.IsDelete = true;
+            await _crud.UpdateAsync(item).ConfigureAwait(false);
+        }
     }
 
     /// <summary>

@@ -54,6 +54,12 @@ public class SqliteAffiliateMemberService : ISqliteAffiliateMemberService
         return await _sqliteCurrentSeasonMemberService.GetAllAsync().ConfigureAwait(false);
     }
 
+    public async Task<IEnumerable<SqliteCurrentSeasonMember>> GetSqliteAffiliateMembersFromSqliteAsync(int calendarSeasonId, string userEmail)
+    {
+        // The local store holds only the signed-in user's current-season members.
+        return await _sqliteCurrentSeasonMemberService.GetAllAsync().ConfigureAwait(false);
+    }
+
     public async Task<IEnumerable<SqliteCurrentSeasonMember>> GetSqliteAffiliateMembersFromSqliteAsync(int associationFederationAffiliateId, int genderId, int calendarSeasonId)
     {
         var sqliteRaceMembers = await _sqliteCurrentSeasonMemberService.GetAllAsync().ConfigureAwait(false);

@@ -1,4 +1,5 @@
 using WelvaDor.Data.Context;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.SqlServer;
@@ -70,5 +71,11 @@ namespace WelvaDor.Data.Services.Sqlite
 
             return response?.CalendarSeasonId;
         }
+
+        /// <summary>
+        /// The current calendar season, or null when none is flagged current.
+        /// </summary>
+        public async Task<SqliteCalendarSeason> GetSqliteCalendarSeasonAsync()
+            => await GetCurrentCalendarSeasonFromSqliteAsync().ConfigureAwait(false);
     }
 }

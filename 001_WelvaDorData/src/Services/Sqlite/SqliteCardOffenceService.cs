@@ -1,4 +1,5 @@
 using WelvaDor.Data.Context;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.ForSyncingDatabase.Interfaces;
@@ -48,6 +49,9 @@ namespace WelvaDor.Data.Services.Sqlite
                 s => _mapperService.MapSqlToSqliteCardOffence(s))
                 .ConfigureAwait(false);
         }
+
+        public async Task<IEnumerable<SqliteCardOffence>> GetSqliteCardOffencesAsync()
+            => await _crudService.GetAllAsync().ConfigureAwait(false);
 
         /// <summary>
         /// Each entry is run as a raw SQL statement on its own; with the array empty, the migration

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using WelvaDor.Data.Models;
 using WelvaDor.Data.Context;
 using WelvaDor.Data.Services.Sqlite.Interface;
 using Microsoft.Data.Sqlite;

@@ -1,13 +1,7 @@
-using WelvaDor.Data.Extensions;
-using WelvaDor.Data.Exceptions;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
-using WelvaDor.Data.Services.Shared;
 using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Services.SqlServer.Interface;
-using WelvaDor.Data.Services.Http.Interface;
-using WelvaDor.Data.Services.Interfaces.ApiRequests;
-using WelvaDor.Data.Models.JsonSerialiserContexts.Sqlite;
 using WelvaDor.Data.Models;
 using System.Diagnostics;
 using System.Collections.ObjectModel;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using WelvaDor.Data.Models.Sqlite;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Services.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.SqlServer.Interface;
@@ -40,6 +41,14 @@ namespace WelvaDor.Data.Services.Sqlite
             var sqliteUpdates = sqlServerUpdates.Select(s => _mapper.MapSqlToSqliteDatabaseUpdate(s)).ToList();
             return await _crudService.SyncSqliteFromSqlServerAsync(sqlServerUpdates, s => _mapper.MapSqlToSqliteDatabaseUpdate(s)).ConfigureAwait(false);
         }
+
+        public async Task<IEnumerable<SqliteDatabaseUpdate>> GetSqliteDatabaseUpdatesAsync()
+            => await _crudService.GetAllAsync().ConfigureAwait(false);
+
+        /// <summary>
+        /// The latest local entry, as GetSqliteLastDatabaseUpdateAsync.
+        /// </summary>
+        public Task<SqliteDatabaseUpdate> GetSqliteDatabaseUpdateAsync() => GetSqliteLastDatabaseUpdateAsync();
 
         /// <summary>
         /// Returns null when no local entry is found, and the stored local entry when its server id

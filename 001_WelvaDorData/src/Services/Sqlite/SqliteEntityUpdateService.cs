@@ -1,4 +1,5 @@
 using WelvaDor.Data.Models.Sqlite;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using Microsoft.Data.Sqlite;
 
 namespace WelvaDor.Data.Services.Sqlite;

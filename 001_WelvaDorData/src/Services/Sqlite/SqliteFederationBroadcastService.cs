@@ -1,4 +1,5 @@
 using WelvaDor.Data.Context;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Models.Sqlite;
 using Microsoft.EntityFrameworkCore;
 
@@ -23,6 +24,12 @@ public class SqliteFederationBroadcastService : ISqliteFederationBroadcastServic
     {
         return await _crudService.GetAllAsync().ConfigureAwait(false);
     }
+
+    /// <summary>
+    /// Broadcasts have no server source, so the local rows are the loaded set.
+    /// </summary>
+    public Task<IEnumerable<SqliteFederationBroadcast>> LoadSqliteFederationBroadcastsFromSqlServerAsync()
+        => GetSqliteFederationBroadcastsAsync();
 
     // Add a Federation Broadcast
     public async Task<bool> AddFederationBroadcastAsync(SqliteFederationBroadcast broadcast)

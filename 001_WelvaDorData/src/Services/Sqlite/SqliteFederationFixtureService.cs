@@ -65,7 +65,7 @@ public class SqliteFederationFixtureService : ISqliteFederationFixtureService
     {
         using var ctx = _ctxFactory.CreateDbContext();
         var list = await ctx.Set<SqliteFederationFixture>()
-            .Where(f => f.FederationId == federationId && f.CalendarSeasonId == calendarSeasonId)
+            .Where(f => f.AssociationFederationId == federationId && f.CalendarSeasonId == calendarSeasonId)
             .ToListAsync().ConfigureAwait(false);
         return list.OrderByDescending(ob => ob.FixtureDateTime);
     }
@@ -116,7 +116,7 @@ public class SqliteFederationFixtureService : ISqliteFederationFixtureService
     {
         using var ctx = _ctxFactory.CreateDbContext();
         var list = await ctx.Set<SqliteFederationFixture>()
-            .Where(m => m.SyncRequired)
+            .Where(m => m.SyncRequired == true)
             .ToListAsync().ConfigureAwait(false);
         return list.OrderByDescending(ob => ob.FixtureDateTime);
     }
@@ -192,6 +192,7 @@ public class SqliteFederationFixtureService : ISqliteFederationFixtureService
         "ALTER TABLE SqliteFederationFixtures ADD COLUMN FederationFixtureLeagueId INTEGER;",
         "ALTER TABLE SqliteFederationFixtures ADD COLUMN FederationFixtureLeagueName TEXT;",
         "ALTER TABLE SqliteFederationFixtures ADD COLUMN SyncRequired INTEGER;",
+        "ALTER TABLE SqliteFederationFixtures ADD COLUMN IsDelete INTEGER;",
         "ALTER TABLE SqliteFederationFixtures ADD COLUMN CreatedDateTime TEXT;",
         "ALTER TABLE SqliteFederationFixtures ADD COLUMN LastChangeDateTime TEXT;",
         "ALTER TABLE SqliteFederationFixtures ADD COLUMN GenderId INTEGER;",

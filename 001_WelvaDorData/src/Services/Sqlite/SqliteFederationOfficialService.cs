@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using WelvaDor.Data.Context;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.ForSyncingDatabase.Interfaces;
@@ -112,7 +113,7 @@ public class SqliteFederationOfficialService : ISqliteFederationOfficialService
     {
         using var ctx = _ctxFactory.CreateDbContext();
         var fixtures = await ctx.Set<SqliteFederationFixture>()
-            .Where(f => f.FederationId == federationId
+            .Where(f => f.AssociationFederationId == federationId
                      && f.CalendarSeasonId == calendarSeasonId
                      && f.IsDelete != true)
             .ToListAsync().ConfigureAwait(false);

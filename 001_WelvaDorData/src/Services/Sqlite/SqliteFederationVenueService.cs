@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using WelvaDor.Data.Context;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.SqlServer.Interface;
 using WelvaDor.Data.Interfaces;
-using WelvaDor.Data.Models.ViewModels.SqlServer;
 
 namespace WelvaDor.Data.Services.Sqlite;
 
@@ -52,5 +52,52 @@ public class SqliteFederationVenueService : ISqliteFederationVenueService
         var sqlServerViewModels = await _sqlServerFederationVenueService.GetSqlServerFederationVenuesFromApiAsync();
         var mapped =  await _crudService.SyncSqliteFromSqlServerAsync(sqlServerViewModels, _mapperService.MapSqlToSqliteFederationVenue).ConfigureAwait(false);
         return mapped;
+    }
+
+    /// <summary>
+    /// Venue writes report success as a bool instead of throwing, as the broadcast service does.
+    /// </summary>
+    public async Task<bool> AddFederationVenueAsync(SqliteFederationVenue venue)
+    {
+        try
+        {
+            await _crudService.AddAsync(venue).ConfigureAwait(false);
+            return true;
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Error adding venue: {ex.Message}");
+            return false;
+        }
+    }
+
+    public async Task<bool> UpdateFederationVenueAsync(SqliteFederationVenue venue)
+    {
+        try
+        {
+            await _crudService.UpdateAsync(venue).ConfigureAwait(false);
+            return true;
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Error updating venue: {ex.Message}");
+            return false;
+        }
+    }
+
+    public async Task<bool> DeleteFederationVenueAsync(int venueId)
+    {
+        try
+        {
+            var venue = await _crudService.GetByIdAsync(venueId).ConfigureAwait(false);
+            if (venue == null) return false;
+            await _crudService.DeleteAsync(venue).ConfigureAwait(false);
+            return true;
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Error deleting venue: {ex.Message}");
+            return false;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using WelvaDor.Data.Context;
+using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.SqlServer.Interface;

@@ -76,7 +76,7 @@ namespace WelvaDor.Data.Services.Sqlite
             var sqlServerTechTableAdminOfficials = await _sqlServerTechTableAdminOfficialService.GetSqlServerTechTableAdminOfficialsFromApiAsync();
             // USING MAPPER SERVICE
             return await _crudService.SyncSqliteFromSqlServerAsync(
-                serverData: sqlServerTechTableAdminOfficials,
+                sqlServerRecords: sqlServerTechTableAdminOfficials,
                 mapFunc: s => _mapperService.MapSqlToSqliteFederationOfficial(s)).ConfigureAwait(false);
         }
 

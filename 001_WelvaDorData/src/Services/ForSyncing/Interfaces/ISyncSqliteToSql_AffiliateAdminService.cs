@@ -8,4 +8,5 @@ namespace WelvaDor.Data.Services.ForSyncing.Interfaces;
 public interface ISyncSqliteToSql_AffiliateAdminService
 {
     Task<bool> SyncUpAffiliateAdminsBulkAsync(IEnumerable<SqliteAffiliateAdmin> affiliateAdmins);
+    Task<bool> DeleteAffiliateAdminAsync(int associationFederationAffiliateId, int affiliateMemberV1Id, int calendarSeasonId);
 }

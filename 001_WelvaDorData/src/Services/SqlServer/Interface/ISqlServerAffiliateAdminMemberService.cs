@@ -7,7 +7,7 @@ namespace WelvaDor.Data.Services.SqlServer.Interface;
 /// </summary>
 public interface ISqlServerAffiliateAdminMemberService
 {
-    Task<IEnumerable<SqlServerAffiliateAdmin>>
+    Task<IEnumerable<SqlServerAffiliateAdminMemberView>>
         GetSqlServerAffiliateAdminMembersFromApiAsync();
 
     /// <summary>

@@ -50,4 +50,8 @@ public interface ISqlServerAffiliateLeagueMemberService
     /// A null newAffiliateLeagueV1Id leaves the member without a league assignment.
     /// </summary>
     Task<bool> UpdateMemberLeagueAssignmentAsync(int memberId, int? newAffiliateLeagueV1Id, int associationFederationAffiliateId, int genderId, int calendarSeasonId);
+    /// <summary>
+    /// Returns null when no league matches all given fields.
+    /// </summary>
+    Task<int?> GetAffiliateLeagueV1IdAsync(int leagueId, int genderId, int associationFederationAffiliateId, int calendarSeasonId, string affiliateLeagueName);
 }

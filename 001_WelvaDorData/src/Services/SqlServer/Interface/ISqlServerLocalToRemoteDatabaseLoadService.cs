@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 
+using WelvaDor.Data.Models;
 using WelvaDor.Data.Models.SqlServer;
 
 namespace WelvaDor.Data.Services.SqlServer.Interface

@@ -1,0 +1,40 @@
+using WelvaDor.Data.Models.SqlServer;
+using System.Text.Json;
+
+namespace WelvaDor.Data.Services.SqlServer
+{
+    /// <summary>
+    /// Reads the association federation affiliates from the API. Every failure is logged and returns an empty list, as in the
+    /// other SqlServer services.
+    /// </summary>
+    public class SqlServerAssociationFederationAffiliateService
+    {
+        private readonly HttpClient _http;
+        private readonly string _baseUrl;
+
+        public SqlServerAssociationFederationAffiliateService(HttpClient http)
+        {
+            _http = http;
+            _baseUrl = http.BaseAddress?.ToString().TrimEnd('/') ?? string.Empty;
+        }
+
+        public async Task<IEnumerable<SqlServerAssociationFederationAffiliate>> GetSqlServerAssociationFederationAffiliatesFromApiAsync()
+        {
+            Console.WriteLine("Entering GetSqlServerAssociationFederationAffiliatesFromApiAsync");
+            var apiUrl = $"{_baseUrl}/AssociationFederationAffiliate/GetAssociationFederationAffiliates";
+            try
+            {
+                using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+                var response = await _http.GetAsync(apiUrl, cts.Token).ConfigureAwait(false);
+                response.EnsureSuccessStatusCode();
+                var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                return JsonSerializer.Deserialize<List<SqlServerAssociationFederationAffiliate>>(content) ?? new List<SqlServerAssociationFederationAffiliate>();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"Error calling {apiUrl}: {ex.Message}");
+                return new List<SqlServerAssociationFederationAffiliate>();
+            }
+        }
+    }
+}

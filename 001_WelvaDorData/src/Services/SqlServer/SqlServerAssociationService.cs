@@ -1,0 +1,40 @@
+using WelvaDor.Data.Models.SqlServer;
+using System.Text.Json;
+
+namespace WelvaDor.Data.Services.SqlServer
+{
+    /// <summary>
+    /// Reads the associations from the API. Every failure is logged and returns an empty list, as in the
+    /// other SqlServer services.
+    /// </summary>
+    public class SqlServerAssociationService
+    {
+        private readonly HttpClient _http;
+        private readonly string _baseUrl;
+
+        public SqlServerAssociationService(HttpClient http)
+        {
+            _http = http;
+            _baseUrl = http.BaseAddress?.ToString().TrimEnd('/') ?? string.Empty;
+        }
+
+        public async Task<IEnumerable<SqlServerAssociation>> GetSqlServerAssociationsFromApiAsync()
+        {
+            Console.WriteLine("Entering GetSqlServerAssociationsFromApiAsync");
+            var apiUrl = $"{_baseUrl}/Association/GetAssociations";
+            try
+            {
+                using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+                var response = await _http.GetAsync(apiUrl, cts.Token).ConfigureAwait(false);
+                response.EnsureSuccessStatusCode();
+                var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                return JsonSerializer.Deserialize<List<SqlServerAssociation>>(content) ?? new List<SqlServerAssociation>();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"Error calling {apiUrl}: {ex.Message}");
+                return new List<SqlServerAssociation>();
+            }
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using WelvaDor.Data.Context;
+using WelvaDor.Data.Models.Sqlite;
+using WelvaDor.Data.Services;
+using WelvaDor.Data.Services.Sqlite;
+using Xunit;
+
+namespace CalraNex.Tests.Data;
+
+/// <summary>
+/// The local SQLite store as the app uses it: a context factory over a database file.
+/// </summary>
+public sealed class SqliteStoreTests : IDisposable
+{
+    private readonly string _dbPath = Path.Combine(Path.GetTempPath(), $"f1-{Guid.NewGuid():N}.db3");
+    private readonly IDbContextFactory<SqliteDbContext> _factory;
+
+    public SqliteStoreTests()
+    {
+        _factory = new ServiceCollection()
+            .AddDbContextFactory<SqliteDbContext>(o => o.UseSqlite($"Data Source={_dbPath};Pooling=False"))
+            .BuildServiceProvider()
+            .GetRequiredService<IDbContextFactory<SqliteDbContext>>();
+        using var ctx = _factory.CreateDbContext();
+        ctx.Database.EnsureCreated();
+    }
+
+    public void Dispose() => File.Delete(_dbPath);
+
+    [Fact]
+    public async Task Schema_from_context_holds_the_added_entities()
+    {
+        using (var ctx = _factory.CreateDbContext())
+        {
+            ctx.SqliteMemberRoles.Add(new SqliteMemberRole { MemberId = 7, RoleId = "r-umpire", RoleName = "Umpire" });
+            ctx.SqliteAssociationFederations.Add(new SqliteAssociationFederation { AssociationFederationId = 3, AssociationId = 1, Name = "North", Description = "North federation" });
+            await ctx.SaveChangesAsync();
+        }
+
+        using var read = _factory.CreateDbContext();
+        var role = await read.SqliteMemberRoles.SingleAsync();
+        Assert.Equal(false, role.IsDelete);
+        Assert.Equal("North", (await read.Set<SqliteAssociationFederation>().SingleAsync()).Name);
+        Assert.Empty(await read.OfficialPins.ToListAsync());
+        Assert.Empty(await read.Set<SqliteCalendarSeasonFixture>().ToListAsync());
+        Assert.Empty(await read.SqliteEntityUpdates.ToListAsync());
+    }
+
+    [Fact]
+    public async Task Edited_member_is_saved_locally_and_listed_as_sync_required()
+    {
+        var crud = new SqliteCrudService<SqliteCurrentSeasonMember>(_factory, new LogChangeService(_factory));
+        // The server and league services are not reached on this local path.
+        var service = new SqliteCurrentSeasonMemberService(null!, crud, null!, new MapperService());
+        await service.AddAsync(new SqliteCurrentSeasonMember { MemberId = 41, MemberName = "Ann", AssociationFederationAffiliateId = 5, CalendarSeasonId = 2 });
+
+        // As AffiliateMemberDetailsPageModel saves personal details.
+        var entity = await service.GetByIdAsync(41);
+        entity!.IdNumber = "8001015009087";
+        entity.Cellphone = "0820000000";
+        entity.SyncRequired = true;
+        await service.UpdateMemberAsync(entity);
+
+        var pending = (await service.GetSqliteCurrentSeasonMembersAsync(new List<int> { 5 })).Where(m => m.SyncRequired == true).ToList();
+        var member = Assert.Single(pending);
+        Assert.Equal(("8001015009087", "0820000000", "Ann"), (member.IdNumber, member.Cellphone, member.MemberName));
+    }
+}
