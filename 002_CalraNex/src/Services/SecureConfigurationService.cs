@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using CalraNex.Services.Interfaces;
 using CalraNex.Utilities;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Maui.Storage;
 
 namespace CalraNex.Services;
@@ -19,6 +20,9 @@ public class SecureConfigurationService : ISecureConfigurationService
     /// this exact string.
     /// </summary>
     private const string SmtpPasswordKey = "Smtp:Password";
+    private readonly IConfiguration _configuration;
+
+    public SecureConfigurationService(IConfiguration configuration) => _configuration = configuration;
 
     /// <summary>
     /// Seeds default values the first time the app runs; after that the stored values are left as
@@ -34,7 +38,7 @@ public class SecureConfigurationService : ISecureConfigurationService
             return;
 
         // Set up default secure configurations
-        await SetValueAsync(ConnectionStringKey, "Server=203.0.113.10;Database=<DATABASE_NAME>;TrustServerCertificate=True;MultipleActiveResultSets=true;User Id=<DB_USER>;Password=<DB_PASSWORD>");
+        await SetValueAsync(ConnectionStringKey, _configuration.GetConnectionString("DefaultConnection") ?? "");
         await SetValueAsync(JwtKeyKey, "base64:<JWT_SIGNING_KEY>");
         await SetValueAsync(JwtIssuerKey, "https://www.league-app.example");
         await SetValueAsync(JwtAudienceKey, "league-app");
@@ -62,6 +66,7 @@ public class SecureConfigurationService : ISecureConfigurationService
     public async Task<string> GetConnectionStringAsync()
     {
         return await GetValueAsync(ConnectionStringKey)
+            ?? _configuration.GetConnectionString("DefaultConnection")
             ?? throw new InvalidOperationException("Connection string not configured");
     }
 
