@@ -3,9 +3,7 @@ using CalraNex.Pages.FederationAdmin;
 using CalraNex.PageModels;
 using CalraNex.PageModels.FederationOfficial;
 using CalraNex.Services;
-using CalraNex.Pages.MemberPages;
 using CalraNex.Pages.TechTable;
-using CalraNex.Pages.Pundit;
 using CalraNex.Pages.Umpire;
 using CalraNex.Pages.FederationOfficial;
 using CalraNex.Helpers;
@@ -22,7 +20,6 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Generic;
 using System.Linq;
 using CalraNex.Extensions;
-using CalraNex.Pages.PublicInterfaceAccess;
 using CalraNex.Pages.AffiliateAdmin;
 
 namespace CalraNex;

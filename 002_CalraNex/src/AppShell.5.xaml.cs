@@ -1,11 +1,5 @@
 using System.Threading.Tasks;
-using WelvaDor.Data.Repositories;
-using WelvaDor.Data.Repositories.Licenses;
-using WelvaDor.Data.ViewModels;
-using WelvaDor.Services;
 using Microsoft.Extensions.DependencyInjection;
-using CommunityToolkit.Maui.Storage;
-using WelvaDor.Models.DomainModels;
 
 namespace CalraNex;
 

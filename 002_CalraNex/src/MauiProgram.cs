@@ -22,7 +22,6 @@ using WelvaDor.Data.Services.SqlServer;
 using WelvaDor.Data.Services.SqlServer.Interface;
 using WelvaDor.Data.Services.Sqlite;
 using WelvaDor.Data.Services.Sqlite.Interface;
-using WelvaDor.Data.ConfigurationSettings;
 using WelvaDor.Data.Sync;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Services.Email.Interface;
@@ -185,15 +184,15 @@ public static class MauiProgram
                     // has been assigned.
                     if (entity.CalendarSeasonId == 0) return false; // Defer until season is assigned
                     var (success, newMemberId, _) = await directService.CreateMemberAsync(
-                        firstName:  entity.Name ?? string.Empty,
-                        lastName:   entity.Surname ?? string.Empty,
+                        name:       entity.Name ?? string.Empty,
+                        surname:    entity.Surname ?? string.Empty,
                         email:      string.IsNullOrWhiteSpace(entity.Email)      ? null : entity.Email,
                         idNumber:   string.IsNullOrWhiteSpace(entity.IdNumber)   ? null : entity.IdNumber,
-                        mobile:     string.IsNullOrWhiteSpace(entity.Cellphone)  ? null : entity.Cellphone,
+                        cellphone:  string.IsNullOrWhiteSpace(entity.Cellphone)  ? null : entity.Cellphone,
                         affiliateId:          entity.AssociationFederationAffiliateId,
                         genderId:             entity.GenderId,
-                        calendarSeasonId:     3,
-                        affiliateLeagueId:    entity.CalendarSeasonId); // CalendarSeasonId holds AffiliateLeagueId from SQL Server
+                        registrationTypeId:   3,
+                        calendarSeasonId:     entity.CalendarSeasonId); // CalendarSeasonId holds AffiliateLeagueId from SQL Server
 
                     // The new server id is written onto the entity only in memory here. It is
                     // persisted through UpdateLocalAsync, which also relies on it to re-point
@@ -916,6 +915,7 @@ public static class MauiProgram
 
             // Register Affiliate Admin Fixture Scheduling Page
             builder.Services.AddTransient<CalraNex.Pages.AffiliateAdmin.AffiliateAdminFixturePage>();
+            builder.Services.AddTransient<CalraNex.ViewModels.AffiliateAdmin.AffiliateAdminFixtureViewModel>();
             builder.Services.AddTransient<CalraNex.ViewModels.FederationAdmin.FederationAdminFixtureViewModel>();
 
             // Register Affiliate Admin Fixture Detail Page

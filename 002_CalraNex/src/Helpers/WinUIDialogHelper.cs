@@ -14,6 +14,7 @@ internal static class WinUIDialogHelper
     /// </summary>
     private static readonly SemaphoreSlim _dialogSemaphore = new SemaphoreSlim(1, 1);
 
+#if WINDOWS
     internal static Task<Microsoft.UI.Xaml.XamlRoot?> GetXamlRootAsync() =>
         MainThread.InvokeOnMainThreadAsync(() =>
         {
@@ -21,9 +22,38 @@ internal static class WinUIDialogHelper
             var window = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault();
             return (window?.Handler?.PlatformView as Microsoft.UI.Xaml.Window)?.Content?.XamlRoot;
         });
+#endif
 
     internal static async Task<bool> ShowAlertAsync(string title, string message, string accept, string? cancel = null)
     {
+#if !WINDOWS
+        // Other platforms: the page of the first application window shows the alert.
+        var page = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault()?.Page;
+        for (int i = 0; page is null && i < 10; i++)
+        {
+            await Task.Delay(200);
+            page = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault()?.Page;
+        }
+
+        if (page is null) return false;
+
+        await _dialogSemaphore.WaitAsync();
+        try
+        {
+            return await page.Dispatcher.DispatchAsync(async () =>
+            {
+                if (cancel is not null)
+                    return await page.DisplayAlertAsync(title, message, accept, cancel);
+
+                await page.DisplayAlertAsync(title, message, accept);
+                return true;
+            });
+        }
+        finally
+        {
+            _dialogSemaphore.Release();
+        }
+#else
         var xamlRoot = await GetXamlRootAsync();
 
         if (xamlRoot is null)
@@ -80,5 +110,6 @@ internal static class WinUIDialogHelper
         {
             _dialogSemaphore.Release();
         }
+#endif
     }
 }

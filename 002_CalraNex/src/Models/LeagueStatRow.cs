@@ -5,8 +5,8 @@ namespace CalraNex.Models;
 /// </summary>
 public class LeagueStatRow
 {
-    public string LeagueName { get; init; } = string.Empty;
-    public int MatchesPlayed { get; init; }
-    public int GoalsScored { get; init; }
-    public int PenaltiesAwarded { get; init; }
+    public string LeagueName { get; set; } = string.Empty;
+    public int MatchesPlayed { get; set; }
+    public int GoalsScored { get; set; }
+    public int PenaltiesAwarded { get; set; }
 }

@@ -121,7 +121,7 @@ namespace CalraNex.PageModels
         /// </summary>
         public ICommand EditLeagueCommand => new Command<int>(async leagueId =>
         {
-            await Shell.Current.GoToAsync($"{nameof(Views.AffiliateLeagueDetailPage)}?leagueId={leagueId}");
+            await Shell.Current.GoToAsync($"{nameof(Pages.AffiliateAdmin.AffiliateLeagueDetailPage)}?leagueId={leagueId}");
         });
         public ICommand SavePlayerNumberCommand { get; }
 

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using Microsoft.Maui.Controls;
 using CommunityToolkit.Mvvm.Input;
 using WelvaDor.Data.Models.Sqlite;
-using WelvaDor.Services;
 using WelvaDor.Data.Services.Interfaces;
 
 namespace CalraNex.PageModels
@@ -153,7 +152,7 @@ namespace CalraNex.PageModels
             {
                 // The detail page receives the same MemberItem instance under the "Member" key,
                 // not a copy.
-                await Shell.Current.GoToAsync(nameof(Views.FederationAdminMemberDetailPage),
+                await Shell.Current.GoToAsync(nameof(Pages.FederationAdmin.FederationAdminMemberDetailPage),
                     new Dictionary<string, object> { ["Member"] = member });
             }
             catch (Exception ex)

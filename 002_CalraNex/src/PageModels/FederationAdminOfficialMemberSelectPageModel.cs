@@ -1,4 +1,3 @@
-using WelvaDor.Data.ModelsMA;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Services.Interfaces;
 using CalraNex.Models;

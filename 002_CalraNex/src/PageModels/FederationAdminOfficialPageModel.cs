@@ -191,7 +191,7 @@ public class FederationAdminOfficialPageModel : INotifyPropertyChanged, Communit
                         AffiliateName = member?.AffiliateName ?? string.Empty,
                         IsUmpire = o.IsUmpire ?? false,
                         IsTechTable = o.IsTechTable ?? false,
-                        OfficialTypeId = o.OfficialTypeId
+                        OfficialTypeId = o.OfficialTypeId ?? 0
                     };
                 }).ToList();
 

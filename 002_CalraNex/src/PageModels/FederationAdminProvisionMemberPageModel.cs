@@ -123,7 +123,7 @@ public partial class FederationAdminProvisionMemberPageModel : ObservableObject
                     string.IsNullOrWhiteSpace(Cellphone) ? null : Cellphone.Trim(),
                     AffiliateId > 0 ? AffiliateId : null,
                     GenderId > 0 ? GenderId : null,
-                    memberTypeId: 3,
+                    registrationTypeId: 3,
                     calendarSeasonId);
 
             if (!success || !memberId.HasValue)
@@ -166,9 +166,9 @@ public partial class FederationAdminProvisionMemberPageModel : ObservableObject
                 // a null current league makes this a first assignment.
                 var (_, _) = await _directSqlServerMemberLeagueService.UpdateMemberLeagueAssignmentAsync(
                     memberId: memberId.Value,
-                    currentLeagueV1Id: null,
-                    newLeagueV1Id: SelectedLeague.AffiliateLeagueV1Id,
-                    affiliateId: AffiliateId,
+                    affiliateLeagueMemberV1Id: null,
+                    newAffiliateLeagueV1Id: SelectedLeague.AffiliateLeagueV1Id,
+                    associationFederationAffiliateId: AffiliateId,
                     genderId: GenderId,
                     calendarSeasonId: calendarSeasonId);
             }

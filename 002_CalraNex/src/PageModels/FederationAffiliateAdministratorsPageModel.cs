@@ -296,7 +296,7 @@ public class FederationAffiliateAdministratorsPageModel : INotifyPropertyChanged
 
                 var entityUpdate = new SqliteEntityUpdate
                 {
-                    EntityUpdated = nameof(SqliteEntityUpdate.EntityUpdateType.AffiliateAdmin),
+                    EntityUpdated = nameof(WelvaDor.Data.EntityUpdateType.AffiliateAdmin),
                     IsSyncToSqlServerSuccess = null
                 };
                 await _entityUpdateService.AddAsync(entityUpdate);
@@ -315,7 +315,7 @@ public class FederationAffiliateAdministratorsPageModel : INotifyPropertyChanged
                         catch (Exception updateEx) { Console.WriteLine($"[FederationAffiliateAdministratorsPageModel] Post-sync entity update failed: {updateEx.Message}"); }
                         // Admin roles are granted only after the admin row reached the server. The
                         // returned result is discarded.
-                        _ = await _adminRoleSyncService.SyncAdminRoleAsync(memberId: newAdmin.MemberId, memberEmail: newAdmin.MemberEmail);
+                        await _adminRoleSyncService.SyncAdminRoleAsync(memberId: newAdmin.MemberId, memberEmail: newAdmin.MemberEmail);
                     }
                     else
                     {
@@ -376,7 +376,7 @@ public class FederationAffiliateAdministratorsPageModel : INotifyPropertyChanged
 
             var entityUpdate = new SqliteEntityUpdate
             {
-                EntityUpdated = nameof(SqliteEntityUpdate.EntityUpdateType.AffiliateAdmin),
+                EntityUpdated = nameof(WelvaDor.Data.EntityUpdateType.AffiliateAdmin),
                 IsSyncToSqlServerSuccess = null
             };
             await _entityUpdateService.AddAsync(entityUpdate);
@@ -389,7 +389,7 @@ public class FederationAffiliateAdministratorsPageModel : INotifyPropertyChanged
                     entityUpdate.IsSyncToSqlServerSuccess = true;
                     try { await _entityUpdateService.UpdateAsync(entityUpdate); }
                     catch (Exception updateEx) { Console.WriteLine($"[FederationAffiliateAdministratorsPageModel] Post-sync official entity update failed: {updateEx.Message}"); }
-                    _ = await _adminRoleSyncService.SyncAdminRoleAsync(memberId: newAdmin.MemberId, memberEmail: newAdmin.MemberEmail);
+                    await _adminRoleSyncService.SyncAdminRoleAsync(memberId: newAdmin.MemberId, memberEmail: newAdmin.MemberEmail);
                 }
                 else
                 {
@@ -469,7 +469,7 @@ public class FederationAffiliateAdministratorsPageModel : INotifyPropertyChanged
 
         var entityUpdate = new SqliteEntityUpdate
         {
-            EntityUpdated = nameof(SqliteEntityUpdate.EntityUpdateType.AffiliateAdmin),
+            EntityUpdated = nameof(WelvaDor.Data.EntityUpdateType.AffiliateAdmin),
             IsSyncToSqlServerSuccess = null
         };
         await _entityUpdateService.AddAsync(entityUpdate);

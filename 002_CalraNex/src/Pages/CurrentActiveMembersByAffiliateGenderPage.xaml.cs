@@ -6,11 +6,8 @@ using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.Interfaces;
 using WelvaDor.Data.Services.Sqlite.Interface;
 using WelvaDor.Data.Services.SqlServer.Interface;
-using CalraNex.Constants.Messages;
 using CalraNex.Models;
 using CalraNex.PageModels;
-using CalraNex.Pages.Blocks.Member;
-using CalraNex.Pages.Blocks.Team;
 using CalraNex.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
@@ -224,7 +221,7 @@ public partial class CurrentActiveMembersByAffiliateGenderPageModel : Observable
 		// unless the remote insert reports success.
 		var entityUpdate = new SqliteEntityUpdate
 		{
-			EntityUpdated                = nameof(WelvaDor.Data.Enums.AssociationFederationEntity.AffiliateLeagueMember).ToString(),
+			EntityUpdated                = nameof(WelvaDor.Data.EntityUpdateType.AffiliateLeagueMember).ToString(),
 			EntityUpdateDateTime         = DateTime.UtcNow,
 			IsSyncToSqlServerSuccess     = null
 		};
@@ -379,7 +376,7 @@ public partial class CurrentActiveMembersByAffiliateGenderPageModel : Observable
 
 			var entityUpdate = new SqliteEntityUpdate
 			{
-				EntityUpdated            = nameof(WelvaDor.Data.Enums.AssociationFederationEntity.AffiliateLeagueMember).ToString(),
+				EntityUpdated            = nameof(WelvaDor.Data.EntityUpdateType.AffiliateLeagueMember).ToString(),
 				EntityUpdateDateTime     = DateTime.UtcNow,
 				IsSyncToSqlServerSuccess = null
 			};

@@ -2,7 +2,6 @@ using CalraNex.PageModels;
 using WelvaDor.Data.Constants;
 using WelvaDor.Data.Services.Email.Interface;
 using WelvaDor.Data.Services.Interfaces;
-using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Maui.Views;
 using CalraNex.Services;

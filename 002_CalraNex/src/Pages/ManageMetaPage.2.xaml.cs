@@ -73,7 +73,7 @@ public partial class ManageMetaPage : ContentPage
             if (selection != null && selection != "Cancel")
             {
                 // Reply to the PageModel
-                WeakReferenceMessenger.Default.Send(new TagSelectedMessage(selection), this);
+                WeakReferenceMessenger.Default.Send(new TagSelectedMessage(selection));
             }
         });
     }

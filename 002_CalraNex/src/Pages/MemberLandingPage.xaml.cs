@@ -6,7 +6,7 @@ namespace CalraNex.Pages;
 
 public partial class MemberLandingPage : ContentPage
 {
-    public MemberLandingPage(FederationAdminProvisionMemberPageModel pageModel)
+    public MemberLandingPage(MemberLandingPageModel pageModel)
     {
         InitializeComponent();
         BindingContext = pageModel;

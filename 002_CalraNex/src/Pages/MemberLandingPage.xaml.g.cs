@@ -233,7 +233,7 @@ namespace CalraNex.Pages {
                 HasShadow = false
             };
             frame.SetAppThemeColor(VisualElement.BackgroundColorProperty, Colors.White, Color.FromArgb("#1E293B"));
-            frame.SetAppThemeColor(Frame.BorderColorProperty, Color.FromArgb("#CBD5E1"), Color.FromArgb("#334155"));
+            frame.SetAppThemeColor(Microsoft.Maui.Controls.Frame.BorderColorProperty, Color.FromArgb("#CBD5E1"), Color.FromArgb("#334155"));
             return frame;
         }
 

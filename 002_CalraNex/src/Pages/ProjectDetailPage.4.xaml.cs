@@ -1,21 +1,21 @@
 using CalraNex.Models;
 using CalraNex.PageModels;
-using CommunityToolkit.Maui.Core.Primitives;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Controls.Internals;
-using CalraNex.Components;
 using System.ComponentModel;
 
 namespace CalraNex.Pages;
 
 public partial class ProjectDetailPage : ContentPage
 {
+#if LEFT_OUT_REPEAT // a repeat of the page's constructor (ProjectDetailPage.xaml.cs, the one DI uses); it names a logger that exists nowhere
 	public ProjectDetailPage()
 	{
 		InitializeComponent();
 		_logger = LoggingService.CreateLogger<ProjectDetailPage>();
 	}
+#endif
 
 	private static object? GetAppResource(string key)
 	{

@@ -1,5 +1,6 @@
 using WelvaDor.Data.Constants;
 using WelvaDor.Data.Context;
+using WelvaDor.Data.Models;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Models.SqlServer;
 using WelvaDor.Data.Services.ForSyncing.Interfaces;
@@ -90,7 +91,7 @@ namespace CalraNex.Services
         private void HideLoading()
         {
             if (!_isBatchSyncing)
-                _ = _loadingService.Hide();
+                _loadingService.Hide();
         }
 
         /// <summary>
@@ -516,7 +517,7 @@ namespace CalraNex.Services
                 // exception. If it stayed true, every later standalone helper call would leave the
                 // loading overlay on screen.
                 _isBatchSyncing = false;
-                _ = _loadingService.Hide();
+                _loadingService.Hide();
                 // Release the guard last, after the batch flag is cleared and the overlay is
                 // hidden. A new sync that starts the moment the guard drops then begins from a
                 // clean state.
@@ -719,7 +720,7 @@ namespace CalraNex.Services
                 // = true to the team-member loaders.
                 _isBatchSyncing = false;
                 _isHardSync     = false;
-                _ = _loadingService.Hide();
+                _loadingService.Hide();
                 Interlocked.Exchange(ref _syncRunning, 0);
                 FileLogger.Log("[RunHardSyncAsync] Completed — guard released.");
             }

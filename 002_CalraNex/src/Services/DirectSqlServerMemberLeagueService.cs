@@ -129,7 +129,7 @@ namespace CalraNex.Services
         /// <summary>
         /// Update a member's league assignment using direct SQL with schema qualification
         /// </summary>
-        public async Task<(bool Success, int? LeagueRecordId)> UpdateMemberLeagueAssignmentAsync(
+        public async Task<(bool Success, int? AffiliateLeagueMemberV1Id)> UpdateMemberLeagueAssignmentAsync(
             int memberId,
             int? affiliateLeagueMemberV1Id,
             int? newAffiliateLeagueV1Id,
@@ -505,7 +505,7 @@ namespace CalraNex.Services
         /// <summary>
         /// Create a new member in SQL Server dbo.Members table and AssociationMembersV1 table
         /// </summary>
-        public async Task<(bool Success, int? MemberId, string? ErrorMessage)> CreateMemberAsync(
+        public async Task<(bool Success, int? NewMemberId, string? ErrorMessage)> CreateMemberAsync(
             string name, string surname, string? email, string? idNumber, string? cellphone,
             int? affiliateId, int? genderId, int registrationTypeId, int calendarSeasonId)
         {

@@ -30,7 +30,7 @@ public interface IDirectSqlServerMemberLeagueService
     /// <param name="genderId">The gender ID (for validation)</param>
     /// <param name="calendarSeasonId">The season ID (for validation)</param>
     /// <returns>Tuple indicating success and updated league ID, or null if failed</returns>
-    Task<(bool Success, int? UpdatedAffiliateLeagueV1Id)> UpdateMemberLeagueAssignmentAsync(
+    Task<(bool Success, int? AffiliateLeagueMemberV1Id)> UpdateMemberLeagueAssignmentAsync(
         int memberId,
         int? affiliateLeagueMemberV1Id,
         int? newAffiliateLeagueV1Id,

@@ -3,8 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using System.Collections.ObjectModel;
 using CalraNex.ViewModels.AffiliateAdmin;
 using WelvaDor.Data.Models.Sqlite;
-using CalraNex.Services.Data.SqliteCalendarSeason;
-using CalraNex.Services.Data.League;
 using System.Linq;
 
 namespace CalraNex.ViewModels

@@ -26,4 +26,6 @@ public class SqliteLeagueStandings
     public int GoalsAgainst { get; set; }
     public int GoalDifference { get; set; }
     public int Points { get; set; }
+    public int? FixtureStatusId { get; set; }
+    public string? FixtureStatus { get; set; }
 }

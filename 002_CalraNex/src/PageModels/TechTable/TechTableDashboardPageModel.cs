@@ -270,18 +270,18 @@ public class TechTableDashboardPageModel : INotifyPropertyChanged
             // the number of fixtures times eight.
             foreach (var f in allFixtures.OrderByDescending(f => f.FixtureDateTime))
             {
-                var homeGoalCount = (await _goalEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: true)).Count();
-                var awayGoalCount = (await _goalEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: false)).Count();
+                var homeGoalCount = (await _goalEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: true)).Count();
+                var awayGoalCount = (await _goalEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: false)).Count();
 
-                var homeCards = (await _cardEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: true)).ToList();
-                var awayCards = (await _cardEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: false)).ToList();
+                var homeCards = (await _cardEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: true)).ToList();
+                var awayCards = (await _cardEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: false)).ToList();
                 var allCards = homeCards.Concat(awayCards).ToList();
 
-                var homePC = (await _penaltyCornerEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: true)).Count();
-                var awayPC = (await _penaltyCornerEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: false)).Count();
+                var homePC = (await _penaltyCornerEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: true)).Count();
+                var awayPC = (await _penaltyCornerEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: false)).Count();
 
-                var homePen = (await _penaltyEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: true)).Count();
-                var awayPen = (await _penaltyEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: false)).Count();
+                var homePen = (await _penaltyEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: true)).Count();
+                var awayPen = (await _penaltyEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: false)).Count();
 
                 // When the id is missing or not found, the name becomes null here and is turned
                 // into an empty string in the item.

@@ -166,7 +166,7 @@ public class TechTableAdminOfficialPageModel : INotifyPropertyChanged, Community
                         AffiliateName = member?.AffiliateName ?? string.Empty,
                         IsUmpire = o.IsUmpire ?? false,
                         IsTechTable = o.IsTechTable ?? false,
-                        OfficialTypeId = o.OfficialTypeId
+                        OfficialTypeId = o.OfficialTypeId ?? 0
                     };
                 }).ToList();
 

@@ -15,7 +15,7 @@ public partial class AffiliateAdminFixtureDetailPage : ContentPage
     /// </summary>
     private AffiliateAdminFixtureDetailPage ThisPage = null!;
 
-    public AffiliateAdminFixtureDetailPage(FederationAdminProvisionMemberPageModel viewModel)
+    public AffiliateAdminFixtureDetailPage(CalraNex.ViewModels.AffiliateAdmin.AffiliateAdminFixtureDetailViewModel viewModel)
     {
         InitializeComponent();
 
@@ -332,6 +332,43 @@ public partial class AffiliateAdminFixtureDetailPage : ContentPage
         memberList.SetBinding(VisualElement.IsVisibleProperty, visiblePath);
 
         return memberList;
+    }
+
+    private object CreateHomeMemberItem() => CreateMemberItem(ThisPage, "DeleteHomeMemberCommand");
+
+    private object CreateAwayMemberItem() => CreateMemberItem(ThisPage, "DeleteAwayMemberCommand");
+
+    /// <summary>
+    /// One member row: shirt number, name and captain badge, and a Remove button that runs the
+    /// page model's delete command (named by deleteCommandPath) with the row's member.
+    /// </summary>
+    internal static Grid CreateMemberItem(Page page, string deleteCommandPath)
+    {
+        var number = new Label { WidthRequest = 40, VerticalOptions = LayoutOptions.Center };
+        number.SetBinding(Label.TextProperty, "PlayerNumberText");
+        number.SetBinding(VisualElement.IsVisibleProperty, "HasPlayerNumber");
+        var name = new Label { VerticalOptions = LayoutOptions.Center };
+        name.SetBinding(Label.TextProperty, "DisplayName");
+        var badge = new Label { FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center };
+        badge.SetBinding(Label.TextProperty, "RoleBadge");
+        badge.SetBinding(VisualElement.IsVisibleProperty, "HasRoleBadge");
+        var remove = new Button { Text = "Remove" };
+        remove.SetBinding(Button.CommandProperty, new Binding($"BindingContext.{deleteCommandPath}", source: page));
+        remove.SetBinding(Button.CommandParameterProperty, ".");
+
+        var row = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitionCollection(
+                new ColumnDefinition(GridLength.Auto), new ColumnDefinition(GridLength.Star),
+                new ColumnDefinition(GridLength.Auto), new ColumnDefinition(GridLength.Auto)),
+            ColumnSpacing = 8,
+            Padding = new Thickness(0, 4)
+        };
+        row.Add(number, 0);
+        row.Add(name, 1);
+        row.Add(badge, 2);
+        row.Add(remove, 3);
+        return row;
     }
 
     private Grid CreateActionArea()

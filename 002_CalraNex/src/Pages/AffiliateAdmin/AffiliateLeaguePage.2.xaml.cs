@@ -32,6 +32,36 @@ public partial class AffiliateLeaguePage : ContentPage
         return null;
     }
 
+    /// <summary>
+    /// One league member: an editable shirt number (saved on Completed), the name, and a Remove
+    /// button that passes the member to the page model's RemoveMemberCommand.
+    /// </summary>
+    private DataTemplate CreateMemberTemplate()
+    {
+        return new DataTemplate(() =>
+        {
+            var number = new Entry { WidthRequest = 60, Keyboard = Keyboard.Numeric, Placeholder = "#" };
+            number.SetBinding(Entry.TextProperty, new Binding("PlayerNumber"));
+            number.Completed += OnPlayerNumberCompleted;
+            var name = new Label { VerticalOptions = LayoutOptions.Center };
+            name.SetBinding(Label.TextProperty, new Binding("FullName"));
+            var remove = new Button { Text = "Remove" };
+            remove.SetBinding(Button.CommandProperty,
+                new Binding("BindingContext.RemoveMemberCommand",
+                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ContentPage))));
+            remove.SetBinding(Button.CommandParameterProperty, new Binding("."));
+
+            var row = new Grid { ColumnSpacing = 8 };
+            row.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
+            row.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
+            row.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
+            row.Add(number, 0);
+            row.Add(name, 1);
+            row.Add(remove, 2);
+            return row;
+        });
+    }
+
     private DataTemplate CreateLeagueTemplate()
     {
         // The factory runs once for every item the template materialises, so each league card gets

@@ -1,4 +1,3 @@
-using CalraNex.PageModels.FederationAdmin;
 
 namespace CalraNex.Pages.AffiliateAdmin;
 

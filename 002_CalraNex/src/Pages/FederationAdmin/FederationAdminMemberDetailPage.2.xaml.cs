@@ -1,10 +1,10 @@
-using CalraNex.PageModels.FederationAdmin;
 using Syncfusion.Maui.Expander;
 
 namespace CalraNex.Pages.FederationAdmin;
 
 public partial class FederationAdminMemberDetailPage : ContentPage
 {
+#if LEFT_OUT_REPEAT // a repeat of the constructor in FederationAdminMemberDetailPage.xaml.cs, whose model these bindings name; both would make DI's choice ambiguous
     public FederationAdminMemberDetailPage(FederationAdminProvisionMemberPageModel viewModel)
     {
         InitializeComponent();
@@ -12,6 +12,7 @@ public partial class FederationAdminMemberDetailPage : ContentPage
         // property shows as an empty field or a dead button, with no error at build time.
         BindingContext = viewModel;
     }
+#endif
 
     /// <summary>
     /// Builds the whole layout in code; it must run before BindingContext is set so every binding
@@ -279,5 +280,32 @@ public partial class FederationAdminMemberDetailPage : ContentPage
         var body = CreateSectionBody();
         body.Children.Add(list);
         return body;
+    }
+
+    private static object CreateLeagueHistoryItem() => CreateHistoryItem("LeagueName", "DateRange", null);
+
+    private static object CreateAchievementItem() => CreateHistoryItem("Title", "Description", "Date");
+
+    private static object CreatePenaltyItem() => CreateHistoryItem("SanctionType", "Reason", "Date");
+
+    private static object CreateSanctionItem() => CreateHistoryItem("SanctionType", "Reason", "Date");
+
+    /// <summary>
+    /// One history row: a bold title, a detail line and, when datePath is given, the date.
+    /// </summary>
+    private static View CreateHistoryItem(string titlePath, string detailPath, string? datePath)
+    {
+        var title = new Label { FontAttributes = FontAttributes.Bold };
+        title.SetBinding(Label.TextProperty, titlePath);
+        var detail = new Label { FontSize = 12 };
+        detail.SetBinding(Label.TextProperty, detailPath);
+        var item = new VerticalStackLayout { Padding = new Thickness(0, 4), Children = { title, detail } };
+        if (datePath is not null)
+        {
+            var date = new Label { FontSize = 12 };
+            date.SetBinding(Label.TextProperty, new Binding(datePath, stringFormat: "{0:dd MMM yyyy}"));
+            item.Add(date);
+        }
+        return item;
     }
 }

@@ -211,7 +211,7 @@ public partial class TechTableFixtureCreatePopup : CommunityToolkit.Maui.Views.P
         Close(new SqliteFederationFixture
         {
             CalendarSeasonId = _calendarSeasonId,
-            FixtureDateTime = FixtureDatePicker.Date.Date + FixtureTimePicker.Time,
+            FixtureDateTime = (FixtureDatePicker.Date ?? DateTime.Today).Date + (FixtureTimePicker.Time ?? TimeSpan.Zero),
             FederationFixtureLeagueId = _selectedLeagueId,
             FederationFixtureLeagueName = _selectedLeagueName,
             AffiliateLeagueId_Home = homeLeague.AffiliateLeagueV1Id,

@@ -4,6 +4,11 @@ namespace CalraNex.Pages.TechTable;
 
 public partial class TechTableFixtureDetailPage : ContentPage
 {
+    private TechTableFixtureDetailPage ThisPage = null!;
+
+    private object LoadDataTemplate() =>
+        CalraNex.Pages.AffiliateAdmin.AffiliateAdminFixtureDetailPage.CreateMemberItem(ThisPage, "DeleteCurrentMemberCommand");
+
     public TechTableFixtureDetailPage(AffiliateAdminFixtureDetailViewModel viewModel)
     {
         InitializeComponent();

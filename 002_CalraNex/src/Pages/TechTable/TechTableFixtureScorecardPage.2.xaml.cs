@@ -1,8 +1,6 @@
 using WelvaDor.Data.Services.Interfaces;
 using CalraNex.Helpers;
 using CalraNex.Models;
-using CalraNex.Pages.FixtureResults;
-using CalraNex.Pages.PageModels;
 using CalraNex.ViewModels.TechTable;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Controls;

@@ -1,9 +1,5 @@
 using CalraNex.Models;
 using CalraNex.Services;
-using CalraNex.Services.ApiClients;
-using CalraNex.Services.Audio;
-using CalraNex.Services.Security;
-using CalraNex.Services.SignalR;
 
 namespace CalraNex.Pages.TechTable;
 

@@ -1,6 +1,4 @@
 using CalraNex.PageModels;
-using CalraNexData.Models.FederationAdminModels;
-using CalraNexData.Models.FederationUserMemberModels;
 using Microsoft.Maui.Controls;
 using System.Net.NetworkInformation;
 using System.Reflection.Metadata;

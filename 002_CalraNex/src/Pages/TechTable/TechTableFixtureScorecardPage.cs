@@ -1,7 +1,6 @@
 namespace CalraNex.Pages.TechTable;
 
 using CalraNex.Configuration;
-using CalraNex.Constants;
 using CalraNex.Helpers;
 using CalraNex.Models;
 using CalraNex.PageModels;

@@ -195,14 +195,14 @@ public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttribut
         // The popup receives the elapsed time as the default goal time. A dismissed popup returns
         // null and records no goal.
         if (await this.ShowPopupAsync(new GoalEventPopup(vm.HomeMembers, "Home Goal", vm.ChakkaElapsed, vm.GoalTypes, vm.Officials)) is not GoalEventEntry entry) return;
-        await vm.ApplyGoalEventAsync(entry, isHomeTeam: true, wasTimerRunning: true);
+        await vm.ApplyGoalEventAsync(entry, isHome: true, isIncrement: true);
     }
 
     private async void OnIncrementAwayClicked(object? sender, EventArgs e)
     {
         if (BindingContext is not TechTableFixtureScorecardViewModel vm) return;
         if (await this.ShowPopupAsync(new GoalEventPopup(vm.AwayMembers, "Away Goal", vm.ChakkaElapsed, vm.GoalTypes, vm.Officials)) is not GoalEventEntry entry) return;
-        await vm.ApplyGoalEventAsync(entry, isHomeTeam: false, wasTimerRunning: true);
+        await vm.ApplyGoalEventAsync(entry, isHome: false, isIncrement: true);
     }
 
     private async void OnYellowCardHomeClicked(object? sender, EventArgs e)
@@ -211,42 +211,42 @@ public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttribut
         // Card colour is fixed by the button. The same handler shape serves all six team and
         // colour pairs, and ApplyCardEvent is synchronous.
         if (await this.ShowPopupAsync(new CardEventPopup(vm.HomeMembers, "Home — Yellow Card", CardColour.Yellow, vm.UmpireNames, vm.CardOffences)) is not CardEventEntry entry) return;
-        vm.ApplyCardEvent(entry, isHomeTeam: true);
+        vm.ApplyCardEvent(entry, isHome: true);
     }
 
     private async void OnGreenCardHomeClicked(object? sender, EventArgs e)
     {
         if (BindingContext is not TechTableFixtureScorecardViewModel vm) return;
         if (await this.ShowPopupAsync(new CardEventPopup(vm.HomeMembers, "Home — Green Card", CardColour.Green, vm.UmpireNames, vm.CardOffences)) is not CardEventEntry entry) return;
-        vm.ApplyCardEvent(entry, isHomeTeam: true);
+        vm.ApplyCardEvent(entry, isHome: true);
     }
 
     private async void OnRedCardHomeClicked(object? sender, EventArgs e)
     {
         if (BindingContext is not TechTableFixtureScorecardViewModel vm) return;
         if (await this.ShowPopupAsync(new CardEventPopup(vm.HomeMembers, "Home — Red Card", CardColour.Red, vm.UmpireNames, vm.CardOffences)) is not CardEventEntry entry) return;
-        vm.ApplyCardEvent(entry, isHomeTeam: true);
+        vm.ApplyCardEvent(entry, isHome: true);
     }
 
     private async void OnYellowCardAwayClicked(object? sender, EventArgs e)
     {
         if (BindingContext is not TechTableFixtureScorecardViewModel vm) return;
         if (await this.ShowPopupAsync(new CardEventPopup(vm.AwayMembers, "Away — Yellow Card", CardColour.Yellow, vm.UmpireNames, vm.CardOffences)) is not CardEventEntry entry) return;
-        vm.ApplyCardEvent(entry, isHomeTeam: false);
+        vm.ApplyCardEvent(entry, isHome: false);
     }
 
     private async void OnGreenCardAwayClicked(object? sender, EventArgs e)
     {
         if (BindingContext is not TechTableFixtureScorecardViewModel vm) return;
         if (await this.ShowPopupAsync(new CardEventPopup(vm.AwayMembers, "Away — Green Card", CardColour.Green, vm.UmpireNames, vm.CardOffences)) is not CardEventEntry entry) return;
-        vm.ApplyCardEvent(entry, isHomeTeam: false);
+        vm.ApplyCardEvent(entry, isHome: false);
     }
 
     private async void OnRedCardAwayClicked(object? sender, EventArgs e)
     {
         if (BindingContext is not TechTableFixtureScorecardViewModel vm) return;
         if (await this.ShowPopupAsync(new CardEventPopup(vm.AwayMembers, "Away — Red Card", CardColour.Red, vm.UmpireNames, vm.CardOffences)) is not CardEventEntry entry) return;
-        vm.ApplyCardEvent(entry, isHomeTeam: false);
+        vm.ApplyCardEvent(entry, isHome: false);
     }
 
     private async void OnHomeCoachSignOffClicked(object? sender, EventArgs e)
@@ -312,7 +312,7 @@ public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttribut
                 "Pause the clock?", 
                 "Yes — Pause", 
                 "No — Keep Running");
-        vm.AddPenaltyCorner(isHomeTeam: true, wasTimerRunning: wasRunning);
+        vm.AddPenaltyCorner(isHome: true, stopClock: wasRunning);
     }
 
     private async void OnAddPenaltyCornerAwayClicked(object? sender, EventArgs e)
@@ -325,7 +325,7 @@ public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttribut
                 "Pause the clock?", 
                 "Yes — Pause", 
                 "No — Keep Running");
-        vm.AddPenaltyCorner(isHomeTeam: false, wasTimerRunning: wasRunning);
+        vm.AddPenaltyCorner(isHome: false, stopClock: wasRunning);
     }
 
     private async void OnAddPenaltyStrokeHomeClicked(object? sender, EventArgs e)
@@ -337,7 +337,7 @@ public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttribut
 
         // The stroke is always recorded, even when no goal follows, so strokes and goals are
         // counted separately.
-        vm.AddPenaltyStroke(isHomeTeam: true, wasTimerRunning: true, member: entry.Member, official: entry.OfficialAwarded, remark: entry.Remark);
+        vm.AddPenaltyStroke(isHome: true, stopClock: true, member: entry.Member, officialAwarded: entry.OfficialAwarded, remark: entry.Remark);
 
         if (entry.GoalScored)
         {
@@ -352,7 +352,7 @@ public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttribut
                 GoalTime = vm.ChakkaTimeRemaining,
                 Remark = entry.Remark
             };
-            await vm.ApplyGoalEventAsync(goalEntry, isHomeTeam: true, wasTimerRunning: true);
+            await vm.ApplyGoalEventAsync(goalEntry, isHome: true, isIncrement: true);
         }
     }
 
@@ -363,7 +363,7 @@ public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttribut
         var popup = new PenaltyStrokeEventPopup(vm.AwayMembers, "Penalty Stroke — Away", vm.UmpireNames);
         if (await this.ShowPopupAsync(popup) is not PenaltyStrokeEntry entry) return;
 
-        vm.AddPenaltyStroke(isHomeTeam: false, wasTimerRunning: true, member: entry.Member, official: entry.OfficialAwarded, remark: entry.Remark);
+        vm.AddPenaltyStroke(isHome: false, stopClock: true, member: entry.Member, officialAwarded: entry.OfficialAwarded, remark: entry.Remark);
 
         if (entry.GoalScored)
         {
@@ -376,7 +376,7 @@ public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttribut
                 GoalTime = vm.ChakkaTimeRemaining,
                 Remark = entry.Remark
             };
-            await vm.ApplyGoalEventAsync(goalEntry, isHomeTeam: false, wasTimerRunning: true);
+            await vm.ApplyGoalEventAsync(goalEntry, isHome: false, isIncrement: true);
         }
     }
 

@@ -1,4 +1,5 @@
 using WelvaDor.Data.Services.Interfaces;
+using CalraNex.Pages.FederationAdmin;
 
 namespace CalraNex.Pages.TechTableAdmin;
 

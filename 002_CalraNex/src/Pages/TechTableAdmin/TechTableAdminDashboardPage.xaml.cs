@@ -254,6 +254,47 @@ public partial class TechTableAdminDashboardPage : ContentPage
         return stack;
     }
 
+    /// <summary>
+    /// One RaceCount row: the race on the left, its member count on the right.
+    /// </summary>
+    private static object LoadRaceCountTemplate()
+    {
+        var race = new Label { FontSize = 14 };
+        race.SetBinding(Label.TextProperty, "Race");
+        var count = new Label { FontSize = 14, FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.End };
+        count.SetBinding(Label.TextProperty, "Count");
+        var row = new Grid { ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) } };
+        row.Add(race, 0);
+        row.Add(count, 1);
+        return row;
+    }
+
+    /// <summary>
+    /// One MemberCardSummary row, in the columns of the cards header: player, yellow, green, red.
+    /// </summary>
+    private static object LoadMemberCardTemplate()
+    {
+        var row = new Grid
+        {
+            ColumnDefinitions =
+            {
+                new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto),
+                new ColumnDefinition(GridLength.Auto), new ColumnDefinition(GridLength.Auto)
+            }
+        };
+        var name = new Label { FontSize = 14 };
+        name.SetBinding(Label.TextProperty, "MemberName");
+        row.Add(name, 0);
+        string[] paths = { "YellowCards", "GreenCards", "RedCards" };
+        for (var i = 0; i < paths.Length; i++)
+        {
+            var cell = CreateCardHeaderLabel(string.Empty);
+            cell.SetBinding(Label.TextProperty, paths[i]);
+            row.Add(cell, i + 1);
+        }
+        return row;
+    }
+
     private static Label CreateCaptionLabel(string text)
     {
         var label = new Label { Text = text, FontSize = 12 };

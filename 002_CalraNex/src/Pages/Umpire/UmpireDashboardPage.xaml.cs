@@ -7,6 +7,12 @@ namespace CalraNex.Pages.Umpire;
 
 public partial class UmpireDashboardPage : global::Microsoft.Maui.Controls.ContentPage
 {
+    public UmpireDashboardPage(CalraNex.PageModels.Umpire.UmpireDashboardPageModel pageModel)
+    {
+        InitializeComponent();
+        BindingContext = pageModel;
+    }
+
     private sealed partial class ajz
     {
         /// <summary>

@@ -1,13 +1,9 @@
-using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Mvvm.ComponentModel;
-using CalraNex.Views.AffiliateAdmin;
 using Syncfusion.Maui.Inputs;
 using System.ComponentModel;
 using Microsoft.EntityFrameworkCore;
-using WelvaDor.Data.Locator;
 using WelvaDor.Data.Models.Sqlite;
 using CalraNex.Services;
-using CalraNex.ViewModels.Pickers;
 using CalraNex.Services.Interfaces;
 
 namespace CalraNex.ViewModels.AffiliateAdmin

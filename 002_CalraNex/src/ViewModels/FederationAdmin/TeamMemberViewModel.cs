@@ -1,6 +1,4 @@
 using CalraNex.Models;
-using CalraNex.Services.ConfigRepositories;
-using CalraNex.State.Appstate;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 

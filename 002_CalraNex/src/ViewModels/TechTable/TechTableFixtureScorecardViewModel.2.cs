@@ -4,8 +4,6 @@ using CalraNex.Models;
 using Microsoft.EntityFrameworkCore;
 using WelvaDor.Data.Context;
 using WelvaDor.Data.Constants;
-using WelvaDor.Data.Dtos.SqlServer.Queries;
-using WelvaDor.Data.Mapper;
 using WelvaDor.Data.Models;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Services;
@@ -21,7 +19,7 @@ namespace CalraNex.ViewModels.TechTable;
 
 public partial class TechTableFixtureScorecardViewModel : ObservableObject, IDisposable
 {
-    public Graphics.ChakkaTimerDrawable TimerDrawable { get; } = new();
+    public Graphics.AlmetorTimerDrawable TimerDrawable { get; } = new();
 
     public List<SqliteGoalType> GoalTypes { get; } = [];
     public List<SqliteCardOffence> CardOffences { get; } = [];

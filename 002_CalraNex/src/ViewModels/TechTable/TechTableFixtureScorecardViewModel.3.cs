@@ -1,11 +1,6 @@
 using System.Collections.ObjectModel;
 using WelvaDor.Data.Context;
 using WelvaDor.Data.Models.Sqlite;
-using WelvaDor.Services.Abstract;
-using WelvaDor.Services.DataSync;
-using WelvaDor.Services.LookupTable.Abstract;
-using WelvaDor.Services.LookupTable.Sqlite;
-using WelvaDor.Services.TechTable.Sqlite;
 using CalraNex.Helpers;
 using CalraNex.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -246,6 +241,7 @@ public partial class TechTableFixtureScorecardViewModel : ObservableObject, IDis
     #endregion
     #region Load
 
+#if LEFT_OUT_REPEAT // an older version of LoadFixtureAsync (.7), which OnFixtureIdChanged calls; it uses members that exist nowhere
     /// <summary>
     /// Loads all reference data and the fixture itself.
     /// </summary>
@@ -464,6 +460,7 @@ public partial class TechTableFixtureScorecardViewModel : ObservableObject, IDis
             IsLoading = false;
         }
     }
+#endif
 
     #endregion
     #region Event mappers

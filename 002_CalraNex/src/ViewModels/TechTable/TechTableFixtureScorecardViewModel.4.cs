@@ -8,7 +8,6 @@ using CalraNex.Models;
 using CalraNex.Services;
 using CalraNex.Services.Interfaces;
 using CalraNex.Services.Sync;
-using CalraNex.Views.TechTable;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;

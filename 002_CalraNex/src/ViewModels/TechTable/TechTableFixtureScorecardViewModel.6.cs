@@ -1,22 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
-using WelvaDor.Data.LocalDb;
-using WelvaDor.Constants;
-using WelvaDor.Models;
 using CalraNex.Models;
 using CalraNex.Services;
 using WelvaDor.Data.Models.Sqlite;
 using CalraNex.Helpers;
-using CalraNex.Resources.Strings.Fixtures;
-using CalraNex.Resources.Strings.Shared;
-using CalraNex.Resources.Strings.Scorecard;
-using CalraNex.Resources.Strings.Download;
-using CalraNex.Resources.Strings.Validation;
-using CalraNex.Resources.Strings.Exceptions;
-using CalraNex.Resources.Strings.AccessControl;
-using CalraNex.Resources.Strings.Errors;
-using CalraNex.Resources.Strings.Pagination;
 using System.Net.Http.Json;
 using System.Runtime.InteropServices;
 using System.Text.Json;
@@ -54,7 +42,7 @@ public partial class TechTableFixtureScorecardViewModel : ObservableObject, IDis
         // exception from LoadAsync is not observed here. Zero or negative ids skip loading. The
         // toolkit calls this hook only when the value actually changes, so assigning the same id
         // again does not reload.
-        if (value > 0) { _ = LoadAsync(value); }
+        if (value > 0) { _ = LoadFixtureAsync(value); }
     }
 
     partial void OnIsWalkOverChanged(bool value)

@@ -79,12 +79,12 @@ namespace CalraNex.ViewModels.TechTable
                         .Where(id => id.HasValue && id.Value > 0)
                         .Select(id => id.Value));
                 var officials = assignedMemberIds.Count > 0
-                    ? allOfficials.Where(o => assignedMemberIds.Contains(o.MemberId)).ToList()
+                    ? allOfficials.Where(o => assignedMemberIds.Contains(o.MemberId ?? 0)).ToList()
                     : allOfficials.ToList();
                 Officials.AddRange(officials);
 
                 UmpireNames.Clear();
-                foreach (var umpire in officials.Where(o => umpireMemberIds.Contains(o.MemberId)).ToList())
+                foreach (var umpire in officials.Where(o => umpireMemberIds.Contains(o.MemberId ?? 0)).ToList())
                 {
                     // A stored full name wins. Otherwise name and surname are joined, and a blank
                     // result is skipped rather than added as an empty entry.
@@ -224,6 +224,10 @@ namespace CalraNex.ViewModels.TechTable
                 // down overwrites this value.
                 if (Fixture.TechTableMemberId.HasValue && Fixture.TechTableMemberId.Value > 0)
                     _techTableMemberId = Fixture.TechTableMemberId.Value;
+                _umpire1MemberId = Fixture.HomeUmpireMemberid;
+                _umpire1FullName = Fixture.HomeUmpireFullname;
+                _umpire2MemberId = Fixture.AwayUmpireMemberid;
+                _umpire2FullName = Fixture.AwayUmpireFullname;
 
                 // These values are derived from the sign-off blocks above, so they are raised only
                 // after all five have been filled.

@@ -1,12 +1,9 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using WelvaDor.Data.Locator;
 using WelvaDor.Data.Services;
 using WelvaDor.Data.Services.Sqlite.Interface;
-using WelvaDor.Shared.Clock;
 using CalraNex.Services;
 using CalraNex.Services.Interfaces;
-using CalraNex.Views.TechTable;
 
 using WelvaDor.Data.Models.Sqlite;
 using Syncfusion.Maui.Expander;

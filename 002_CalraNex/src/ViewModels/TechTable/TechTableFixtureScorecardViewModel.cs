@@ -1,6 +1,4 @@
 using WelvaDor.Data.Context;
-using WelvaDor.Data.DTOs.Offline.Carding;
-using WelvaDor.Data.DTOs.Offline.Goals;
 using WelvaDor.Data.Models;
 using WelvaDor.Data.Models.Sqlite;
 using WelvaDor.Data.Services;
@@ -19,7 +17,6 @@ using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Storage;
 using Plugin.Maui.Audio;
 using System.Runtime.ExceptionServices;
-using TechTableContextService = CalraNex.Services.TechTableContextService;
 using WelvaDor.Data.Services.SqlServer;
 
 namespace CalraNex.ViewModels.TechTable
@@ -52,6 +49,8 @@ namespace CalraNex.ViewModels.TechTable
         private readonly ISqliteFederationOfficialService _federationOfficialService;
         private int _federationFixtureId;
         private int? _techTableMemberId;
+        private int? _umpire1MemberId, _umpire2MemberId;
+        private string? _umpire1FullName, _umpire2FullName;
         private string _techTableIdLastFour;
         private int? _homeCoachMemberId;
         private int? _homeManagerMemberId;

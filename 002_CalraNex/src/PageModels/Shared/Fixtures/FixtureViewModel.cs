@@ -174,21 +174,21 @@ public partial class FixtureViewModel : ObservableObject
             foreach (var f in fixtures.OrderByDescending(f => f.FixtureDateTime))
             {
                 // Goals
-                var homeGoals = (await _goalEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: true)).Count();
-                var awayGoals = (await _goalEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: false)).Count();
+                var homeGoals = (await _goalEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: true)).Count();
+                var awayGoals = (await _goalEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: false)).Count();
 
                 // Cards
-                var homeCards = (await _cardEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: true)).ToList();
-                var awayCards = (await _cardEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: false)).ToList();
+                var homeCards = (await _cardEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: true)).ToList();
+                var awayCards = (await _cardEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: false)).ToList();
                 var allCards = homeCards.Concat(awayCards).ToList();
 
                 // Penalty Corners
-                var homePenaltyCorners = (await _penaltyCornerEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: true)).Count();
-                var awayPenaltyCorners = (await _penaltyCornerEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: false)).Count();
+                var homePenaltyCorners = (await _penaltyCornerEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: true)).Count();
+                var awayPenaltyCorners = (await _penaltyCornerEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: false)).Count();
 
                 // Penalties
-                var homePenalties = (await _penaltyEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: true)).Count();
-                var awayPenalties = (await _penaltyEventService.GetByFixtureAsync(f.FederationFixtureId, isHome: false)).Count();
+                var homePenalties = (await _penaltyEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: true)).Count();
+                var awayPenalties = (await _penaltyEventService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: false)).Count();
 
                 // Member names
                 var techTableName = f.TechTableAssociationMemberId.HasValue && allMembers.TryGetValue(f.TechTableAssociationMemberId.Value, out var tt) ? tt.FullName : null;
@@ -198,8 +198,8 @@ public partial class FixtureViewModel : ObservableObject
                 var awayCoachName = f.AwayTeamCoachMemberId.HasValue && allMembers.TryGetValue(f.AwayTeamCoachMemberId.Value, out var ac) ? ac.FullName : null;
 
                 // Players
-                var homeNoPlayers = (await _fixtureMemberService.GetByFixtureAsync(f.FederationFixtureId, homeTeam: true)).Count();
-                var awayNoPlayers = (await _fixtureMemberService.GetByFixtureAsync(f.FederationFixtureId, homeTeam: false)).Count();
+                var homeNoPlayers = (await _fixtureMemberService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: true)).Count();
+                var awayNoPlayers = (await _fixtureMemberService.GetByFixtureAsync(f.FederationFixtureId, isHomeTeam: false)).Count();
 
                 // Umpire names
                 var homeUmpireId = f.HomeUmpireAssociationMemberId ?? f.HomeUmpireMemberid;

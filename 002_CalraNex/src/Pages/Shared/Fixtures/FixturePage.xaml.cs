@@ -60,10 +60,10 @@ public partial class FixturePage : ContentPage
             var data = await _viewModel.GetCreateFixtureDataAsync();
             var leagues = data.Leagues;
             var affiliateLeagues = data.AffiliateLeagues;
-            var calendarSeasonId = data.CalendarSeasonId;
+            var calendarSeasonId = data.CurrentSeasonId;
             var venues = data.Venues;
-            var leagueNameMap = data.LeagueNameMap;
-            var affiliateNameMap = data.AffiliateNameMap;
+            var leagueNameMap = data.LeagueNames;
+            var affiliateNameMap = data.AffiliateNames;
 
             // A season id of zero means no active calendar season, so a fixture could not be tied
             // to one.

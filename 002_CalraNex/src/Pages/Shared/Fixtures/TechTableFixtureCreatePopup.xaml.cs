@@ -204,7 +204,7 @@ public partial class TechTableFixtureCreatePopup : Popup
         Close(new SqliteFederationFixture
         {
             CalendarSeasonId         = _calendarSeasonId,
-            FixtureDateTime          = FixtureDatePicker.Date.Date + FixtureTimePicker.Time,
+            FixtureDateTime          = (FixtureDatePicker.Date ?? DateTime.Today).Date + (FixtureTimePicker.Time ?? TimeSpan.Zero),
             FederationFixtureLeagueId = _selectedLeagueId,
             FederationFixtureLeagueName = _selectedLeagueName,
             AffiliateLeagueId_Home   = home.AffiliateLeagueV1Id,
