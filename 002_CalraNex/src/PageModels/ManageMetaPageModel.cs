@@ -2,6 +2,7 @@ using CalraNex.Data;
 using CalraNex.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace CalraNex.PageModels;
 
@@ -12,7 +13,8 @@ public record TagUpdateInfo(Tag Tag, string Title, string Color);
 
 /// <summary>
 /// Lists the tags and creates, renames, recolours and deletes them. The page supplies the
-/// prompts through the *Requested callbacks.
+/// prompts through the *Requested callbacks, and picks a tag for the actions through
+/// ShowTagSelectionMessage / TagSelectedMessage.
 /// </summary>
 public partial class ManageMetaPageModel : ObservableObject
 {
@@ -31,6 +33,11 @@ public partial class ManageMetaPageModel : ObservableObject
     public ManageMetaPageModel(TagRepository tagRepository)
     {
         _tagRepository = tagRepository;
+        WeakReferenceMessenger.Default.Register<TagSelectedMessage>(this, (r, m) =>
+        {
+            SelectedTagForActions = Tags.FirstOrDefault(t => t.Title == m.TagName);
+            ShowTagActionsSelectionRequested?.Invoke();
+        });
     }
 
     [RelayCommand]
@@ -42,12 +49,12 @@ public partial class ManageMetaPageModel : ObservableObject
     [RelayCommand]
     private Task EditTag(Tag tag) => EditTagRequested?.Invoke(tag) ?? Task.CompletedTask;
 
+    /// <summary>
+    /// Asks the page to pick a tag; its TagSelectedMessage answer opens the tag actions.
+    /// </summary>
     [RelayCommand]
-    private Task TagActions(Tag tag)
-    {
-        SelectedTagForActions = tag;
-        return ShowTagActionsSelectionRequested?.Invoke() ?? Task.CompletedTask;
-    }
+    private void SelectTag() =>
+        WeakReferenceMessenger.Default.Send(new ShowTagSelectionMessage(Tags.Select(t => t.Title).ToArray()));
 
     [RelayCommand]
     private async Task CreateTag(string title)

@@ -5,6 +5,7 @@ namespace CalraNex.Pages.AffiliateAdmin;
 
 public partial class AffiliateLeaguePage : ContentPage
 {
+#if LEFT_OUT_REPEAT // a repeat of the constructor in AffiliateLeaguePage.xaml.cs; both would make DI's choice ambiguous
     /// <summary>
     /// The page model is injected rather than created here, so whatever registers this page must
     /// also be able to supply a FederationAdminProvisionMemberPageModel.
@@ -16,6 +17,7 @@ public partial class AffiliateLeaguePage : ContentPage
         // injected model rather than an empty context.
         BindingContext = model;
     }
+#endif
 
     /// <summary>
     /// Looks in the page's own resources first, then the application's, so a page-level entry with

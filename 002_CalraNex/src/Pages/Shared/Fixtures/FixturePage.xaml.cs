@@ -1,6 +1,7 @@
 using CommunityToolkit.Maui.Views;
 using CalraNex.Pages.TechTableAdmin;
 using CalraNex.PageModels.Shared.Fixtures;
+using CalraNex.ViewModels.TechTableAdmin;
 using WelvaDor.Data.Services.Interfaces;
 
 namespace CalraNex.Pages.Shared.Fixtures;
@@ -52,6 +53,12 @@ public partial class FixturePage : ContentPage
             await _alertService.ShowAsync("Error", $"Could not assign officials: {ex.Message}", "OK");
         }
     }
+
+    // Scores are entered and reviewed on the fixture's scorecard, so both buttons open it.
+    private void OnSubmitScoreClicked(object sender, EventArgs e) =>
+        _viewModel.SelectScorecardCommand.Execute((sender as Button)?.CommandParameter as AdminFixtureItem);
+
+    private void OnEvaluateScoreClicked(object sender, EventArgs e) => OnSubmitScoreClicked(sender, e);
 
     private async void OnCreateFixtureClicked(object sender, EventArgs e)
     {
