@@ -3,13 +3,13 @@ using CalraNex.Headless;
 
 namespace CalraNex.Tests.Headless;
 
-public class StartupTests
+[Collection("app")]
+public class StartupTests(StandIns standIns)
 {
     [Fact]
     public void App_opens_on_the_main_page_and_its_login_button_shows_the_login_page()
     {
-        var app = HeadlessApp.Start(Directory.CreateTempSubdirectory("calranex-head").FullName, MauiProgram.CreateMauiApp);
-        var screen = new TextScreen(app);
+        var (app, screen) = standIns.StartApp();
         Assert.IsType<CalraNex.Pages.MainPage>(app.CurrentPage);
 
         screen.Execute("tap Login");

@@ -12,6 +12,7 @@ using Xunit;
 namespace CalraNex.Tests.SqlServer;
 
 // Login and register go through EF's SqlServerDbContext to the SQL Server stand-in, started here on a free port.
+[Collection("app")] // it replaces SecureStorage, which the app tests use too
 public sealed class AuthServiceSqlServerTests : IDisposable
 {
     readonly string _folder = Directory.CreateTempSubdirectory("calranex-sql-").FullName;
