@@ -6,6 +6,7 @@ using CalraNex.Headless;
 using CalraNex.Stubs.Backend;
 using CalraNex.Stubs.SqlServer;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.Data.SqlClient;
 
 namespace CalraNex.Tests;
@@ -48,11 +49,35 @@ public sealed class StandIns : IAsyncLifetime
     }
 
     /// <summary>Runs T-SQL on the SQL Server stand-in (seed rows, read results).</summary>
-    public async Task<object?> SqlAsync(string sql)
+    public async Task<object?> SqlAsync(string sql, params (string Name, object Value)[] args)
     {
         await using var connection = new SqlConnection("Server=127.0.0.1,14330;Database=CalraNex;User Id=sa;Password=test;Encrypt=False");
         await connection.OpenAsync();
-        return await new SqlCommand(sql, connection).ExecuteScalarAsync();
+        var command = new SqlCommand(sql, connection);
+        foreach (var (name, value) in args) command.Parameters.AddWithValue(name, value);
+        return await command.ExecuteScalarAsync();
+    }
+
+    /// <summary>An account on the SQL Server stand-in with the given roles (names as in AspNetRoles).</summary>
+    public async Task UserAsync(string email, string password, params string[] roles)
+    {
+        var id = Guid.NewGuid().ToString();
+        await SqlAsync("INSERT INTO AspNetUsers (Id, UserName, NormalizedUserName, Email, NormalizedEmail, EmailConfirmed, PasswordHash, " +
+            "PhoneNumberConfirmed, TwoFactorEnabled, LockoutEnabled, AccessFailedCount) VALUES (@id, @email, @norm, @email, @norm, 1, @hash, 0, 0, 0, 0)",
+            ("@id", id), ("@email", email), ("@norm", email.ToUpperInvariant()), ("@hash", new PasswordHasher<object>().HashPassword(null!, password)));
+        foreach (var role in roles)
+            await SqlAsync("INSERT INTO AspNetUserRoles (UserId, RoleId) SELECT @id, Id FROM AspNetRoles WHERE Name = @role", ("@id", id), ("@role", role));
+    }
+
+    /// <summary>Signs in through the login page, as a user does, from wherever the app is.</summary>
+    public static void SignIn(HeadlessApp app, TextScreen screen, string email, string password)
+    {
+        screen.Execute("go login");
+        app.Settle();
+        screen.Execute($"type Enter email {email}");
+        screen.Execute($"type PasswordEntry {password}");
+        screen.Execute("tap Sign in");
+        app.Settle();
     }
 
     /// <summary>Stores rows in the API stand-in as a client's upsert does (path under /api).</summary>
