@@ -490,7 +490,7 @@ public partial class AppShell : Shell
                 Items = { new ShellContent 
                     { 
                         Title = "Home1", 
-                        Route = "main",
+                        // No "main" route here: the hidden MainPage item that ClearMenuItems keeps has it.
                         ContentTemplate = new DataTemplate(() => MauiProgram.ServiceProvider.GetRequiredService<MainPage>())
                      }
                 }
@@ -499,7 +499,7 @@ public partial class AppShell : Shell
 
         await MainThread.InvokeOnMainThreadAsync(async () =>
         {
-            await Shell.Current.GoToAsync("//memberlanding");
+            await Shell.Current.GoToAsync("//main/memberlanding");
         });
     }
 
@@ -611,7 +611,10 @@ public partial class AppShell : Shell
         // is no longer in the flyout.
         _hasTechTableInMenu = false;
         _hasUmpireInMenu = false;
-        Items.Clear();
+        // The hidden MainPage item stays: "//main" is home, the member landing page and where
+        // sign-in and a password change return to.
+        foreach (var item in Items.Where(i => !i.Items.Any(s => s.Items.Contains(MainShellContent))).ToList())
+            Items.Remove(item);
     }
 
     private bool ItemExists(string title)

@@ -30,7 +30,7 @@ public partial class AppShell : Shell
 		var shouldShowUmpireMenu = hasUmpireRole || isAssignedAsUmpire;
 
 		// Do UI operations on main thread
-		await MainThread.InvokeOnMainThreadAsync(() =>
+		await MainThread.InvokeOnMainThreadAsync(async () =>
 		{
 			try
 			{
@@ -38,6 +38,14 @@ public partial class AppShell : Shell
 				// not stack a second copy of each role section.
 				ClearMenuItems();
 				Console.WriteLine("[BuildMultiRoleMenu] Menu items cleared");
+
+				// These two build their role's own menu and clear the flyout first, so they come
+				// before the other sections; the member's one also opens the member landing page.
+				if (hasMemberOnly)
+					await DoMemberMenuAsync(userEmail);
+
+				if (hasFederationAdmin)
+					await DoFederationAdministratorMenuAsync(userEmail);
 
 				// Add menu items based on roles
 				if (hasTechTable)
@@ -77,7 +85,8 @@ public partial class AppShell : Shell
 		Console.WriteLine("[BuildMultiRoleMenu] Navigating to default page...");
 		// Navigation runs after the menu build even if building threw, because the catch above
 		// only logs; the target route may then be missing from the shell.
-		await NavigateToDefaultPageAsync(roles, shouldShowUmpireMenu);
+		if (!hasMemberOnly)
+			await NavigateToDefaultPageAsync(roles, shouldShowUmpireMenu);
 		Console.WriteLine("[BuildMultiRoleMenu] ===== MENU BUILD COMPLETE =====");
 	}
 
@@ -258,15 +267,15 @@ public partial class AppShell : Shell
 			// AffiliateAdmin, then TechTable, then umpire. For example, roles TechTable and
 			// TeamManagerCoach open the Tech Table page, not the team manager page.
 			if (roles.Contains(AuthenticationRole.TechTableAdmin, StringComparer.OrdinalIgnoreCase))
-				await Shell.Current.GoToAsync("//techtableadminlanding");
+				await Shell.Current.GoToAsync("//techtablelandingpage");
 			else if (roles.Contains(AuthenticationRole.FederationAdmin, StringComparer.OrdinalIgnoreCase))
-				await Shell.Current.GoToAsync("//federationadminlanding");
+				await Shell.Current.GoToAsync("//federationadminlandingpage");
 			else if (roles.Contains(AuthenticationRole.AffiliateAdmin, StringComparer.OrdinalIgnoreCase))
-				await Shell.Current.GoToAsync("//affiliateadminlanding");
+				await Shell.Current.GoToAsync("//affiliateadminlandingpage");
 			else if (roles.Contains(AuthenticationRole.TechTable, StringComparer.OrdinalIgnoreCase))
 				await Shell.Current.GoToAsync("//techtablelandingpage");
 			else if (shouldShowUmpireMenu)
-				await Shell.Current.GoToAsync("//umpirelanding");
+				await Shell.Current.GoToAsync("umpirelanding");
 			else if (roles.Contains(AuthenticationRole.TeamManagerCoach, StringComparer.OrdinalIgnoreCase) &&
 				!roles.Contains(AuthenticationRole.TechTableAdmin, StringComparer.OrdinalIgnoreCase) &&
 				!roles.Contains(AuthenticationRole.FederationAdmin, StringComparer.OrdinalIgnoreCase) &&

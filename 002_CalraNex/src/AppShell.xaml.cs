@@ -88,6 +88,7 @@ public partial class AppShell : Shell
         Routing.RegisterRoute("publicfixtures", typeof(PublicFixturePage));
         Routing.RegisterRoute("FederationBroadcastDetailPage", typeof(FederationBroadcastDetailPage));
         Routing.RegisterRoute("BroadcastDetailPage", typeof(BroadcastDetailPage));
+        Routing.RegisterRoute("memberlanding", typeof(MemberLandingPage));
         Routing.RegisterRoute("federationaffiliateadminmemberselect", typeof(FederationAffiliateAdminMemberSelectPage));
         Routing.RegisterRoute("federationofficialmemberselect", typeof(FederationOfficialMemberSelectPage));
         Routing.RegisterRoute("federationadminprovisionofficial", typeof(FederationOfficialProvisionOfficialPage));
@@ -110,6 +111,8 @@ public partial class AppShell : Shell
         Routing.RegisterRoute("leaguestandings", typeof(LeagueStandingsPage));
         Routing.RegisterRoute("fihrulespage", typeof(FihRulesPage));
         Routing.RegisterRoute("umpiredashboard", typeof(UmpireDashboardPage));
+        Routing.RegisterRoute("umpirelanding", typeof(UmpireLandingPage));
+        Routing.RegisterRoute("umpirefixtures", typeof(UmpireFixturesPage));
         Routing.RegisterRoute("AffiliateLeagueDetailPage", typeof(AffiliateLeagueDetailPage));
 
         Routing.RegisterRoute("teammanagercoachlanding",      typeof(Pages.TeamManagerCoach.TeamManagerCoachLandingPage));

@@ -1114,7 +1114,7 @@ public static class MauiProgram
             {
                 // This client is fixed to its own host and does not follow the local/remote switch
                 // used by the API clients. Its 60-second timeout allows for PDF generation.
-                client.BaseAddress = new Uri("https://www.fixturehub.example/");
+                client.BaseAddress = new Uri(configuration["Scorecard:UploadBaseUrl"]!);
                 client.Timeout = TimeSpan.FromSeconds(60);
             });
 
@@ -1153,6 +1153,7 @@ public static class MauiProgram
             // Stored for code that cannot take constructor injection. It is set only after Build,
             // so it is not populated during registration.
             ServiceProvider = app.Services;
+            app.Services.RunStartupTasks();
 
             // Ensure SQLite DB & tables exist (create-only, no destructive ops on startup)
             using (var scope = app.Services.CreateScope())

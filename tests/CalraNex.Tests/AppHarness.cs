@@ -22,6 +22,7 @@ public sealed class StandIns : IAsyncLifetime
     TdsServer _sql = null!;
     WebApplication _api = null!;
     SmtpStandIn _smtp = null!;
+    HeadlessApp? _app;
     readonly HttpClient _http = new() { BaseAddress = new Uri("http://127.0.0.1:5080/api/") };
 
     public async Task InitializeAsync()
@@ -44,7 +45,13 @@ public sealed class StandIns : IAsyncLifetime
     /// <summary>Starts the app on this thread (its main thread) with a new device, and lets start-up settle.</summary>
     public (HeadlessApp App, TextScreen Screen) StartApp()
     {
-        var app = HeadlessApp.Start(Directory.CreateTempSubdirectory("calranex-device-").FullName, MauiProgram.CreateMauiApp);
+        // An alert the last app left open would hold the app's process-wide one-dialog-at-a-time gate: cancel it.
+        for (var i = 0; _app is { Alerts.Count: > 0 } && i < 20; i++)
+        {
+            _app.Alerts[^1].Answer(_app.Alerts[^1].Buttons[^1]);
+            _app.Dispatcher.RunUntilIdle(100);
+        }
+        var app = _app = HeadlessApp.Start(Directory.CreateTempSubdirectory("calranex-device-").FullName, MauiProgram.CreateMauiApp);
         return (app, new TextScreen(app));
     }
 

@@ -348,6 +348,11 @@ namespace WelvaDor.Data.Context
                     .ValueGeneratedOnAdd();
                 entity.ToTable("SqliteFixtureCardEvents");
             });
+
+            // SQLite makes no row versions: the app writes them (SyncSqliteFromSqlServerAsync on insert,
+            // SaveChangesAsync on update), so EF must send them rather than wait for the store to.
+            foreach (var rowVersion in modelBuilder.Model.GetEntityTypes().Select(t => t.FindProperty("RowVersion")).Where(p => p?.IsConcurrencyToken == true))
+                rowVersion!.ValueGenerated = Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never;
         }
 
 

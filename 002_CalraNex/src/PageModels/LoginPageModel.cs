@@ -151,7 +151,9 @@ public class LoginPageModel : INotifyPropertyChanged
                 await appShell.ReloadMenuAndSyncAsync();
             }
 
-            await Shell.Current.GoToAsync("..");
+            // The menu build may already have left the login page (a landing page pushed on top).
+            if (Shell.Current.CurrentPage is Pages.LoginPage)
+                await Shell.Current.GoToAsync("..");
         }
         catch (Exception ex) when (IsNetworkException(ex))
         {
@@ -203,7 +205,8 @@ public class LoginPageModel : INotifyPropertyChanged
             await appShell.ReloadMenuAndSyncAsync();
         }
 
-        await Shell.Current.GoToAsync("..");
+        if (Shell.Current.CurrentPage is Pages.LoginPage)
+            await Shell.Current.GoToAsync("..");
     }
 
     // ── Helpers ───────────────────────────────────────────────────────────────

@@ -1,3 +1,5 @@
+using Microsoft.Extensions.DependencyInjection;
+
 namespace CalraNex.Pages;
 
 public partial class AboutPage : ContentPage
@@ -17,7 +19,9 @@ public partial class AboutPage : ContentPage
         VersionLabel.Text = $"Version {version} (Build {build})";
     }
 
-    private void OnCheckForUpdatesClicked(object? sender, EventArgs e)
+    private async void OnCheckForUpdatesClicked(object? sender, EventArgs e)
     {
+        // Not silent: the user is told the result, including "up to date" and a failed check.
+        await MauiProgram.ServiceProvider.GetRequiredService<Services.IAppUpdateService>().CheckForUpdatesAsync(silent: false);
     }
 }

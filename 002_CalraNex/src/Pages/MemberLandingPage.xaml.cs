@@ -12,6 +12,13 @@ public partial class MemberLandingPage : ContentPage
         BindingContext = pageModel;
     }
 
+    // Loads the signed-in member's profile each time the page shows; a sync reloads it too.
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((MemberLandingPageModel)BindingContext).LoadAsync();
+    }
+
     /// <summary>
     /// Runs once per item, so each row gets its own labels, bound to that item's LeagueStatRow
     /// properties.

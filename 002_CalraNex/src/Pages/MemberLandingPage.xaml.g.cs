@@ -122,7 +122,7 @@ namespace CalraNex.Pages {
             Grid.SetColumn(idNumberEntry, 1);
             personalGrid.Children.Add(idNumberEntry);
             AddCaption(personalGrid, "Contact No:", 1);
-            var cellphoneEntry = CreateEntry("Cellphone", "10-digit cellphone number", Keyboard.Telephone, 10);
+            var cellphoneEntry = CreateEntry("CellphoneNumber", "10-digit cellphone number", Keyboard.Telephone, 10);
             Grid.SetRow(cellphoneEntry, 1);
             Grid.SetColumn(cellphoneEntry, 1);
             personalGrid.Children.Add(cellphoneEntry);

@@ -71,11 +71,8 @@ namespace CalraNex.Services
         /// <param name="url">The URL to open</param>
         private static async Task OpenUrlAsync(string url)
         {
-            // Use Process.Start to open URL in default browser
-            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
-            // UseShellExecute must be true so the OS resolves the URL to the default browser; with
-            // false, Process.Start would try to run the URL as an executable.
-            await Task.CompletedTask;
+            // The platform's launcher opens the URL in the default browser or viewer.
+            await Microsoft.Maui.ApplicationModel.Launcher.Default.OpenAsync(url);
         }
     }
 }

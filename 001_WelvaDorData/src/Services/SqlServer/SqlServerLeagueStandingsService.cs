@@ -9,5 +9,5 @@ public class SqlServerLeagueStandingsService : SqlServerApiServiceBase, ISqlServ
     public SqlServerLeagueStandingsService(HttpClient http, IConfiguration config) : base(http, config) { }
 
     public Task<IEnumerable<SqlServerLeagueStandings>> GetLeagueStandingsByCalendarSeasonAsync(int calendarSeasonId) =>
-        GetListAsync<SqlServerLeagueStandings>($"LeagueStandings/GetLeagueStandings?calendarSeasonId={calendarSeasonId}");
+        GetListAsync<SqlServerLeagueStandings>($"LeagueStandings/GetLeagueStandingsByCalendarSeason?calendarSeasonId={calendarSeasonId}");
 }

@@ -14,6 +14,8 @@ namespace CalraNex.PageModels.TechTable;
 public class TechTableDashboardPageModel : INotifyPropertyChanged
 {
     public ICommand RefreshCommand { get; }
+    public ICommand GoToFixtureCommand { get; }
+    public ICommand DownloadFixtureResourceCommand { get; }
 
     public bool IsBusy
     {
@@ -178,6 +180,19 @@ public class TechTableDashboardPageModel : INotifyPropertyChanged
         ];
 
         RefreshCommand = new Command(() => _ = LoadAsync(), () => !IsBusy);
+        // A row opens the fixture's team sheet; its Download button shares that fixture's row of
+        // the list export.
+        GoToFixtureCommand = new Command<AdminFixtureItem>(async f =>
+        {
+            if (f is not null) await Shell.Current.GoToAsync($"techtablefixturedetail?fixtureId={f.FederationFixtureId}");
+        });
+        DownloadFixtureResourceCommand = new Command<AdminFixtureItem>(async f =>
+        {
+            if (f is null) return;
+            var path = Path.Combine(FileSystem.CacheDirectory, $"TechTable_Fixture_{f.FederationFixtureId}_{f.FixtureDateTime:yyyyMMdd}.csv");
+            await File.WriteAllTextAsync(path, Pages.TechTable.TechTableDashboardPage.BuildCsv([f]), System.Text.Encoding.UTF8);
+            await Share.Default.RequestAsync(new ShareFileRequest { Title = "Download Fixture", File = new ShareFile(path, "text/csv") });
+        });
 
         // After a sync completes, the dashboard reloads on the main thread. If a load is already
         // running, the guard in LoadAsync skips this one.
@@ -218,7 +233,9 @@ public class TechTableDashboardPageModel : INotifyPropertyChanged
                 return;
             }
 
-            var member = await _currentSeasonMemberService.GetByEmailAsync(email);
+            // The download fills the all-members table for every role (SqliteCurrentSeasonMembers
+            // only for affiliate admins), so the member is looked up there.
+            var member = await _allCurrentSeasonMemberService.GetByEmailAsync(email);
             if (member is null)
             {
                 await ClearDashboardAsync();
@@ -456,7 +473,7 @@ public class TechTableDashboardPageModel : INotifyPropertyChanged
 
     private static bool IsAssignedToTechTable(
         SqliteFederationFixture fixture,
-        SqliteCurrentSeasonMember member)
+        SqliteAllCurrentSeasonMember member)
     {
         // A fixture matches on either of the member's two ids. A fixture with no tech table member
         // id never matches.

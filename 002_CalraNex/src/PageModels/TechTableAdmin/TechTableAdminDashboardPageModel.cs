@@ -124,7 +124,7 @@ public class TechTableAdminDashboardPageModel : INotifyPropertyChanged
 
             // Officials
             var officials = await _officialsService.GetSqliteFederationOfficialsAsync();
-            OfficialsCount = officials.Count();
+            OfficialsCount = officials?.Count() ?? 0;
 
             // Teams
             var leagues = await _affiliateLeagueService.GetAllSqliteAffiliateLeaguesAsync();

@@ -23,7 +23,7 @@ public partial class TeamManagerCoachLandingPage : ContentPage
         {
             // The relative route pushes onto the current Shell stack and must be registered as a
             // route, or GoToAsync throws into the catch below.
-            await Shell.Current.GoToAsync("teammanagercoachdashboard");
+            await Shell.Current.GoToAsync("techtableadmindashboard");
         }
         catch (Exception ex)
         {
@@ -41,7 +41,7 @@ public partial class TeamManagerCoachLandingPage : ContentPage
     {
         try
         {
-            await Shell.Current.GoToAsync("teammanagercoachofficials");
+            await Shell.Current.GoToAsync("federationofficials");
         }
         catch (Exception ex)
         {
@@ -82,7 +82,7 @@ public partial class TeamManagerCoachLandingPage : ContentPage
     {
         try
         {
-            await Shell.Current.GoToAsync("teammanagercoachpendinguploads");
+            await Shell.Current.GoToAsync("techtableadminpendinguploads");
         }
         catch (Exception ex)
         {

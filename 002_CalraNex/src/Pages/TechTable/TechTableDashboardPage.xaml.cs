@@ -98,7 +98,7 @@ public partial class TechTableDashboardPage : ContentPage
         }
     }
 
-    private static string BuildCsv(IEnumerable<ViewModels.TechTableAdmin.AdminFixtureItem> fixtures)
+    internal static string BuildCsv(IEnumerable<ViewModels.TechTableAdmin.AdminFixtureItem> fixtures)
     {
         var sb = new StringBuilder();
         sb.AppendLine("Date,Time,League,Home Team,Away Team,Home Score,Away Score,Status,Tech Table,Home Umpire,Away Umpire,Yellow Cards,Red Cards,Green Cards");

@@ -9,6 +9,12 @@ using Microsoft.Maui.Graphics;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class TechTableAdminDashboardPage : ContentPage
 {
+    public TechTableAdminDashboardPage(CalraNex.PageModels.TechTableAdmin.TechTableAdminDashboardPageModel pageModel)
+    {
+        InitializeComponent();
+        BindingContext = pageModel;
+    }
+
     /// <summary>
     /// Builds the page in code; every binding path resolves against the page's BindingContext, so
     /// renaming a view-model property leaves that value blank without an error.

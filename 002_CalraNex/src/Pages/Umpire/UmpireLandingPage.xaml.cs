@@ -39,9 +39,7 @@ public partial class UmpireLandingPage : ContentPage
     {
         try
         {
-            // The "//" prefix makes this an absolute Shell route, replacing the navigation stack
-            // instead of pushing onto it.
-            await Shell.Current.GoToAsync("//umpirefixtures");
+            await Shell.Current.GoToAsync("umpirefixtures");
         }
         catch (Exception ex)
         {

@@ -65,7 +65,7 @@ namespace CalraNex.ViewModels.TechTable
 
                 // ── Officials: only those assigned to this fixture ──
                 Officials.Clear();
-                var allOfficials = await _federationOfficialService.GetSqliteFederationOfficialsAsync();
+                var allOfficials = await _federationOfficialService.GetSqliteFederationOfficialsAsync() ?? [];
                 // Only umpire ids, used to pick names for UmpireNames. Null and non-positive ids
                 // are dropped so an unset slot stored as 0 matches no official.
                 var umpireMemberIds = new HashSet<int>(

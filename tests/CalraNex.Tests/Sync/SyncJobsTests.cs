@@ -1,0 +1,119 @@
+// Hard sync, work offline / back online, and the pending changes: journalled, listed, uploaded or discarded.
+using CalraNex.Headless;
+using CalraNex.PageModels;
+using CalraNex.PageModels.Shared;
+using Microsoft.Extensions.DependencyInjection;
+using static CalraNex.Tests.Sync.DownloadAfterLoginTests;
+
+namespace CalraNex.Tests.Sync;
+
+[Collection("app")]
+public class SyncJobsTests(StandIns standIns) : IDisposable
+{
+    public void Dispose() => CloseAlerts();
+
+    // Work offline from the flyout's status dot, then edit member 102's cellphone as the member details page does.
+    static void EditMemberOffline(HeadlessApp app, TextScreen screen, string cellphone)
+    {
+        screen.Execute("menu");
+        screen.Execute("tap Online");
+        WaitForAlert(app, "Work Offline").Answer("Work Offline");
+        app.Settle();
+        var details = ActivatorUtilities.CreateInstance<AffiliateMemberDetailsPageModel>(app.MauiApp.Services);
+        details.LoadMember(new MemberItem { MemberId = 102, FullName = "Ben Stick", IdNumber = "9002025000082", Cellphone = "0820000102" });
+        details.Cellphone = cellphone;
+        details.SavePersonalInfoCommand.Execute(null);
+        WaitForAlert(app, "Confirm").Answer("Save");
+        WaitForAlert(app, "Saved").Answer("OK");
+        app.Settle();
+    }
+
+    [Fact]
+    public async Task Hard_sync_overwrites_local_data_with_the_servers()
+    {
+        var (app, screen) = await SignInAffiliateAdminAsync(standIns, "aa-hard@j2.test");
+        SyncNow(app);
+        using (var db = Db(app))
+        {
+            db.SqliteLeagues.Single(l => l.LeagueId == 1).LeagueName = "Renamed here";
+            db.SaveChanges();
+        }
+
+        screen.Execute("menu");
+        screen.Execute("tap SyncNowButton");
+        WaitForAlert(app, "⚠\uFE0F Hard Sync").Answer("Hard Sync");
+        WaitForAlert(app, "Hard Sync Complete").Answer("OK");
+
+        using var check = Db(app);
+        Assert.Equal("Premier Men", check.SqliteLeagues.Single(l => l.LeagueId == 1).LeagueName);
+    }
+
+    [Fact]
+    public async Task Change_made_offline_is_journalled_and_uploaded_on_going_back_online()
+    {
+        var (app, screen) = await SignInAffiliateAdminAsync(standIns, "aa-offline@j2.test");
+        SyncNow(app);
+
+        EditMemberOffline(app, screen, "0831110001");
+
+        using (var db = Db(app))
+            Assert.NotEqual(true, db.SqliteEntityUpdates.Single(u => u.EntityUpdated == "Member").IsSyncToSqlServerSuccess);
+        Assert.DoesNotContain("0831110001", standIns.ApiRows("Member").ToJsonString());
+
+        screen.Execute("menu");
+        screen.Execute("tap Offline Forced");
+        // Back online the journal is uploaded; the download the reconnection offers is declined here.
+        var end = Environment.TickCount64 + 60000;
+        while (app.Alerts.All(a => a.Title != "Upload Complete") && Environment.TickCount64 < end)
+        {
+            if (app.Alerts.FirstOrDefault(a => a.Title is "Pending Uploads" or "Sync Data") is { } prompt) prompt.Answer("Later");
+            app.Dispatcher.RunOne(50);
+        }
+        WaitForAlert(app, "Upload Complete").Answer("OK");
+
+        Assert.Contains("0831110001", standIns.ApiRows("Member").ToJsonString());
+        using var check = Db(app);
+        Assert.True(check.SqliteEntityUpdates.Single(u => u.EntityUpdated == "Member").IsSyncToSqlServerSuccess);
+        Assert.NotEqual(true, check.SqliteCurrentSeasonMembers.Single(m => m.MemberId == 102).SyncRequired);
+    }
+
+    [Fact]
+    public async Task Pending_member_change_is_listed_for_review_and_can_be_discarded()
+    {
+        var (app, screen) = await SignInAffiliateAdminAsync(standIns, "aa-discard@j2.test");
+        SyncNow(app);
+        EditMemberOffline(app, screen, "0831110002");
+        var review = app.MauiApp.Services.GetRequiredService<AffiliateAdminSyncUpPageModel>();
+
+        review.LoadCommand.Execute(null);
+        app.Settle();
+        Assert.Equal(102, Assert.Single(review.Members).MemberId);
+        review.DiscardMembersCommand.Execute(null);
+        WaitForAlert(app, "Discard Members").Answer("Discard");
+        app.Settle();
+
+        Assert.True(review.HasNoPendingSync);
+        using var db = Db(app);
+        Assert.NotEqual(true, db.SqliteCurrentSeasonMembers.Single(m => m.MemberId == 102).SyncRequired);
+        Assert.DoesNotContain("0831110002", standIns.ApiRows("Member").ToJsonString());
+    }
+
+    [Fact]
+    public async Task Pending_uploads_page_lists_the_journal_and_clears_it()
+    {
+        var (app, screen) = await SignInAffiliateAdminAsync(standIns, "aa-pending@j2.test");
+        SyncNow(app);
+        EditMemberOffline(app, screen, "0831110003");
+
+        screen.Execute("go techtableadminpendinguploads");
+        app.Settle();
+        var model = (PendingUploadsPageModel)app.CurrentPage.BindingContext;
+        Assert.Equal("Member", Assert.Single(model.FilteredItems).EntityUpdated);
+        model.ClearAllPendingCommand.Execute(null);
+        app.Settle();
+
+        Assert.Empty(model.FilteredItems);
+        using var db = Db(app);
+        Assert.Empty(db.SqliteEntityUpdates);
+    }
+}
