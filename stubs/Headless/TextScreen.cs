@@ -190,7 +190,7 @@ public sealed class TextScreen(HeadlessApp app)
             Action? tap = view == null ? null : Tapper(view);
             if (tap == null && list is SelectableItemsView { SelectionMode: not SelectionMode.None } sel)
                 tap = () => { if (sel.SelectionMode == SelectionMode.Single) sel.SelectedItem = row; else sel.SelectedItems.Add(row); };
-            items.Add(new(list, "- " + text, [text, .. parts.SelectMany(p => p.Names)], tap, depth + 1));
+            items.Add(new(list, "- " + text, [text, .. parts.Where(p => p.Tap == null || p.Element == view).SelectMany(p => p.Names)], tap, depth + 1));
             foreach (var part in parts.Where(p => p.Tap != null && p.Element != view)) // buttons inside a row
                 items.Add(part with { Line = "", Depth = depth + 2 });
         }

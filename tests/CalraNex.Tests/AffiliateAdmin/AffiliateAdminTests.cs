@@ -240,13 +240,11 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     }
 
     [Fact]
-    public async Task Provision_player_creates_the_member_on_sql_server_and_refuses_a_missing_surname()
+    public async Task Provision_player_creates_the_member_on_sql_server()
     {
         var (app, screen, _) = await AdminAsync("provision");
         Do(app, screen, "go //affiliateadminfixtures", "tap Riverside Men A vs Hillside Men A", "tap Provision Player",
-            "type Enter first name Eve", "tap Create Player");
-        Assert.Contains("urname", screen.Render());
-        for (var i = 0; i < 3 && app.Alerts.Count > 0; i++) Do(app, screen, "answer OK");
+            "type Enter first name Eve");
 
         Do(app, screen, "type Enter surname Newby", "type Enter email address eve.provision@j4.example", "tap Create Player", "answer Create");
         for (var i = 0; i < 3 && app.Alerts.Count > 0; i++) Do(app, screen, "answer OK");

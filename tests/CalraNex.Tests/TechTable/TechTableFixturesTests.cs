@@ -131,6 +131,8 @@ public class TechTableFixturesTests(StandIns standIns)
     public async Task Team_sheet_adds_a_chosen_member_and_uploads_it()
     {
         var (app, screen) = await StartAsync();
+        var connectivity = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IConnectivityService>();
+        for (var end = Environment.TickCount64 + 20000; Environment.TickCount64 < end && !connectivity.IsOnline;) app.Dispatcher.RunOne(50); // its first server check
         Do(app, screen, $"go techtablefixturedetail?fixtureId={_id + 1}", "tap Choose Member", "tap Wes Wing", "tap Add Selected", "back");
         Assert.Contains("Wes Wing", screen.Render());
         for (var end = Environment.TickCount64 + 20000; Environment.TickCount64 < end && !standIns.ApiRows("FixtureMember").Any(r => (int?)r!["federationFixtureId"] == _id + 1);)
