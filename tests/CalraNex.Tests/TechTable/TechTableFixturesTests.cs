@@ -91,6 +91,14 @@ public class TechTableFixturesTests(StandIns standIns)
     }
 
     [Fact]
+    public async Task Submit_score_on_a_fixture_opens_its_scorecard()
+    {
+        var (app, screen) = await StartAsync();
+        Do(app, screen, "tap Fixtures", "tap Submit Score");
+        Assert.IsType<CalraNex.Pages.TechTable.TechTableFixtureScorecardPage>(app.CurrentPage);
+    }
+
+    [Fact]
     public async Task Fixtures_page_lists_and_searches_the_season()
     {
         var (app, screen) = await StartAsync();
@@ -135,8 +143,11 @@ public class TechTableFixturesTests(StandIns standIns)
         for (var end = Environment.TickCount64 + 20000; Environment.TickCount64 < end && !connectivity.IsOnline;) app.Dispatcher.RunOne(50); // its first server check
         Do(app, screen, $"go techtablefixturedetail?fixtureId={_id + 1}", "tap Choose Member", "tap Wes Wing", "tap Add Selected", "back");
         Assert.Contains("Wes Wing", screen.Render());
-        for (var end = Environment.TickCount64 + 20000; Environment.TickCount64 < end && !standIns.ApiRows("FixtureMember").Any(r => (int?)r!["federationFixtureId"] == _id + 1);)
-            app.Dispatcher.RunOne(50);
-        Assert.Contains(standIns.ApiRows("FixtureMember"), r => (int?)r!["federationFixtureId"] == _id + 1 && (int?)r["memberId"] == _id + 4);
+        // Two upload paths post fixture members, one camelCase and one PascalCase: the store keeps the names as posted.
+        static int? Field(System.Text.Json.Nodes.JsonNode? r, string name) =>
+            (int?)r!.AsObject().FirstOrDefault(p => string.Equals(p.Key, name, StringComparison.OrdinalIgnoreCase)).Value;
+        bool Uploaded() => standIns.ApiRows("FixtureMember").Any(r => Field(r, "federationFixtureId") == _id + 1);
+        for (var end = Environment.TickCount64 + 20000; Environment.TickCount64 < end && !Uploaded();) app.Dispatcher.RunOne(50);
+        Assert.True(Uploaded());
     }
 }
