@@ -3,6 +3,7 @@
 using System.Collections;
 using System.Globalization;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Views;
@@ -172,9 +173,15 @@ public sealed class TextScreen(HeadlessApp app)
 
     // A list's rows are made from its template, as a platform's list would, and parented to the list so that
     // bindings to the page (RelativeSource) work; the row prints as the text of its labels.
+    // A row keeps its view from one print to the next, as on a screen (a new view would set its pickers again).
+    static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View?>> RowViews = new();
+
     void Rows(ItemsView list, string name, int depth, List<Item> items)
     {
         var source = list.ItemsSource?.Cast<object>().ToList() ?? [];
+        var shown = RowViews.GetOrCreateValue(list);
+        var kept = new Dictionary<object, View?>(ReferenceEqualityComparer.Instance);
+        RowViews.AddOrUpdate(list, kept);
         items.Add(new(list, $"[list {name}] {source.Count} rows", [name], null, depth));
         if (source.Count == 0 && list.EmptyView is { } empty)
         {
@@ -183,7 +190,7 @@ public sealed class TextScreen(HeadlessApp app)
         }
         foreach (var row in source)
         {
-            var view = RowView(list, row);
+            var view = kept[row] = shown.TryGetValue(row, out var old) ? old : RowView(list, row);
             var parts = new List<Item>();
             if (view != null) Walk(view, 0, parts);
             var text = view == null ? row.ToString()! : string.Join(" | ", parts.Select(p => p.Line));
@@ -191,7 +198,7 @@ public sealed class TextScreen(HeadlessApp app)
             if (tap == null && list is SelectableItemsView { SelectionMode: not SelectionMode.None } sel)
                 tap = () => { if (sel.SelectionMode == SelectionMode.Single) sel.SelectedItem = row; else sel.SelectedItems.Add(row); };
             items.Add(new(list, "- " + text, [text, .. parts.Where(p => p.Tap == null || p.Element == view).SelectMany(p => p.Names)], tap, depth + 1));
-            foreach (var part in parts.Where(p => p.Tap != null && p.Element != view)) // buttons inside a row
+            foreach (var part in parts.Where(p => p.Element != view && (p.Tap != null || p.Element is InputView or Picker))) // buttons, entries and pickers inside a row
                 items.Add(part with { Line = "", Depth = depth + 2 });
         }
     }

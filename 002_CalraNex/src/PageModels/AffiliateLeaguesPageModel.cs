@@ -8,6 +8,7 @@ public class LeagueItem
 {
     public int Index { get; set; }
     public int LeagueId { get; set; }
+    public int AffiliateLeagueV1Id { get; set; }
     public int GenderId { get; set; }
     public string LeagueName { get; set; } = string.Empty;
     public string GenderName { get; set; } = string.Empty;

@@ -244,6 +244,7 @@ public class FederationAdminAffiliateLeaguesPageModel : INotifyPropertyChanged
 				{
 					Index = index++,
 					LeagueId = league.LeagueId,
+					AffiliateLeagueV1Id = league.AffiliateLeagueV1Id,
 					LeagueName = league.AffiliateLeagueName ?? "Unnamed League",
 					GenderId = league.GenderId,
 					GenderName = GetGenderName(league.GenderId),
@@ -293,7 +294,7 @@ public class FederationAdminAffiliateLeaguesPageModel : INotifyPropertyChanged
 		IsBusy = true;
 
 		// Always delete locally first
-		await _sqliteAffiliateLeagueService.DeleteSqliteAffiliateLeagueAsync(league.LeagueId)
+		await _sqliteAffiliateLeagueService.DeleteSqliteAffiliateLeagueAsync(league.AffiliateLeagueV1Id)
 			.ConfigureAwait(false);
 
 		// Track the change

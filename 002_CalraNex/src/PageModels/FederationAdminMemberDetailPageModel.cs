@@ -173,12 +173,7 @@ public class FederationAdminMemberDetailPageModel : INotifyPropertyChanged
 			await _entityUpdateService.AddAsync(sqliteEntityUpdate);
 
 			// Sync to SQL Server
-			var success = await _dataSyncUpService.SyncUpMembersAsync(new WelvaDor.Data.Models.Sqlite.SqliteCurrentSeasonMember
-			{
-				MemberId = MemberId,
-				IdNumber = IdNumber,
-				Cellphone = Cellphone
-			});
+			var success = await _dataSyncUpService.SyncUpMembersAsync(member);
 
 			if (success)
 			{

@@ -66,6 +66,9 @@ public partial class MemberLandingPageModel : ObservableObject
     private string _email = string.Empty;
 
     [ObservableProperty]
+    private string _affiliateName = string.Empty;
+
+    [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasChanges))]
     [NotifyCanExecuteChangedFor(nameof(SaveCommand))]
     private string _cellphoneNumber = string.Empty;
@@ -106,6 +109,7 @@ public partial class MemberLandingPageModel : ObservableObject
                     Name = member.Name ?? string.Empty;
                     Surname = member.Surname ?? string.Empty;
                     Email = member.Email ?? string.Empty;
+                    AffiliateName = member.AffiliateName ?? string.Empty;
                     CellphoneNumber = member.Cellphone ?? string.Empty;
                     IdNumber = member.IdNumber ?? string.Empty;
                     // The loaded values become the baseline for HasChanges, so a fresh load always

@@ -1013,6 +1013,7 @@ namespace CalraNex.Services
 
             // Sync current season members FIRST — this establishes CurrentSeasonMemberId locally
             await SyncAllActiveCurrentSeasonMembersAsync(effectiveSeasonId).ConfigureAwait(false);
+            await SyncCurrentSeasonMembersAsync(effectiveSeasonId).ConfigureAwait(false);
 
             // Look up the member in the locally synced member data
             if (!string.IsNullOrWhiteSpace(userEmail))
@@ -1779,10 +1780,12 @@ namespace CalraNex.Services
             try
             {
                 FileLogger.Log("[ApplySchemaMigrationsAsync] Dropping and recreating SqliteAffiliateLeagueMember table to fix schema mismatch (AffiliateLeagueMemberDateFrom NOT NULL → nullable)...");
-                // This drops and recreates the table on every run, not only once, so every run
-                // clears all local team-member rows. It runs before the downloads in both sync
-                // routines, so those rows are then reloaded from the server.
-                await _sqliteDropRecreateService.DropAndRecreateTableAsync<SqliteAffiliateLeagueMember>().ConfigureAwait(false);
+                // Only a table still holding the NOT NULL column (or no table) is recreated, so the
+                // local team-member rows survive later runs.
+                await using var db = await _serviceProvider.GetRequiredService<IDbContextFactory<SqliteDbContext>>().CreateDbContextAsync().ConfigureAwait(false);
+                var notNull = await db.Database.SqlQueryRaw<long>("SELECT \"notnull\" AS Value FROM pragma_table_info('SqliteAffiliateLeagueMembers') WHERE name = 'AffiliateLeagueMemberDateFrom'").ToListAsync().ConfigureAwait(false);
+                if (notNull.DefaultIfEmpty(1).First() == 1)
+                    await _sqliteDropRecreateService.DropAndRecreateTableAsync<SqliteAffiliateLeagueMember>().ConfigureAwait(false);
                 FileLogger.Log("[ApplySchemaMigrationsAsync] SqliteAffiliateLeagueMember table dropped and recreated with corrected schema. Null values will now be accepted for AffiliateLeagueMemberDateFrom column.");
             }
             catch (Exception ex)

@@ -410,7 +410,7 @@ namespace CalraNex.Services
 
                         if (isSuccess)
                         {
-                            await _sqliteFixtureMemberService.ResetSyncRequired(stillRequiredIds).ConfigureAwait(false);
+                            await _sqliteFixtureMemberService.ResetSyncRequired(thisIdMembers.Select(m => m.FixtureMemberId).ToHashSet()).ConfigureAwait(false);
                         }
                     }
                 }
@@ -467,6 +467,9 @@ namespace CalraNex.Services
                 // ── Guard: refuse to sync-up with an invalid CalendarSeasonId. Writing record with a
                 //    wrong season ID would push members into the wrong season.
                 //    Better to abort and leave flags set so they sync correctly later.
+                // At start the session is not loaded yet; it reads the season from SQLite.
+                if (_currentSessionService.CurrentCalendarSeasonId == 0)
+                    await _currentSessionService.LoadAsync();
                 int currentSeasonId = _currentSessionService.CurrentCalendarSeasonId;
                 // A season id of zero or below stops the sync before any rows are read. All flags
                 // stay set.

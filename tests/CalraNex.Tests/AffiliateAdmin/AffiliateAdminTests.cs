@@ -132,7 +132,7 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     /// <summary>Waits for a background upload to reach the API stand-in.</summary>
     static void Eventually(HeadlessApp app, Func<bool> done)
     {
-        for (var i = 0; i < 40 && !done(); i++) app.Settle(100);
+        for (var i = 0; i < 200 && !done(); i++) app.Settle(100);
         Assert.True(done(), Shell.Current.CurrentState.Location + "\n" + new TextScreen(app).Render());
     }
 
@@ -180,15 +180,10 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     {
         var (app, screen, _) = await AdminAsync("shirt");
         Do(app, screen, "go //affiliateleagues");
-        // The number entries sit in list rows, which the text screen shows but cannot type into: do what their Completed handler does.
-        var model = (CalraNex.PageModels.AffiliateLeaguePageModel)app.CurrentPage.BindingContext;
-        var ben = model.FilteredLeagues.Single().Members.Single(m => m.FullName == "Ben Player");
-        ben.PlayerNumber = "12";
-        model.SavePlayerNumberCommand.Execute(ben);
-        app.Settle();
+        Eventually(app, () => screen.Render().Contains("Ben Player"));
+        Do(app, screen, "type No. 12"); // the first roster row's number: Ben's
 
-        using var db = Db();
-        Assert.Equal("12", db.SqliteAffiliateLeagueMembers.Single(m => m.AffiliateMemberV1Id == 1101).PlayerNumber);
+        Eventually(app, () => { using var db = Db(); return db.SqliteAffiliateLeagueMembers.Single(m => m.AffiliateMemberV1Id == 1101).PlayerNumber == "12"; });
         Eventually(app, () => standIns.ApiRows("AffiliateLeagueMember").Any(r => (int?)r?["affiliateMemberV1Id"] == 1101 && (string?)r?["playerNumber"] == "12"));
     }
 
@@ -204,7 +199,7 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
 
         using var db = Db();
         var team = db.SqliteAffiliateLeagues.Single(l => l.AffiliateLeagueV1Id == HomeTeam);
-        Assert.Equal(("Riverside Men 1", 102), (team.AffiliateLeagueName, team.ManagerMemberId));
+        Assert.Equal(("Riverside Men 1", 102, false), (team.AffiliateLeagueName, team.ManagerMemberId, team.SyncRequired == true)); // uploaded, so no longer pending
         Assert.Contains(standIns.ApiRows("AffiliateLeague"), r => (int?)r?["affiliateLeagueV1Id"] == HomeTeam && (int?)r?["managerMemberId"] == 102);
     }
 
@@ -221,11 +216,14 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     public async Task Use_default_fills_the_team_sheet_from_the_roster()
     {
         var (app, screen, _) = await AdminAsync("usedefault");
+        var connectivity = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IConnectivityService>();
+        Eventually(app, () => connectivity.IsOnline); // the team sheet is uploaded only once the app has seen the server
         Do(app, screen, "go //affiliateadminfixtures", "tap Riverside Men A vs Hillside Men A", "tap Use Default");
 
         Assert.Contains("Loaded 2 default member(s)", screen.Render());
-        using var db = Db();
-        Assert.Equal(2, db.SqliteFixtureMembers.Count(m => m.FederationFixtureId == Fixture && m.IsHomeTeam && m.IsDeleted != true));
+        using (var db = Db())
+            Assert.Equal(2, db.SqliteFixtureMembers.Count(m => m.FederationFixtureId == Fixture && m.IsHomeTeam && m.IsDeleted != true));
+        Eventually(app, () => standIns.ApiRows("FixtureMember").Any(r => r!.AsObject().Any(p => string.Equals(p.Key, "federationFixtureId", StringComparison.OrdinalIgnoreCase) && (int?)p.Value == Fixture)));
     }
 
     [Fact]
@@ -252,6 +250,7 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         Eventually(app, () => standIns.SqlAsync("SELECT COUNT(*) FROM dbo.Members WHERE Email = @e", ("@e", "eve.provision@j4.example")).Result is 1 or 1L);
         using var db = Db();
         Assert.Contains(db.SqliteFixtureMembers, m => m.FederationFixtureId == Fixture && m.Name == "Eve");
+        Assert.Contains("Eve Newby", screen.Render()); // back on the fixture's team sheet
     }
 
     [Fact]

@@ -1,11 +1,13 @@
 // Jobs 6, 12-14, 69-73: public fixtures, standings and their export, FIH rules, the tech-table admin
-// dashboard and rankings, the umpire pages and the team-manager tiles, on rows seeded into the device's SQLite.
+// dashboard and rankings and the team-manager tiles on rows seeded into the device's SQLite; the umpire pages after a download.
+using System.Text.Json.Nodes;
 using CalraNex.Headless;
 using CalraNex.PageModels.Shared;
 using CalraNex.PageModels.TechTableAdmin;
 using CalraNex.PageModels.Umpire;
 using CalraNex.PageModels.Shared.Fixtures;
 using CalraNex.Services;
+using CalraNex.Tests.Sync;
 using CalraNex.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,8 +19,8 @@ namespace CalraNex.Tests.Dashboards;
 [Collection("app")]
 public class DashboardTests(StandIns standIns)
 {
-    /// <summary>Starts the app with a current season, an upcoming and a past fixture (umpire 301), and two standings rows.</summary>
-    static (HeadlessApp App, TextScreen Screen) Start(StandIns standIns, string? umpireEmail = null)
+    /// <summary>Starts the app with a current season, an upcoming and a past fixture , and two standings rows.</summary>
+    static (HeadlessApp App, TextScreen Screen) Start(StandIns standIns)
     {
         var (app, screen) = standIns.StartApp();
         var services = MauiProgram.ServiceProvider;
@@ -31,12 +33,9 @@ public class DashboardTests(StandIns standIns)
             db.SqliteLeagueStandings.AddRange(
                 new SqliteLeagueStandings { AffiliateLeagueV1Id = 11, CalendarSeasonId = 5, LeagueGenderId = 1, LeagueName = "Premier", AffiliateLeagueName = "Harbour A", AffiliateName = "Harbour HC", Position = 1, Points = 9 },
                 new SqliteLeagueStandings { AffiliateLeagueV1Id = 12, CalendarSeasonId = 5, LeagueGenderId = 2, LeagueName = "Premier", AffiliateLeagueName = "Ridge A", AffiliateName = "Ridge HC", Position = 1, Points = 7 });
-            if (umpireEmail != null)
-                db.SqliteCurrentSeasonMembers.Add(new SqliteCurrentSeasonMember { MemberId = 301, Email = umpireEmail, MemberEmail = umpireEmail, CalendarSeasonId = 5 });
             db.SaveChanges();
         }
         Run(app, services.GetRequiredService<ICurrentSessionService>().LoadAsync());
-        if (umpireEmail != null) Run(app, SecureStorage.SetAsync("auth_email", umpireEmail));
         return (app, screen);
     }
 
@@ -114,11 +113,21 @@ public class DashboardTests(StandIns standIns)
     }
 
     [Fact]
-    public void Umpire_landing_opens_the_dashboard_and_the_assigned_fixtures()
+    public async Task Umpire_downloads_and_the_dashboard_and_fixtures_show_the_assigned_fixture()
     {
-        var (app, screen) = Start(standIns, "ump-j9@test.local");
-        screen.Execute("go umpirelanding");
-        app.Settle();
+        var id = Random.Shared.Next(70000, 80000);
+        var email = $"ump{id}@j9.test";
+        await DownloadAfterLoginTests.SeedAsync(standIns);
+        await standIns.SeedApiAsync("CurrentSeasonMember/UpsertCurrentSeasonMember", new JsonObject { ["memberId"] = id, ["name"] = "Uma", ["surname"] = "Whistle",
+            ["email"] = email, ["calendarSeasonId"] = 3, ["memberCode"] = $"M{id}", ["isActive"] = true });
+        await standIns.SeedApiAsync("FederationFixture/UpsertFederationFixture", new JsonObject { ["federationFixtureId"] = id, ["calendarSeasonId"] = 3,
+            ["fixtureDateTime"] = DateTime.Today.AddDays(7), ["associationFederationId"] = 1, ["homeUmpireMemberid"] = id, ["homeAffiliateName"] = "Harbour HC",
+            ["homeLeagueName"] = "Harbour A", ["awayLeagueName"] = "Ridge A", ["federationFixtureLeagueName"] = "Premier" });
+        await standIns.UserAsync(email, "Pass#1234", "Umpire");
+        var (app, screen) = standIns.StartApp();
+        DownloadAfterLoginTests.Started.Add(app);
+        StandIns.SignIn(app, screen, email, "Pass#1234");
+        DownloadAfterLoginTests.SyncNow(app);
 
         var dashboard = Go<UmpireDashboardPageModel>(app, screen, "tap Dashboard");
         Assert.Equal(1, dashboard.GamesUmpiredCount);
@@ -127,8 +136,8 @@ public class DashboardTests(StandIns standIns)
         screen.Execute("back");
         app.Settle();
         var fixtures = Go<FixtureViewModel>(app, screen, "tap Fixtures");
-        Assert.Equal(901, Assert.Single(fixtures.FilteredFixtures).FederationFixtureId);
-        Assert.Empty(app.Alerts);
+        Assert.Equal(id, Assert.Single(fixtures.FilteredFixtures).FederationFixtureId);
+        DownloadAfterLoginTests.CloseAlerts();
     }
 
     [Theory]

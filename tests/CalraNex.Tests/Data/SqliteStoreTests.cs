@@ -66,4 +66,19 @@ public sealed class SqliteStoreTests : IDisposable
         var member = Assert.Single(pending);
         Assert.Equal(("8001015009087", "0820000000", "Ann"), (member.IdNumber, member.Cellphone, member.MemberName));
     }
+
+    [Fact]
+    public async Task A_second_change_of_a_kind_marked_synced_leaves_no_pending_row()
+    {
+        var journal = new SqliteEntityUpdateService(new SqliteCrudService<SqliteEntityUpdate>(_factory, new LogChangeService(_factory)));
+        await journal.AddAsync(new SqliteEntityUpdate { EntityUpdated = "AffiliateAdmin" });
+
+        // As the pages record a change and then its upload.
+        var change = new SqliteEntityUpdate { EntityUpdated = "AffiliateAdmin" };
+        await journal.AddAsync(change);
+        await journal.UpdateAsync(change);
+
+        var row = Assert.Single(await journal.GetSqliteEntityUpdatesAsync());
+        Assert.Equal(true, row.IsSyncToSqlServerSuccess);
+    }
 }

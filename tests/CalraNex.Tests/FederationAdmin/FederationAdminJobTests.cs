@@ -88,16 +88,17 @@ public class FederationAdminJobTests(StandIns standIns)
         var row = Assert.Single(model.Members);
         var league = model.AvailableLeagues.Single(l => l.AffiliateLeagueV1Id != null);
 
-        var refused = model.OnPlayerNumberChangedAsync(row, "7");   // what the row's entry does on leaving it; no team yet
-        app.Settle();
+        Do(app, screen, "type # 7");                                // the row's number entry; no team yet
+        for (var i = 0; i < 100 && !screen.Render().Contains("Member must be assigned to a league first"); i++) app.Settle(100);
         Assert.Contains("Member must be assigned to a league first", screen.Render());
-        screen.Execute("answer OK");
-        Settle(app, refused);
-        Settle(app, model.OnLeagueChangedAsync(row, league));       // the row's team picker, then its number entry
-        Settle(app, model.OnPlayerNumberChangedAsync(row, "9"));
+        Do(app, screen, "answer OK");
+        Settle(app, model.OnLeagueChangedAsync(row, league));       // the row's team picker (its title is also the page filter's)
+        Do(app, screen, "type # 9");
+        object? Number() => Wait(() => standIns.SqlAsync("SELECT PlayerNumber FROM AffiliateLeagueMembersV1 WHERE AffiliateLeagueMemberV1Id = @id", ("@id", row.AffiliateLeagueMemberV1Id!)));
+        for (var i = 0; i < 100 && !Equals(Number(), "9"); i++) app.Settle(100);
 
         Assert.Equal(league.AffiliateLeagueV1Id, row.CurrentLeagueId);
-        Assert.Equal("9", Wait(() => standIns.SqlAsync("SELECT PlayerNumber FROM AffiliateLeagueMembersV1 WHERE AffiliateLeagueMemberV1Id = @id", ("@id", row.AffiliateLeagueMemberV1Id!))));
+        Assert.Equal("9", Number());
     }
 
     [Fact]
@@ -115,6 +116,22 @@ public class FederationAdminJobTests(StandIns standIns)
             "JOIN FederationMembersV1 f ON f.AssociationMemberV1Id = a.AssociationMemberV1Id JOIN AffiliateMembersV1 am ON am.FederationMemberV1Id = f.FederationMemberV1Id WHERE m.Email = 'nia-j5prov@j5.test'")));
         Assert.Equal(affiliate, Convert.ToInt32(Wait(() => standIns.SqlAsync("SELECT AssociationFederationAffiliateId FROM AssociationFederationAffiliates WHERE Name = 'j5prov'"))));
         Assert.True(Sqlite(db => db.SqliteCurrentSeasonMembers.AnyAsync(m => m.Email == "nia-j5prov@j5.test" && m.AssociationFederationAffiliateId == affiliate)));
+    }
+
+    [Fact]
+    public void Affiliate_leagues_page_lists_an_affiliates_team_and_deletes_it_here_and_on_the_server()
+    {
+        // A row ahead of the team's, so that its own id is never its base league's id (1).
+        Wait(() => standIns.SqlAsync("INSERT INTO AffiliateLeaguesV1 (LeagueId, GenderId, AssociationFederationAffiliateId, CalendarSeasonId, AffiliateLeagueName, IsActive) VALUES (1, 2, 0, 1, 'j5del earlier', 0)"));
+        var (app, screen) = SignIn("j5del");
+        var league = Convert.ToInt32(Wait(() => standIns.SqlAsync("SELECT AffiliateLeagueV1Id FROM AffiliateLeaguesV1 WHERE AffiliateLeagueName = 'j5del Men A'")));
+        Do(app, screen, "tap Affiliate Leagues", "pick Affiliate j5del");
+        Assert.Contains("j5del Men A", screen.Render());
+
+        Do(app, screen, "tap Delete", "answer Delete");
+        Assert.DoesNotContain("j5del Men A", screen.Render());
+        Assert.False(Sqlite(db => db.SqliteAffiliateLeagues.AnyAsync(l => l.AffiliateLeagueV1Id == league)));
+        Assert.DoesNotContain(standIns.ApiRows("AffiliateLeague"), r => (int?)r?["affiliateLeagueV1Id"] == league);
     }
 
     [Fact]
@@ -166,7 +183,7 @@ public class FederationAdminJobTests(StandIns standIns)
         Do(app, screen, "answer OK", "tap Save", "answer Save");
 
         Assert.Contains("Personal information updated successfully.", screen.Render());
-        Assert.True(Sqlite(db => db.SqliteCurrentSeasonMembers.AnyAsync(m => m.MemberId == detail.MemberId && m.IdNumber == "8001015009087")));
+        Assert.True(Sqlite(db => db.SqliteCurrentSeasonMembers.AnyAsync(m => m.MemberId == detail.MemberId && m.IdNumber == "8001015009087" && m.Surname == "j5mem")));
         Assert.Contains(standIns.ApiRows("Member"), r => (string?)r?["idNumber"] == "8001015009087");
     }
 }

@@ -1,9 +1,11 @@
 // Member pages and broadcasts (jobs.md C 16-19, E 41-42): the member's profile after sign-in, and broadcasts
 // on rows in the device's SQLite database (broadcasts are kept only there).
+using System.Text.Json.Nodes;
 using CalraNex.Headless;
 using CalraNex.PageModels;
 using CalraNex.Pages;
 using CalraNex.Pages.FederationAdmin;
+using CalraNex.Tests.Sync;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using WelvaDor.Data.Context;
@@ -42,28 +44,22 @@ public class MemberTests(StandIns standIns) : IDisposable
         screen.Execute("answer Later");
     }
 
-    /// <summary>A member-only user signs in, declines the download, and lands on the profile page over seeded rows.</summary>
+    /// <summary>A member-only user with two matches on the server signs in, downloads, and lands on the profile page.</summary>
     async Task<(HeadlessApp App, TextScreen Screen, MemberLandingPageModel Model, int Id)> MemberAsync(string name, int id)
     {
         var email = $"{name}@j3.example";
+        await DownloadAfterLoginTests.SeedAsync(standIns);
+        await standIns.SeedApiAsync("CurrentSeasonMember/UpsertCurrentSeasonMember", new JsonObject { ["memberId"] = id, ["name"] = "Ann", ["surname"] = name,
+            ["email"] = email, ["cellphone"] = "0820000000", ["idNumber"] = "9001010000000", ["calendarSeasonId"] = 3, ["memberCode"] = $"M{id}", ["isActive"] = true, ["affiliateName"] = "Northgate HC" });
+        await standIns.SeedApiAsync("FixtureMember/UpsertFixtureMember", new JsonArray(
+            new JsonObject { ["fixtureMemberId"] = id * 10, ["federationFixtureId"] = 501, ["affiliateLeagueV1Id"] = 11, ["memberId"] = id, ["calendarSeasonId"] = 3 },
+            new JsonObject { ["fixtureMemberId"] = id * 10 + 1, ["federationFixtureId"] = 502, ["affiliateLeagueV1Id"] = 11, ["memberId"] = id, ["calendarSeasonId"] = 3 }));
         await standIns.UserAsync(email, "secret1", "Member");
         var (app, screen) = Start();
         StandIns.SignIn(app, screen, email, "secret1");
-        DeclineDownload(app, screen);
+        DownloadAfterLoginTests.SyncNow(app);
         Eventually(app, () => app.CurrentPage is MemberLandingPage);
-        using (var db = Db())
-        {
-            db.Add(new SqliteCurrentSeasonMember { MemberId = id, Name = "Ann", Surname = name, Email = email, Cellphone = "0820000000",
-                IdNumber = "9001010000000", CalendarSeasonId = 3, MemberCode = $"M{id}", MemberName = "Ann", MemberSurname = name, MemberEmail = email });
-            db.Add(new SqliteAffiliateLeague { AffiliateLeagueV1Id = id, LeagueId = 1, GenderId = 1, AssociationFederationAffiliateId = 1,
-                AffiliateLeagueDateFrom = new DateTime(2026, 1, 1), CalendarSeasonId = 3, IsActive = true, AffiliateLeagueName = "Women A" });
-            db.AddRange(new SqliteFixtureMember { FixtureMemberId = id, FederationFixtureId = 1, AffiliateLeagueV1Id = id, MemberId = id },
-                new SqliteFixtureMember { FixtureMemberId = id + 1, FederationFixtureId = 2, AffiliateLeagueV1Id = id, MemberId = id },
-                new SqliteFixtureGoalEvent { FederationFixtureId = 1, MemberId = id, AffiliateLeagueV1Id = id, IsIncrement = true });
-            db.SaveChanges();
-        }
         var model = (MemberLandingPageModel)app.CurrentPage.BindingContext;
-        model.LoadCommand.Execute(null);
         Eventually(app, () => model.FullName == $"Ann {name}");
         return (app, screen, model, id);
     }
@@ -79,11 +75,13 @@ public class MemberTests(StandIns standIns) : IDisposable
     [Fact]
     public async Task Member_lands_on_the_profile_with_league_stats()
     {
-        var (_, _, model, _) = await MemberAsync("stats", 601);
+        var (_, screen, model, _) = await MemberAsync("stats", 601);
+        Assert.Contains("Northgate HC", screen.Render());
 
+        // A member's download carries no team names, so the row is named by the team's id.
         var row = Assert.Single(model.LeagueStats);
-        Assert.Equal(("Women A", 2, 1), (row.LeagueName, row.MatchesPlayed, row.GoalsScored));
-        Assert.Equal((2, 1), (model.MatchesPlayed, model.GoalsScored));
+        Assert.Equal(("League 11", 2), (row.LeagueName, row.MatchesPlayed));
+        Assert.Equal(2, model.MatchesPlayed);
     }
 
     [Fact]

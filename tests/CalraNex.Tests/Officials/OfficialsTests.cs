@@ -1,6 +1,5 @@
 // Jobs 48-52: the tech-table admin's officials (list and open, make a member an official, provision a new one,
 // edit, remove) from the "Officials" tile, on the API seed of Sync/api-seed.json (officials 1 Dee Turf, 2 Ben Stick).
-using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using CalraNex.Headless;
 using CalraNex.PageModels.FederationOfficial;
@@ -14,16 +13,9 @@ public class OfficialsTests(StandIns standIns) : IDisposable
     public void Dispose() => DownloadAfterLoginTests.CloseAlerts();
 
     /// <summary>A tech-table admin signed in on a new device after the download, on the officials page.</summary>
-    async Task<(HeadlessApp App, TextScreen Screen, FederationOfficialPageModel Model)> OfficialsAsync(string email, [CallerFilePath] string here = "")
+    async Task<(HeadlessApp App, TextScreen Screen, FederationOfficialPageModel Model)> OfficialsAsync(string email)
     {
-        foreach (var (resource, rows) in JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(here)!, "..", "Sync", "api-seed.json")))!.AsObject())
-            await standIns.SeedApiAsync($"{resource}/Upsert{resource}", rows);
-        // The seed's season 3 is the current one (other tests store other current seasons; the page lists the current season's officials).
-        foreach (var season in standIns.ApiRows("CalendarSeason").Where(s => (int?)s?["calendarSeasonId"] != 3).Select(s => s!.DeepClone().AsObject()))
-        {
-            season["isCurrent"] = false;
-            await standIns.SeedApiAsync("CalendarSeason/UpsertCalendarSeason", new JsonArray(season));
-        }
+        await DownloadAfterLoginTests.SeedAsync(standIns);
         await standIns.UserAsync(email, "Pass#1234", "TechTableAdmin");
         var (app, screen) = standIns.StartApp();
         DownloadAfterLoginTests.Started.Add(app);
@@ -49,8 +41,8 @@ public class OfficialsTests(StandIns standIns) : IDisposable
         var (app, screen, _) = await OfficialsAsync("tta-list@j6.test");
 
         var page = screen.Render();
-        Assert.Contains("Ben Stick | ben@calranex.test | Umpire", page);
-        Assert.Contains("Dee Turf | tt@calranex.test | Tech table", page);
+        Assert.Contains("Ben Stick | M102 | Northgate HC | ben@calranex.test | Umpire", page);
+        Assert.Contains("Dee Turf | M104 | Riverside HC | tt@calranex.test | Tech table", page);
 
         screen.Execute("tap Dee Turf");
         app.Settle();
@@ -71,7 +63,7 @@ public class OfficialsTests(StandIns standIns) : IDisposable
         screen.Execute("tap 1 Member Selected");
         app.Settle();
 
-        Assert.Contains("Cleo Ball | member@calranex.test | Umpire", screen.Render());
+        Assert.Contains("Cleo Ball | M103 | Northgate HC | member@calranex.test | Umpire", screen.Render());
         using var db = DownloadAfterLoginTests.Db(app);
         Assert.True(db.SqliteFederationOfficials.Single(o => o.MemberId == 103).IsUmpire);
         Assert.Contains(db.SqliteMemberRoles, r => r.MemberId == 103 && r.RoleName == "Umpire");
@@ -128,7 +120,7 @@ public class OfficialsTests(StandIns standIns) : IDisposable
         screen.Execute("tap Save");
         Answer(app, "Success", "OK");
 
-        Assert.Contains("Ben Stick | ben@calranex.test | Umpire | Tech table", screen.Render());
+        Assert.Contains("Ben Stick | M102 | Northgate HC | ben@calranex.test | Umpire | Tech table", screen.Render());
         using var db = DownloadAfterLoginTests.Db(app);
         Assert.True(db.SqliteFederationOfficials.Single(o => o.FederationOfficialId == 2).IsTechTable);
         Assert.Contains(db.SqliteMemberRoles, r => r.MemberId == 102 && r.RoleName == "TechTable");

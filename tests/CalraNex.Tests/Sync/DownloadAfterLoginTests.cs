@@ -30,11 +30,19 @@ public class DownloadAfterLoginTests(StandIns standIns) : IDisposable
     }
 
     /// <summary>Stores every resource of api-seed.json in the API stand-in, as API_SEED does for a new store.</summary>
-    internal static async Task SeedAsync(StandIns standIns, [CallerFilePath] string here = "")
+    internal static async Task SeedAsync(StandIns standIns)
     {
-        foreach (var (resource, rows) in JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(here)!, "api-seed.json")))!.AsObject())
+        foreach (var (resource, rows) in JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(ThisFile())!, "api-seed.json")))!.AsObject())
             await standIns.SeedApiAsync($"{resource}/Upsert{resource}", rows);
+        // The seed's season 3 is the current one (other tests store other current seasons).
+        foreach (var season in standIns.ApiRows("CalendarSeason").Where(s => (int?)s?["calendarSeasonId"] != 3).Select(s => s!.DeepClone().AsObject()))
+        {
+            season["isCurrent"] = false;
+            await standIns.SeedApiAsync("CalendarSeason/UpsertCalendarSeason", new JsonArray(season));
+        }
     }
+
+    static string ThisFile([CallerFilePath] string path = "") => path;
 
     /// <summary>An affiliate admin of the seed's Northgate HC (affiliate 1) with an account, signed in on a new device.</summary>
     internal static async Task<(HeadlessApp App, TextScreen Screen)> SignInAffiliateAdminAsync(StandIns standIns, string email)

@@ -116,4 +116,65 @@ public class SyncJobsTests(StandIns standIns) : IDisposable
         using var db = Db(app);
         Assert.Empty(db.SqliteEntityUpdates);
     }
+
+    [Fact]
+    public void Team_members_on_the_device_outlast_the_next_start()
+    {
+        var (app, _) = standIns.StartApp();
+        Started.Add(app);
+        using (var db = Db(app))
+        {
+            db.SqliteAffiliateLeagueMembers.Add(new WelvaDor.Data.Models.Sqlite.SqliteAffiliateLeagueMember { AffiliateLeagueMemberV1Id = 9901, AffiliateLeagueV1Id = 11, AffiliateMemberV1Id = 201, CalendarSeasonId = 3, SyncRequired = true });
+            db.SaveChanges();
+        }
+
+        // What App runs at every start, before any download.
+        var migrations = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IDataSyncDownService>();
+        app.Dispatcher.RunUntil(Task.Run(async () => { await migrations.RunStartupMigrationsAsync(); return 0; }));
+
+        using var check = Db(app);
+        Assert.Equal(9901, check.SqliteAffiliateLeagueMembers.Single().AffiliateLeagueMemberV1Id);
+    }
+
+    [Fact]
+    public async Task Upload_now_at_start_sends_a_pending_member_before_the_session_is_loaded()
+    {
+        await SeedAsync(standIns); // the server's affiliate admin rows say which affiliates' members go up
+        var (app, _) = standIns.StartApp();
+        Started.Add(app);
+        using (var db = Db(app))
+        {
+            db.AddRange(new WelvaDor.Data.Models.Sqlite.SqliteCalendarSeason { CalendarSeasonId = 3, Name = "2026", Description = "2026", IsCurrent = true, Ccyy = 2026 },
+                new WelvaDor.Data.Models.Sqlite.SqliteCurrentSeasonMember { MemberId = 9902, AssociationFederationAffiliateId = 1, CalendarSeasonId = 3, Cellphone = "0839990202", SyncRequired = true });
+            db.SaveChanges();
+        }
+
+        // What "Upload Now" on the pending-uploads prompt runs, before the download loads the session.
+        var upload = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IDataSyncUpService>();
+        Assert.True(app.Dispatcher.RunUntil(Task.Run(upload.RunAffiliateAdminSyncUpAsync)));
+        Assert.Contains(standIns.ApiRows("Member"), r => (int?)r?["memberId"] == 9902 && (string?)r?["cellphone"] == "0839990202");
+    }
+
+    [Fact]
+    public async Task Uploading_one_team_sheet_leaves_another_fixtures_players_pending()
+    {
+        var (app, _) = await SignInAffiliateAdminAsync(standIns, "aa-sheets@j2.test");
+        WaitForAlert(app, "Sync Data").Answer("Later");
+        app.Settle();
+        List<WelvaDor.Data.Models.Sqlite.SqliteFixtureMember> sheetA;
+        using (var db = Db(app))
+        {
+            db.AddRange(new WelvaDor.Data.Models.Sqlite.SqliteFederationFixture { FederationFixtureId = 9911, CalendarSeasonId = 3, FixtureDateTime = new DateTime(2026, 12, 19), AffiliateLeagueId_Home = 11, AffiliateLeagueId_Away = 21 },
+                new WelvaDor.Data.Models.Sqlite.SqliteFederationFixture { FederationFixtureId = 9912, CalendarSeasonId = 3, FixtureDateTime = new DateTime(2026, 12, 20), AffiliateLeagueId_Home = 21, AffiliateLeagueId_Away = 11 });
+            sheetA = [new() { FixtureMemberId = 99110, FederationFixtureId = 9911, IsHomeTeam = true, AffiliateLeagueV1Id = 11, AffiliateMemberV1Id = 201, SyncRequired = true }];
+            db.AddRange(sheetA[0], new WelvaDor.Data.Models.Sqlite.SqliteFixtureMember { FixtureMemberId = 99120, FederationFixtureId = 9912, AffiliateLeagueV1Id = 11, AffiliateMemberV1Id = 202, SyncRequired = true });
+            db.SaveChanges();
+        }
+
+        var upload = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IDataSyncUpService>();
+        Assert.True(app.Dispatcher.RunUntil(Task.Run(() => upload.SyncUpFixtureMembersAsync(sheetA))));
+
+        using var check = Db(app);
+        Assert.Equal([(99110, false), (99120, true)], check.SqliteFixtureMembers.Where(m => m.FixtureMemberId >= 99110).OrderBy(m => m.FixtureMemberId).AsEnumerable().Select(m => (m.FixtureMemberId, m.SyncRequired == true)));
+    }
 }

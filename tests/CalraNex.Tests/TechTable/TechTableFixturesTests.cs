@@ -38,6 +38,7 @@ public class TechTableFixturesTests(StandIns standIns)
         foreach (var (n, name, mail) in new[] { (1, "Tess Table", email), (2, "Una Umpire", ""), (3, "Vic Vale", ""), (4, "Wes Wing", "") })
             db.SqliteAllCurrentSeasonMembers.Add(new SqliteAllCurrentSeasonMember { MemberId = _id + n, MemberName = name, Name = name.Split(' ')[0], Surname = name.Split(' ')[1],
                 Email = mail, MemberCode = $"M{_id + n}", AffiliateMemberV1Id = _id + n, AssociationFederationAffiliateId = 11, GenderId = 2, IsActive = true, CalendarSeasonId = 1 });
+        db.SqliteCurrentSeasonMembers.Add(new SqliteCurrentSeasonMember { MemberId = _id + 1, Email = email, MemberEmail = email, AffiliateMemberV1Id = _id + 1, CalendarSeasonId = 1 });
         foreach (var (n, days, status) in new[] { (1, 3, "Pending"), (2, -5, "Signed Off") })
             db.SqliteFederationFixtures.Add(new SqliteFederationFixture { FederationFixtureId = _id + n, CalendarSeasonId = 1, FixtureDateTime = DateTime.Today.AddDays(days).AddHours(15),
                 AssociationFederationId = 1, AffiliateLeagueId_Home = _id + n, AffiliateLeagueId_Away = _id + 3 - n, TechTableAssociationMemberId = _id + 1,

@@ -93,9 +93,10 @@ public class SyncSqliteToSql_CurrentSeasonMemberService : ISyncSqliteToSql_Curre
         }
 
         string apiUrl = $"{_baseUrl}/Member/UpdateCurrentSeasonMembersBulk";
-        // Only Cellphone and IdNumber are sent per member here; MemberId is left at its default.
+        // Each member's id and the two fields it edits are sent, as in the single-member call.
         var payload = members.Select(m => new MemberDto
         {
+            MemberId = m.MemberId,
             Cellphone = m.Cellphone,
             IdNumber = m.IdNumber
         }).ToList();

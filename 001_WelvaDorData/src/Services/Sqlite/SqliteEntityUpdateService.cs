@@ -37,6 +37,8 @@ public class SqliteEntityUpdateService : ISqliteEntityUpdateService
             existing.EntityUpdateDateTime = DateTime.Now;
             existing.IsSyncToSqlServerSuccess = false;
             await _crudEntityUpdateService.UpdateAsync(existing).ConfigureAwait(false);
+            // The caller's row now names the stored one, so its later UpdateAsync marks that row.
+            sqliteEntityUpdate.SqliteEntityUpdateId = existing.SqliteEntityUpdateId;
         }
         else
         {

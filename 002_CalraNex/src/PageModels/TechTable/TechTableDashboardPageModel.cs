@@ -233,9 +233,7 @@ public class TechTableDashboardPageModel : INotifyPropertyChanged
                 return;
             }
 
-            // The download fills the all-members table for every role (SqliteCurrentSeasonMembers
-            // only for affiliate admins), so the member is looked up there.
-            var member = await _allCurrentSeasonMemberService.GetByEmailAsync(email);
+            var member = await _currentSeasonMemberService.GetByEmailAsync(email);
             if (member is null)
             {
                 await ClearDashboardAsync();
@@ -473,7 +471,7 @@ public class TechTableDashboardPageModel : INotifyPropertyChanged
 
     private static bool IsAssignedToTechTable(
         SqliteFederationFixture fixture,
-        SqliteAllCurrentSeasonMember member)
+        SqliteCurrentSeasonMember member)
     {
         // A fixture matches on either of the member's two ids. A fixture with no tech table member
         // id never matches.

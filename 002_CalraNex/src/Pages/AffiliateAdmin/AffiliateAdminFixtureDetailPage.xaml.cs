@@ -23,6 +23,17 @@ public partial class AffiliateAdminFixtureDetailPage : ContentPage
     }
 
     /// <summary>
+    /// Reloads the team sheets on every appearance, as the tech-table detail page does, so a player
+    /// chosen or provisioned on another page shows on return.
+    /// </summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        if (BindingContext is CalraNex.ViewModels.AffiliateAdmin.AffiliateAdminFixtureDetailViewModel vm)
+            await vm.RefreshFixtureMembersAsync();
+    }
+
+    /// <summary>
     /// Builds the whole visual tree in code; the constructor calls this before setting
     /// BindingContext, so every binding below resolves only once the view model is assigned.
     /// </summary>

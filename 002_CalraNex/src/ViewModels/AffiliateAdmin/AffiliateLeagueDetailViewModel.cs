@@ -586,7 +586,7 @@ public partial class AffiliateLeagueDetailViewModel : ObservableObject, IQueryAt
                 // This is cleared only after the server accepts the league. A failure saving the
                 // cleared flag is logged, and the row stays marked for sync.
                 league.SyncRequired = false;
-                try { await _sqliteAffiliateLeagueService.UpdateSqliteAffiliateLeagueAsync(league); }
+                try { await _sqliteAffiliateLeagueService.UpdateAffiliateLeagueSyncRequiredAsync(league); }
                 catch (Exception postSyncLeagueEx) { System.Console.WriteLine($"[AffiliateLeagueDetailViewModel.SaveAsync] Post-sync SQLite league update failed: {postSyncLeagueEx.Message}"); }
 
                 leagueEntityUpdate.IsSyncToSqlServerSuccess = true;
