@@ -798,8 +798,6 @@ namespace CalraNex.Services
             // ids.
             await SyncAssociationFederationAffiliatesAsync(calendarSeasonId, new[] { associationFederationId }).ConfigureAwait(false);
 
-            _loadingService.Show("Sync-down step 4.3 of 6 — syncing current season members...");
-            await SyncCurrentSeasonMembersAsync(calendarSeasonId, userEmail, userRole).ConfigureAwait(false);
 
             _loadingService.Show("Sync-down step 4.4 of 6 — syncing affiliate leagues...");
             await SyncAffiliateLeaguesAsync(calendarSeasonId).ConfigureAwait(false);
