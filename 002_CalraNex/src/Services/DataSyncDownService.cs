@@ -938,6 +938,10 @@ namespace CalraNex.Services
         {
             FileLogger.Log($"[RunSyncRoutineForTechTableAsync] Syncing all members for TechTable official.");
 
+            // The scorecard reads its feature flags (the chakka stopwatch) from SQLite.
+            _loadingService.Show("Sync-down step 4.1 of 6 — syncing feature flags...");
+            await SyncFeatureflagsAsync().ConfigureAwait(false);
+
             // TechTable users load all current season members again, on top of the load in the
             // mandatory routine, before the event tables are loaded.
             _loadingService.Show("Sync-down step 4.2 of 6 — populating all current season members cache...");

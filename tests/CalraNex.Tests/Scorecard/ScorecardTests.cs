@@ -1,6 +1,8 @@
 // The tech-table scorecard (jobs 60-67): a fixture seeded into the device's SQLite, its scorecard opened by route and
 // run through the screen; events land in SQLite and are uploaded to the API stand-in.
+using System.Text.Json.Nodes;
 using CalraNex.Headless;
+using CalraNex.Tests.Sync;
 using CalraNex.ViewModels.TechTable;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -64,6 +66,31 @@ public class ScorecardTests(StandIns standIns)
         Wait(Microsoft.Maui.Storage.SecureStorage.SetAsync("auth_email", "m505@mail.example"));
         Do($"go techtablefixturescorecard?fixtureId={fixtureId}");
         return (TechTableFixtureScorecardViewModel)_app.CurrentPage.BindingContext;
+    }
+
+    // A tech-table user on a new device who downloaded the API seed, with the chakka stopwatch flag on in the server's
+    // feature flags, on the scorecard of one of the seed's fixtures.
+    async Task<TechTableFixtureScorecardViewModel> OpenDownloadedAsync(string who, int fixtureId)
+    {
+        await DownloadAfterLoginTests.SeedAsync(standIns);
+        await standIns.SeedApiAsync("Featureflag/UpsertFeatureflag", new JsonObject { ["featureflagId"] = 1,
+            ["featureflagCode"] = "EnableChakkaStopwatch", ["featureflagDescription"] = "Chakka stopwatch", ["featureflagEnabled"] = true });
+        var email = $"{who}-{Guid.NewGuid():N}@scorecard.test";
+        await standIns.UserAsync(email, "Pass#1234", "TechTable");
+        (_app, _screen) = standIns.StartApp();
+        StandIns.SignIn(_app, _screen, email, "Pass#1234");
+        DownloadAfterLoginTests.SyncNow(_app);
+        Do($"go techtablefixturescorecard?fixtureId={fixtureId}");
+        return (TechTableFixtureScorecardViewModel)_app.CurrentPage.BindingContext;
+    }
+
+    [Fact]
+    public async Task End_chakka_stops_the_clock_when_the_downloaded_stopwatch_flag_is_on()
+    {
+        var vm = await OpenDownloadedAsync("tt-flag", 502);
+        Do("tap Start Chakka 1", "answer Yes, Start", "tap End Chakka");
+        Assert.False(vm.IsChakkaTimerRunning);
+        Assert.True(vm.IsChakkaTwoEnabled);
     }
 
     [Fact]
