@@ -94,6 +94,23 @@ public class ScorecardTests(StandIns standIns)
     }
 
     [Fact]
+    public async Task Deleted_goal_leaves_the_server_and_stays_gone_after_hard_sync()
+    {
+        await OpenDownloadedAsync("tt-goal", 501);
+        Do("tap Goal", "pick MemberPicker Ada North", "tap Confirm");
+        Assert.True(Until(() => InApi("FixtureGoalEvent", 501)));
+        Do("tap Delete", "answer Delete");
+        Assert.True(Until(() => !InApi("FixtureGoalEvent", 501)));
+
+        _screen.Execute("menu");
+        _screen.Execute("tap SyncNowButton");
+        DownloadAfterLoginTests.WaitForAlert(_app, "⚠\uFE0F Hard Sync").Answer("Hard Sync");
+        DownloadAfterLoginTests.WaitForAlert(_app, "Hard Sync Complete").Answer("OK");
+        Do("go techtablefixturescorecard?fixtureId=501");
+        Assert.Equal(0, ((TechTableFixtureScorecardViewModel)_app.CurrentPage.BindingContext).HomeScore);
+    }
+
+    [Fact]
     public void Chakka_clock_starts_after_confirming_pauses_and_ends_enabling_the_next_chakka()
     {
         var vm = Open(8601);

@@ -58,8 +58,8 @@ public class SyncSqliteToSql_FixtureGoalEventService
     }
 
     /// <summary>
-    /// Unlike the upsert path, this builds the server rows here and keeps the local
-    /// FixtureMemberId. RecordedAt is sent as CreatedDateTime.
+    /// Unlike the upsert path, this builds the server rows here. Like the upsert, it sends no
+    /// FixtureMemberId, a local key the server never got. RecordedAt is sent as CreatedDateTime.
     /// </summary>
     public async Task<bool> DeleteFixtureGoalEventsFromServerAsync(IList<SqliteFixtureGoalEvent> goalEvents)
     {
@@ -72,7 +72,6 @@ public class SyncSqliteToSql_FixtureGoalEventService
             FederationFixtureId = e.FederationFixtureId,
             AffiliateMemberV1Id = e.AffiliateMemberV1Id,
             AffiliateLeagueV1Id = e.AffiliateLeagueV1Id,
-            FixtureMemberId = e.FixtureMemberId,
             IsHomeTeam = e.IsHomeTeam,
             CreatedDateTime = e.RecordedAt,
             GoalTypeId = e.GoalTypeId,
