@@ -169,6 +169,18 @@ public class ScorecardTests(StandIns standIns)
     }
 
     [Fact]
+    public void Deleted_penalty_stroke_stays_deleted_on_reopening_and_in_the_export()
+    {
+        Open(8609);
+        Do("tap Penalty Stroke", "pick MemberPicker Hugo Home", "tap Confirm", "tap Delete", "answer Delete", "back",
+            "go techtablefixturescorecard?fixtureId=8609");
+        Assert.Empty(((TechTableFixtureScorecardViewModel)_app.CurrentPage.BindingContext).HomePenaltyStrokeEvents);
+        Do("tap Download");
+        var file = Directory.GetFiles(Microsoft.Maui.Storage.FileSystem.CacheDirectory, "Scorecard_*.html").Single();
+        Assert.DoesNotContain("Penalty Strokes", File.ReadAllText(file));
+    }
+
+    [Fact]
     public void Walk_over_is_declared_for_the_chosen_side_and_cancelled()
     {
         var vm = Open(8606);

@@ -43,7 +43,7 @@ namespace WelvaDor.Data.Services.Sqlite
         {
             await using var context = await _ctxFactory.CreateDbContextAsync();  
             var list = await context.SqliteFixturePenaltyStrokeEvents
-                .Where(e => e.FederationFixtureId == federationFixtureId)
+                .Where(e => e.FederationFixtureId == federationFixtureId && e.Action != "Delete")
                 .ToListAsync();
             return list.OrderBy(e => e.PenaltyStrokeTime).ToList();
         }
