@@ -200,6 +200,26 @@ public class SessionJobsTests(StandIns standIns)
     }
 
     [Fact]
+    public async Task Coach_otp_tile_opens_set_pin_and_the_pin_is_uploaded()
+    {
+        var email = NewEmail("coachpin");
+        var memberId = 600000 + (email.GetHashCode() & 0xFFFF);
+        await standIns.UserAsync(email, "Secret1!", "TeamManagerCoach");
+        var (app, screen) = standIns.StartApp();
+        using (var db = Sync.DownloadAfterLoginTests.Db(app))
+        {
+            db.SqliteAllCurrentSeasonMembers.Add(new SqliteAllCurrentSeasonMember { MemberId = memberId, Email = email, MemberEmail = email });
+            db.SaveChanges();
+        }
+        SignIn(app, screen, email, "Secret1!");
+
+        Do(app, screen, "tap OTP");
+        Assert.IsType<CalraNex.Pages.SetOtpPage>(app.CurrentPage);
+        Do(app, screen, "type PIN 4822", "type Confirm PIN 4822", "tap Set PIN");
+        Until(app, () => standIns.ApiRows("MemberOtp").Any(r => (int?)r?["memberId"] == memberId), "uploaded PIN");
+    }
+
+    [Fact]
     public async Task Sign_out_returns_to_the_main_page()
     {
         var email = NewEmail("signout");

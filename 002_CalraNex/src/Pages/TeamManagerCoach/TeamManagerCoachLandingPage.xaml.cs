@@ -1,5 +1,6 @@
 using WelvaDor.Data.Services.Interfaces;
 using Microsoft.Maui.Controls.Shapes;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace CalraNex.Pages.TeamManagerCoach;
 
@@ -95,7 +96,11 @@ public partial class TeamManagerCoachLandingPage : ContentPage
     {
         try
         {
-            await Shell.Current.GoToAsync("setotp");
+            // "setotp" is a Settings item only for TechTable and umpire users, so the page is
+            // built as that item builds it and pushed.
+            var page = MauiProgram.ServiceProvider.GetRequiredService<SetOtpPage>();
+            page.BindingContext = MauiProgram.ServiceProvider.GetRequiredService<PageModels.SetOtpPageModel>();
+            await Shell.Current.Navigation.PushAsync(page);
         }
         catch (Exception ex)
         {
