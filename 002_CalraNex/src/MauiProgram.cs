@@ -183,7 +183,7 @@ public static class MauiProgram
                     // row keeps SyncRequired set and is offered again on a later run once a value
                     // has been assigned.
                     if (entity.CalendarSeasonId == 0) return false; // Defer until season is assigned
-                    var (success, newMemberId, _) = await directService.CreateMemberAsync(
+                    var (success, newMemberId, _, newAffiliateMemberId) = await directService.CreateMemberAsync(
                         name:       entity.Name ?? string.Empty,
                         surname:    entity.Surname ?? string.Empty,
                         email:      string.IsNullOrWhiteSpace(entity.Email)      ? null : entity.Email,
@@ -199,6 +199,8 @@ public static class MauiProgram
                     // pending officials, so the two delegates must stay paired.
                     if (success && newMemberId.HasValue)
                         entity.FederationMemberV1Id = newMemberId.Value;
+                    if (success && newAffiliateMemberId.HasValue)
+                        entity.AffiliateMemberV1Id = newAffiliateMemberId.Value;
 
                     return success;
                 };

@@ -114,7 +114,7 @@ public partial class FederationAdminProvisionMemberPageModel : ObservableObject
 
             var calendarSeasonId = _currentSessionService.CurrentCalendarSeasonId;
 
-            var (success, memberId, error) = await _directSqlServerMemberLeagueService
+            var (success, memberId, error, _) = await _directSqlServerMemberLeagueService
                 .CreateMemberAsync(
                     Name,
                     Surname,

@@ -324,6 +324,12 @@ namespace CalraNex.Services
                     .ConfigureAwait(false))
                     .Count(m => m.SyncRequired ?? false);
 
+                // The signed-in user's own record (My Profile), which "Sync & Sign Out" uploads, counts
+                // too when it is not of an admin affiliate counted above.
+                var ownMember = await _sqliteCurrentSeasonMemberService.GetByEmailAsync(await Microsoft.Maui.Storage.SecureStorage.GetAsync("auth_email") ?? string.Empty);
+                if ((ownMember?.SyncRequired ?? false) && !affiliateIds.Contains(ownMember!.AssociationFederationAffiliateId.GetValueOrDefault()))
+                    memberCount++;
+
                 // The badge total is the sum of four separately filtered sets. For example, 1
                 // admin + 2 teams + 3 team members + 4 members gives 10.
                 return adminCount + teamCount + teamMemberCount + memberCount;

@@ -505,7 +505,7 @@ namespace CalraNex.Services
         /// <summary>
         /// Create a new member in SQL Server dbo.Members table and AssociationMembersV1 table
         /// </summary>
-        public async Task<(bool Success, int? NewMemberId, string? ErrorMessage)> CreateMemberAsync(
+        public async Task<(bool Success, int? NewMemberId, string? ErrorMessage, int? NewAffiliateMemberId)> CreateMemberAsync(
             string name, string surname, string? email, string? idNumber, string? cellphone,
             int? affiliateId, int? genderId, int registrationTypeId, int calendarSeasonId)
         {
@@ -554,7 +554,7 @@ namespace CalraNex.Services
                             $"[DirectSqlServerMemberLeagueService] Email {email} already exists — returning existing MemberId.");
                         // An existing member is reported as success with its id. No association,
                         // federation or affiliate rows are added for it on this call.
-                        return (true, Convert.ToInt32(existingByEmail), null);
+                        return (true, Convert.ToInt32(existingByEmail), null, null);
                     }
                 }
 
@@ -687,6 +687,7 @@ namespace CalraNex.Services
                 // This id becomes the parent key for the association row, and it is the id
                 // returned to the caller.
                 int memberId = Convert.ToInt32(result);
+                int? affiliateMemberV1Id = null;
                 
                 Console.WriteLine($"[DirectSqlServerMemberLeagueService] Created member with ID: {memberId}, MemberCode: {memberCode}");
 
@@ -724,7 +725,7 @@ namespace CalraNex.Services
                         {
                             Console.WriteLine($"[DirectSqlServerMemberLeagueService] ERROR: Could not find AssociationFederationId for affiliate {affiliateId.Value}");
                             // The Members row inserted in step 3 is not removed on this return.
-                            return (false, default(int?), "Invalid affiliate ID");
+                            return (false, default(int?), "Invalid affiliate ID", null);
                         }
                     }
                     
@@ -855,7 +856,8 @@ namespace CalraNex.Services
                             1,
                             @DateTimeActioned,
                             @StatusActioned
-                        );";
+                        );
+                        SELECT CAST(SCOPE_IDENTITY() AS INT);";
 
                     insertAffCmd.Parameters.AddWithValue("@FederationMemberV1Id", federationMemberV1Id);
                     insertAffCmd.Parameters.AddWithValue("@AffiliateId", affiliateId.Value);
@@ -865,15 +867,15 @@ namespace CalraNex.Services
                     insertAffCmd.Parameters.AddWithValue("@DateTimeActioned", now2);
                     insertAffCmd.Parameters.AddWithValue("@StatusActioned", "Created");
 
-                    // No identity is read back, because nothing after this uses the new affiliate
-                    // member id.
-                    await insertAffCmd.ExecuteNonQueryAsync();
+                    // The new affiliate member id is returned, so a provisional player's fixture row can
+                    // name the player.
+                    affiliateMemberV1Id = Convert.ToInt32(await insertAffCmd.ExecuteScalarAsync());
                     System.Console.WriteLine($"[DirectSqlServerMemberLeagueService] Created AffiliateMembersV1 record");
                 }
 
                 // Success returns the new member id whether or not the affiliate chain was
                 // created.
-                return (true, memberId, null);
+                return (true, memberId, null, affiliateMemberV1Id);
             }
             catch (SqlException sqlEx)
             {
@@ -886,13 +888,13 @@ namespace CalraNex.Services
                 System.Console.WriteLine($"  StackTrace: {sqlEx.StackTrace}");
                 // SQL errors are returned with a "Database error:" prefix, while other exceptions
                 // use "Error:", so callers can tell the two apart.
-                return (false, default(int?), $"Database error: {sqlEx.Message}");
+                return (false, default(int?), $"Database error: {sqlEx.Message}", null);
             }
             catch (System.Exception ex)
             {
                 System.Console.WriteLine($"[DirectSqlServerMemberLeagueService] Error creating member: {ex.Message}");
                 System.Console.WriteLine($"  StackTrace: {ex.StackTrace}");
-                return (false, default(int?), $"Error: {ex.Message}");
+                return (false, default(int?), $"Error: {ex.Message}", null);
             }
         }
     }

@@ -64,8 +64,8 @@ public interface IDirectSqlServerMemberLeagueService
     /// <param name="genderId">The gender ID of the member</param>
     /// <param name="registrationTypeId">The registration type ID (1 = player)</param>
     /// <param name="calendarSeasonId">The season ID</param>
-    /// <returns>Tuple with success status, new member ID, and error message if failed</returns>
-    Task<(bool Success, int? NewMemberId, string ErrorMessage)> CreateMemberAsync(
+    /// <returns>Tuple with success status, new member ID, error message if failed, and new affiliate member ID</returns>
+    Task<(bool Success, int? NewMemberId, string ErrorMessage, int? NewAffiliateMemberId)> CreateMemberAsync(
         string name,
         string surname,
         string email,

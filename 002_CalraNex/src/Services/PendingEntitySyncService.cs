@@ -306,20 +306,11 @@ public class PendingEntitySyncService : IPendingEntitySyncService
             .ToList().Select(a => a.AssociationFederationAffiliateId).Distinct().ToList();
             
 
-        var pendingLeagueMembers = new List<SqliteAffiliateLeagueMember>();
-
-        // Teams are de-duplicated by AffiliateLeagueV1Id so that the members of one team are not
-        // fetched and added twice.
-        var affiliateLeaguesSyncRequired = (await _sqliteAffiliateLeagueService.GetSqliteAffiliateLeaguesSyncRequiredFromSqliteAsync(adminAssociationIds).ConfigureAwait(false)).DistinctBy(x=>x.AffiliateLeagueV1Id).ToList();
-        foreach (var affiliateLeague in affiliateLeaguesSyncRequired)
-        {
-            var leagueMembers = await _sqliteAffiliateLeagueMemberService
-                .GetSqliteAffiliateLeagueMembersFromSqliteAsync(affiliateLeague.AffiliateLeagueV1Id).ConfigureAwait(false);
-            // A team whose member lookup returns null is skipped rather than causing the kind to
-            // fail.
-            if (leagueMembers != null)
-                pendingLeagueMembers.AddRange(leagueMembers.Where(m => m.SyncRequired == true));
-        }
+        // The team member rows carry the flag themselves (a shirt number or a new team member
+        // flags only the member row), so every flagged row of the admins' affiliates is sent.
+        var pendingLeagueMembers = (await _sqliteAffiliateLeagueMemberService
+            .GetSqliteAffiliateLeagueMembersByAffiliateAdminSyncRequiredAsync().ConfigureAwait(false))
+            .Where(m => adminAssociationIds.Contains(m.AssociationFederationAffiliateId)).ToList();
 
         // Same empty-set rule as for members: nothing to send is reported as success.
         if (pendingLeagueMembers.Count == 0) return true;

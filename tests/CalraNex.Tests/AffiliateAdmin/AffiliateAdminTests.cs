@@ -114,6 +114,8 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         Do(app, screen, "go affiliateadminMembers", "tap Ben Player");
         var model = Assert.IsType<CalraNex.PageModels.AffiliateMemberDetailsPageModel>(app.CurrentPage.BindingContext);
         Assert.Contains(model.LeagueHistory, h => h.LeagueName == "Riverside Men A" && h.PlayerNumber == "7");
+        Do(app, screen, "tap Affiliate League History");
+        Assert.Matches(@"- Riverside Men A \| .+ \| No\. 7", screen.Render());
 
         model.IdNumber = "123";
         Do(app, screen, "tap Save");
@@ -188,6 +190,31 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     }
 
     [Fact]
+    public async Task Shirt_number_changed_offline_is_uploaded_back_online()
+    {
+        // The server's affiliate admin row, which says whose team changes the upload sends.
+        await standIns.SeedApiAsync("AffiliateAdmin/UpsertAffiliateAdmins", new[] { new { affiliateAdminId = 7001, associationFederationAffiliateId = Affiliate,
+            calendarSeasonId = Season, memberId = 100, adminAffiliateName = "Riverside HC", memberEmail = "shirtoffline@j4.example" } });
+        var (app, screen, _) = await AdminAsync("shirtoffline");
+        var connectivity = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IConnectivityService>();
+        Eventually(app, () => connectivity.IsOnline);
+        Do(app, screen, "menu", "tap Online", "answer Work Offline", "go //affiliateleagues");
+        Eventually(app, () => screen.Render().Contains("Ben Player"));
+        Do(app, screen, "type No. 13");
+        Eventually(app, () => { using var db = Db(); return db.SqliteAffiliateLeagueMembers.Single(m => m.AffiliateMemberV1Id == 1101).PlayerNumber == "13"; });
+        Assert.DoesNotContain(standIns.ApiRows("AffiliateLeagueMember"), r => (int?)r?["affiliateMemberV1Id"] == 1101 && (string?)r?["playerNumber"] == "13");
+
+        Do(app, screen, "menu", "tap Offline Forced");
+        Eventually(app, () =>
+        {
+            if (app.Alerts.FirstOrDefault(a => a.Title is "Pending Uploads" or "Sync Data") is { } prompt) prompt.Answer("Later");
+            return app.Alerts.Any(a => a.Title == "Upload Complete");
+        });
+        Do(app, screen, "answer OK");
+        Assert.Contains(standIns.ApiRows("AffiliateLeagueMember"), r => (int?)r?["affiliateMemberV1Id"] == 1101 && (string?)r?["playerNumber"] == "13");
+    }
+
+    [Fact]
     public async Task Team_details_save_a_new_manager_and_refuse_an_empty_name()
     {
         var (app, screen, _) = await AdminAsync("teamedit");
@@ -240,17 +267,32 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     [Fact]
     public async Task Provision_player_creates_the_member_on_sql_server()
     {
+        // The affiliate on the SQL stand-in, so the new member gets an affiliate member row there.
+        await standIns.SqlAsync("INSERT INTO AssociationFederations (AssociationId, Name) SELECT 1, 'Federation' WHERE NOT EXISTS (SELECT 1 FROM AssociationFederations)");
+        await standIns.SqlAsync("INSERT INTO AssociationFederationAffiliates (AssociationFederationAffiliateId, AssociationFederationId, Name) SELECT @a, (SELECT MIN(AssociationFederationId) FROM AssociationFederations), 'Riverside HC' " +
+            "WHERE NOT EXISTS (SELECT 1 FROM AssociationFederationAffiliates WHERE AssociationFederationAffiliateId = @a)", ("@a", Affiliate));
         var (app, screen, _) = await AdminAsync("provision");
-        Do(app, screen, "go //affiliateadminfixtures", "tap Riverside Men A vs Hillside Men A", "tap Provision Player",
-            "type Enter first name Eve");
+        var connectivity = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IConnectivityService>();
+        Eventually(app, () => connectivity.IsOnline);
+        Do(app, screen, "go //affiliateadminfixtures", "tap Riverside Men A vs Hillside Men A");
+        foreach (var name in new[] { "Eve", "Fay" })
+        {
+            Do(app, screen, "tap Provision Player", $"type Enter first name {name}", "type Enter surname Newby",
+                $"type Enter email address {name.ToLower()}.provision@j4.example", "tap Create Player", "answer Create");
+            for (var i = 0; i < 3 && app.Alerts.Count > 0; i++) Do(app, screen, "answer OK");
+        }
 
-        Do(app, screen, "type Enter surname Newby", "type Enter email address eve.provision@j4.example", "tap Create Player", "answer Create");
-        for (var i = 0; i < 3 && app.Alerts.Count > 0; i++) Do(app, screen, "answer OK");
-
-        Eventually(app, () => standIns.SqlAsync("SELECT COUNT(*) FROM dbo.Members WHERE Email = @e", ("@e", "eve.provision@j4.example")).Result is 1 or 1L);
+        object? Sql(string sql, string name) => standIns.SqlAsync(sql, ("@e", $"{name.ToLower()}.provision@j4.example")).Result;
+        const string AffiliateMemberOf = "SELECT am.AffiliateMemberV1Id FROM Members m JOIN AssociationMembersV1 a ON a.MemberId = m.MemberId " +
+            "JOIN FederationMembersV1 f ON f.AssociationMemberV1Id = a.AssociationMemberV1Id JOIN AffiliateMembersV1 am ON am.FederationMemberV1Id = f.FederationMemberV1Id WHERE m.Email = @e";
         using var db = Db();
-        Assert.Contains(db.SqliteFixtureMembers, m => m.FederationFixtureId == Fixture && m.Name == "Eve");
-        Assert.Contains("Eve Newby", screen.Render()); // back on the fixture's team sheet
+        foreach (var name in new[] { "Eve", "Fay" })
+        {
+            var (memberId, affiliateMemberId) = (Convert.ToInt32(Sql("SELECT MemberId FROM Members WHERE Email = @e", name)), Convert.ToInt32(Sql(AffiliateMemberOf, name)));
+            Assert.Contains(db.SqliteFixtureMembers, m => m.FederationFixtureId == Fixture && m.Name == name && m.MemberId == memberId && m.AffiliateMemberV1Id == affiliateMemberId);
+            Eventually(app, () => standIns.ApiRows("FixtureMember").Any(r => (int?)r?["FederationFixtureId"] == Fixture && (int?)r?["AffiliateMemberV1Id"] == affiliateMemberId));
+        }
+        Assert.Contains("Fay Newby", screen.Render()); // back on the fixture's team sheet
     }
 
     [Fact]

@@ -70,7 +70,7 @@ public class FederationAdminJobTests(StandIns standIns)
         standIns.StartApp();
         var service = MauiProgram.ServiceProvider.GetRequiredService<IDirectSqlServerMemberLeagueService>();
 
-        var (success, memberId, error) = Wait(() => service.CreateMemberAsync("Sam", "Svc", "sam@j5.test", null, null, affiliate, 2, 3, 1));
+        var (success, memberId, error, _) = Wait(() => service.CreateMemberAsync("Sam", "Svc", "sam@j5.test", null, null, affiliate, 2, 3, 1));
         Assert.True(success, error);
         var (assigned, recordId) = Wait(() => service.UpdateMemberLeagueAssignmentAsync(memberId!.Value, null, league, affiliate, 2, 1));
 

@@ -85,7 +85,7 @@ public class MemberTests(StandIns standIns) : IDisposable
     }
 
     [Fact]
-    public async Task Member_edits_the_cellphone_and_the_row_is_marked_for_upload()
+    public async Task Member_edits_the_cellphone_and_it_is_uploaded_at_sign_out()
     {
         var (app, screen, model, id) = await MemberAsync("edit", 611);
         Assert.False(model.SaveCommand.CanExecute(null));
@@ -94,10 +94,21 @@ public class MemberTests(StandIns standIns) : IDisposable
         screen.Execute("tap Save");
         app.Settle();
 
-        using var db = Db();
-        var member = db.SqliteCurrentSeasonMembers.Single(m => m.MemberId == id);
-        Assert.Equal(("0831112222", true), (member.Cellphone, member.SyncRequired));
+        using (var db = Db())
+        {
+            var member = db.SqliteCurrentSeasonMembers.Single(m => m.MemberId == id);
+            Assert.Equal(("0831112222", true), (member.Cellphone, member.SyncRequired));
+        }
         Assert.False(model.SaveCommand.CanExecute(null));
+
+        var connectivity = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IConnectivityService>();
+        Eventually(app, () => connectivity.IsOnline); // the pending changes are asked about only online
+        screen.Execute("menu");
+        screen.Execute("tap Sign Out");
+        DownloadAfterLoginTests.WaitForAlert(app, "Unsynced Changes").Answer("Sync & Sign Out");
+        Eventually(app, () => standIns.ApiRows("Member").Any(r => (int?)r?["memberId"] == id && (string?)r?["cellphone"] == "0831112222"));
+        using var check = Db();
+        Assert.NotEqual(true, check.SqliteCurrentSeasonMembers.Single(m => m.MemberId == id).SyncRequired);
     }
 
     [Fact]

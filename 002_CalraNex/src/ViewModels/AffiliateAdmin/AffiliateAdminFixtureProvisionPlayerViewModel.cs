@@ -161,8 +161,8 @@ namespace CalraNex.ViewModels.AffiliateAdmin
                 // from being created.
                 _ = (await _dataSyncFacade.SyncEntityAsync(newMember).ConfigureAwait(false)).Success;
 
-                // Syncing may fill in FederationMemberV1Id; when it stays null, the fixture row
-                // links to the locally assigned id instead.
+                // Syncing fills in the server's FederationMemberV1Id and AffiliateMemberV1Id; when the
+                // member id stays null, the fixture row links to the locally assigned id instead.
                 var actualMemberId = newMember.FederationMemberV1Id ?? newMemberId;
 
                 // NEW MEMBER: Create fixture member row ONLY (no affiliate row — member is new)
@@ -171,7 +171,7 @@ namespace CalraNex.ViewModels.AffiliateAdmin
                     FederationFixtureId = FixtureId,
                     IsHomeTeam = IsHomeTeam,
                     AffiliateLeagueV1Id = LeagueId,
-                    AffiliateMemberV1Id = 0, // no affiliate row until selected
+                    AffiliateMemberV1Id = newMember.AffiliateMemberV1Id ?? 0,
                     MemberId = actualMemberId,
                     CalendarSeasonId = seasonId,
                     Name = newMember.Name,
