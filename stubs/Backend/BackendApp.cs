@@ -199,21 +199,16 @@ public sealed class JsonStore
         return result;
     }
 
-    /// <summary>Removes the rows the criteria's key (or else its *Id fields, or else all its fields) point at.</summary>
+    /// <summary>Removes the rows that match every field the criteria name with a value; a row's sync state (isDelete, isDeleted,
+    /// action, syncRequired) says what to do with it and names no row.</summary>
     public int Delete(string resource, JsonObject criteria)
     {
         lock (_tables)
         {
-            var table = Table(resource);
-            var key = KeyName(resource, criteria, table);
-            var by = criteria.Where(p => p.Key.Equals(key, StringComparison.OrdinalIgnoreCase) && !IsEmpty(p.Value)).ToList();
-            if (by.Count == 0)
-                by = criteria.Where(p => p.Key.EndsWith("Id", StringComparison.OrdinalIgnoreCase) && !IsEmpty(p.Value)).ToList();
-            if (by.Count == 0)
-                by = criteria.ToList();
+            var by = criteria.Where(p => p.Value != null && !new[] { "isDelete", "isDeleted", "action", "syncRequired" }.Contains(p.Key, StringComparer.OrdinalIgnoreCase)).ToList();
             if (by.Count == 0)
                 return 0;
-            int removed = table.RemoveAll(r => by.All(p => Same(Get(r, p.Key), Text(p.Value))));
+            int removed = Table(resource).RemoveAll(r => by.All(p => Same(Get(r, p.Key), Text(p.Value))));
             Save();
             return removed;
         }

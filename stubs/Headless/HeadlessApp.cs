@@ -62,6 +62,7 @@ public sealed class HeadlessApp
         DispatcherProvider.SetCurrent(dispatcher);
         SynchronizationContext.SetSynchronizationContext(dispatcher);
         HeadlessEssentials.Install(dataFolder, dispatcher, createMauiApp.Method.DeclaringType!.Assembly);
+        DependencyService.Register<IFontNamedSizeService, NamedFontSizes>(); // as a platform registers its own, for FontSize="Large" & co.
         var head = new HeadlessApp(dispatcher, createMauiApp());
         head.Settle();
         return head;
@@ -128,6 +129,16 @@ public sealed class HeadlessApp
         FlyoutPage { Detail: { } p } => Visible(p),
         _ => page,
     };
+
+    // The sizes (in device-independent units) the named font sizes stand for on this head's screen.
+    sealed class NamedFontSizes : IFontNamedSizeService
+    {
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            NamedSize.Micro => 10, NamedSize.Small or NamedSize.Caption => 12, NamedSize.Medium => 16,
+            NamedSize.Large or NamedSize.Subtitle => 20, NamedSize.Title => 24, NamedSize.Header => 28, _ => 14,
+        };
+    }
 
     // Page.DisplayAlert & co. reach the platform through the window's AlertManager (internal), which subscribes with
     // the delegates it finds as keyed services under these keys in the window's MauiContext: the head answers them.

@@ -15,6 +15,7 @@ public sealed class TextScreen(HeadlessApp app)
     const BindingFlags Internal = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
     bool _menuOpen;
     int _toastsShown;
+    readonly Dictionary<string, int> _kinds = new(); // controls of each kind seen so far on the screen being walked
 
     /// <summary>One thing on the screen: how it prints, the names it answers to, and what tapping it does.</summary>
     sealed record Item(Element Element, string Line, string[] Names, Action? Tap, int Depth);
@@ -94,6 +95,7 @@ public sealed class TextScreen(HeadlessApp app)
     List<Item> Items(Page page)
     {
         var items = new List<Item>();
+        _kinds.Clear();
         foreach (var t in page.ToolbarItems) items.Add(new(t, $"[toolbar {t.Text}]", [t.Text], () => ((IMenuItemController)t).Activate(), 0));
         Walk(page is ContentPage { Content: { } c } ? c : page, 0, items);
         return items;
@@ -102,6 +104,7 @@ public sealed class TextScreen(HeadlessApp app)
     List<Item> PopupItems(Popup popup)
     {
         var items = new List<Item>();
+        _kinds.Clear();
         if (popup.Content is { } content) Walk(content, 0, items);
         return items;
     }
@@ -109,6 +112,7 @@ public sealed class TextScreen(HeadlessApp app)
     List<Item> MenuItems()
     {
         var items = new List<Item>();
+        _kinds.Clear();
         if (Shell.Current is not { } shell) return items;
         if (shell.FlyoutHeader is Element header) Walk(header, 0, items);
         foreach (var group in ((IShellController)shell).GenerateFlyoutGrouping())
@@ -128,6 +132,14 @@ public sealed class TextScreen(HeadlessApp app)
         if (e is VisualElement { IsVisible: false }) return;
         var name = Name(e);
         var tap = Tapper(e);
+        // A control is reached by its name, else by its kind and place among those of its kind on the screen ("entry #3").
+        var kind = e switch
+        {
+            Entry or Editor or SearchBar => e.GetType().Name.ToLowerInvariant(), Picker => "picker", DatePicker => "date",
+            TimePicker => "time", Switch => "switch", CheckBox => "checkbox", ImageButton => "imagebutton", _ => null,
+        };
+        var nth = kind == null ? "" : $"{kind} #{_kinds[kind] = _kinds.GetValueOrDefault(kind) + 1}";
+        var shown = name == "" ? nth : $"{kind} {name}";
         switch (e)
         {
             case Label l:
@@ -141,17 +153,17 @@ public sealed class TextScreen(HeadlessApp app)
                 return;
             case Button { Text: null or "" } when name == "": return; // a see-through button laid over labels: tapped through them
             case Button b: items.Add(new(e, $"[button {b.Text ?? name}]{Off(b)}", [b.Text ?? "", name], tap, depth)); return;
-            case ImageButton: items.Add(new(e, $"[imagebutton {name}]", [name], tap, depth)); return;
+            case ImageButton: items.Add(new(e, $"[{shown}]", [name, nth], tap, depth)); return;
             case Entry or Editor or SearchBar:
                 var input = (InputView)e;
-                items.Add(new(e, $"[{e.GetType().Name.ToLowerInvariant()}{(name == "" ? "" : " " + name)}] \"{input.Placeholder}\": {(input is Entry { IsPassword: true } ? new string('*', input.Text?.Length ?? 0) : input.Text)}",
-                    [name, input.Placeholder ?? ""], null, depth));
+                items.Add(new(e, $"[{shown}] \"{input.Placeholder}\": {(input is Entry { IsPassword: true } ? new string('*', input.Text?.Length ?? 0) : input.Text)}",
+                    [name, input.Placeholder ?? "", nth], null, depth));
                 return;
-            case Picker p: items.Add(new(e, $"[picker {name}] {p.Title}: {(p.SelectedIndex < 0 ? "-" : p.Items[p.SelectedIndex])} (of {string.Join(", ", p.Items)})", [name, p.Title ?? ""], null, depth)); return;
-            case DatePicker d: items.Add(new(e, $"[date {name}] {d.Date:yyyy-MM-dd}", [name], null, depth)); return;
-            case TimePicker t: items.Add(new(e, $"[time {name}] {t.Time:hh\\:mm}", [name], null, depth)); return;
-            case Switch s: items.Add(new(e, $"[switch {name}] {(s.IsToggled ? "on" : "off")}", [name], () => s.IsToggled = !s.IsToggled, depth)); return;
-            case CheckBox c: items.Add(new(e, $"[checkbox {name}] {(c.IsChecked ? "x" : " ")}", [name], () => c.IsChecked = !c.IsChecked, depth)); return;
+            case Picker p: items.Add(new(e, $"[{shown}] {p.Title}: {(p.SelectedIndex < 0 ? "-" : p.Items[p.SelectedIndex])} (of {string.Join(", ", p.Items)})", [name, p.Title ?? "", nth], null, depth)); return;
+            case DatePicker d: items.Add(new(e, $"[{shown}] {d.Date:yyyy-MM-dd}", [name, nth], null, depth)); return;
+            case TimePicker t: items.Add(new(e, $"[{shown}] {t.Time:hh\\:mm}", [name, nth], null, depth)); return;
+            case Switch s: items.Add(new(e, $"[{shown}] {(s.IsToggled ? "on" : "off")}", [name, nth], () => s.IsToggled = !s.IsToggled, depth)); return;
+            case CheckBox c: items.Add(new(e, $"[{shown}] {(c.IsChecked ? "x" : " ")}", [name, nth], () => c.IsChecked = !c.IsChecked, depth)); return;
             case RadioButton r: items.Add(new(e, $"[radio {r.Content ?? name}] {(r.IsChecked ? "(o)" : "( )")}", [r.Content?.ToString() ?? "", name], () => r.IsChecked = true, depth)); return;
             case ActivityIndicator a: if (a.IsRunning) items.Add(new(e, "(busy)", [name], null, depth)); return;
             case ItemsView list: Rows(list, name, depth, items); return;
@@ -198,7 +210,7 @@ public sealed class TextScreen(HeadlessApp app)
             if (tap == null && list is SelectableItemsView { SelectionMode: not SelectionMode.None } sel)
                 tap = () => { if (sel.SelectionMode == SelectionMode.Single) sel.SelectedItem = row; else sel.SelectedItems.Add(row); };
             items.Add(new(list, "- " + text, [text, .. parts.Where(p => p.Tap == null || p.Element == view).SelectMany(p => p.Names)], tap, depth + 1));
-            foreach (var part in parts.Where(p => p.Element != view && (p.Tap != null || p.Element is InputView or Picker))) // buttons, entries and pickers inside a row
+            foreach (var part in parts.Where(p => p.Element != view && (p.Tap != null || p.Element is InputView or Picker or DatePicker or TimePicker))) // buttons, entries and pickers inside a row
                 items.Add(part with { Line = "", Depth = depth + 2 });
         }
     }
@@ -241,24 +253,25 @@ public sealed class TextScreen(HeadlessApp app)
         return null;
     }
 
-    // "type"/"pick" take a control's name or placeholder/title, which may have spaces: the longest matching prefix wins.
-    (T Control, string Text)? Control<T>(string args, Func<T, string[]> names) where T : Element
+    // "type"/"pick" take a control's name, placeholder/title or kind and place ("entry #3"), which may have spaces: the longest matching prefix wins.
+    (Element Control, string Text)? Control(string args, string what, Func<Element, bool> fits)
     {
-        var controls = PopupExtensions.OpenPopups.Reverse().SelectMany(PopupItems).Concat(Items(app.CurrentPage)).Select(i => i.Element).OfType<T>().ToList();
+        var controls = PopupExtensions.OpenPopups.Reverse().SelectMany(PopupItems).Concat(Items(app.CurrentPage)).Where(i => fits(i.Element)).ToList();
         var words = args.Split(' ');
         for (var n = words.Length; n > 0; n--)
         {
             var key = string.Join(' ', words[..n]);
-            var c = controls.FirstOrDefault(c => names(c).Any(x => string.Equals(x, key, StringComparison.OrdinalIgnoreCase)));
-            if (c != null) return (c, string.Join(' ', words[n..]));
+            var c = controls.FirstOrDefault(c => c.Names.Any(x => string.Equals(x, key, StringComparison.OrdinalIgnoreCase)));
+            if (c != null) return (c.Element, string.Join(' ', words[n..]));
         }
-        Say($"no {typeof(T).Name.ToLowerInvariant()} named \"{args}\"");
+        Say($"no {what} named \"{args}\"");
         return null;
     }
 
     void Type(string args)
     {
-        if (Control<InputView>(args, i => [Name(i), i.Placeholder ?? ""]) is not var (input, text)) return;
+        if (Control(args, "inputview", e => e is InputView) is not var (control, text)) return;
+        var input = (InputView)control;
         ((IView)input).IsFocused = true;
         input.Text = text;
         switch (input)
@@ -272,7 +285,7 @@ public sealed class TextScreen(HeadlessApp app)
 
     void Pick(string args)
     {
-        if (Control<View>(args, v => [Name(v), (v as Picker)?.Title ?? ""]) is not var (control, choice)) return;
+        if (Control(args, "picker", e => e is Picker or DatePicker or TimePicker) is not var (control, choice)) return;
         switch (control)
         {
             case Picker p:

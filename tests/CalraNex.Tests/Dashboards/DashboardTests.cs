@@ -118,7 +118,7 @@ public class DashboardTests(StandIns standIns)
         var id = Random.Shared.Next(70000, 80000);
         var email = $"ump{id}@j9.test";
         await DownloadAfterLoginTests.SeedAsync(standIns);
-        await standIns.SeedApiAsync("CurrentSeasonMember/UpsertCurrentSeasonMember", new JsonObject { ["memberId"] = id, ["name"] = "Uma", ["surname"] = "Whistle",
+        await standIns.SeedApiAsync("Member/UpsertCurrentSeasonMember", new JsonObject { ["memberId"] = id, ["name"] = "Uma", ["surname"] = "Whistle",
             ["email"] = email, ["calendarSeasonId"] = 3, ["memberCode"] = $"M{id}", ["isActive"] = true });
         await standIns.SeedApiAsync("FederationFixture/UpsertFederationFixture", new JsonObject { ["federationFixtureId"] = id, ["calendarSeasonId"] = 3,
             ["fixtureDateTime"] = DateTime.Today.AddDays(7), ["associationFederationId"] = 1, ["homeUmpireMemberid"] = id, ["homeAffiliateName"] = "Harbour HC",

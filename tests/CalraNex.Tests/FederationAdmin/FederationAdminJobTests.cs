@@ -26,7 +26,7 @@ public class FederationAdminJobTests(StandIns standIns)
         await standIns.SeedApiAsync("CalendarSeason/UpsertCalendarSeasons", new[] { new { calendarSeasonId = 1, name = "2026 Season", description = "Season 2026", isCurrent = true, ccyy = 2026 } });
         await standIns.SeedApiAsync("AssociationFederationAffiliate/UpsertAssociationFederationAffiliates", new[] { new { associationFederationAffiliateId = affiliate, associationFederationId = 1, name = tag, description = tag, associationName = "A", associationDescription = "A", federationName = "F", federationDescription = "F" } });
         await standIns.SeedApiAsync("AffiliateLeague/UpsertAffiliateLeagues", new[] { new { affiliateLeagueV1Id = league, leagueId = 1, genderId = 2, associationFederationAffiliateId = affiliate, affiliateLeagueDateFrom = "2026-01-01T00:00:00", calendarSeasonId = 1, isActive = true, affiliateLeagueName = tag + " Men A" } });
-        await standIns.SeedApiAsync("CurrentSeasonMember/UpsertCurrentSeasonMembers", new[] { new { memberId = member, memberCode = tag, name = "Pat", surname = tag, email = tag + "@j5.test", associationFederationAffiliateId = affiliate, calendarSeasonId = 1, genderId = 2, isActive = true } });
+        await standIns.SeedApiAsync("Member/UpsertCurrentSeasonMembers", new[] { new { memberId = member, memberCode = tag, name = "Pat", surname = tag, email = tag + "@j5.test", associationFederationAffiliateId = affiliate, calendarSeasonId = 1, genderId = 2, isActive = true } });
         return (affiliate, league, member);
     }
 

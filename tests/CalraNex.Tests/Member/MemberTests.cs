@@ -49,7 +49,7 @@ public class MemberTests(StandIns standIns) : IDisposable
     {
         var email = $"{name}@j3.example";
         await DownloadAfterLoginTests.SeedAsync(standIns);
-        await standIns.SeedApiAsync("CurrentSeasonMember/UpsertCurrentSeasonMember", new JsonObject { ["memberId"] = id, ["name"] = "Ann", ["surname"] = name,
+        await standIns.SeedApiAsync("Member/UpsertCurrentSeasonMember", new JsonObject { ["memberId"] = id, ["name"] = "Ann", ["surname"] = name,
             ["email"] = email, ["cellphone"] = "0820000000", ["idNumber"] = "9001010000000", ["calendarSeasonId"] = 3, ["memberCode"] = $"M{id}", ["isActive"] = true, ["affiliateName"] = "Northgate HC" });
         await standIns.SeedApiAsync("FixtureMember/UpsertFixtureMember", new JsonArray(
             new JsonObject { ["fixtureMemberId"] = id * 10, ["federationFixtureId"] = 501, ["affiliateLeagueV1Id"] = 11, ["memberId"] = id, ["calendarSeasonId"] = 3 },

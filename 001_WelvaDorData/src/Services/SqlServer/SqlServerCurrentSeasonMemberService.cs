@@ -9,7 +9,7 @@ namespace WelvaDor.Data.Services.SqlServer;
 /// </summary>
 public class SqlServerCurrentSeasonMemberService : SqlServerApiServiceBase, ISqlServerCurrentSeasonMemberService
 {
-    private const string Resource = "CurrentSeasonMember/GetCurrentSeasonMembers";
+    private const string Resource = "Member/GetCurrentSeasonMembers";
 
     public SqlServerCurrentSeasonMemberService(HttpClient http, IConfiguration config) : base(http, config) { }
 

@@ -14,6 +14,8 @@ public class SqlServerFixtureCardEventService : SqlServerApiServiceBase, ISqlSer
     public Task<bool> UpsertSqlServerFixtureCardEventsAsync(IEnumerable<SqlServerFixtureCardEventView> cardEvents) =>
         SendAsync(HttpMethod.Post, "FixtureCardEvent/UpsertFixtureCardEvents", cardEvents.ToList());
 
+    // A card is deleted by what its caller matches it on: fixture, member, league, side and recorded time.
     public Task<bool> DeleteSqlServerFixtureCardEventsAsync(IList<SqlServerFixtureCardEventView> cardEvents) =>
-        SendAsync(HttpMethod.Post, "FixtureCardEvent/DeleteFixtureCardEvents", cardEvents);
+        SendAsync(HttpMethod.Post, "FixtureCardEvent/DeleteFixtureCardEvents",
+            cardEvents.Select(e => new { e.FederationFixtureId, e.AffiliateMemberV1Id, e.AffiliateLeagueV1Id, e.IsHomeTeam, e.RecordedAt }).ToList());
 }
