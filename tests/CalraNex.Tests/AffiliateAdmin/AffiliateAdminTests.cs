@@ -282,4 +282,22 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         for (var i = 0; i < 3 && app.Alerts.Count > 0; i++) Do(app, screen, "answer " + app.Alerts[^1].Buttons[0]);
         Assert.True(model.HomeMembers.Count >= 1, model.StatusMessage);
     }
+
+    [Fact]
+    public async Task Sync_up_page_lists_a_pending_member_change_and_uploads_it()
+    {
+        var (app, screen, _) = await AdminAsync("syncup");
+        using (var db = Db())
+        {
+            var member = db.SqliteCurrentSeasonMembers.Single(m => m.MemberId == 102);
+            (member.Cellphone, member.SyncRequired) = ("0827654321", true); // as an edit made offline leaves it
+            db.SaveChanges();
+        }
+        Do(app, screen, "go AffiliateAdminSyncUpPage");
+        Assert.Contains("- Cal Player | 0827654321", screen.Render());
+
+        Do(app, screen, "tap Upload Members");
+        Assert.Contains(standIns.ApiRows("Member"), r => (int?)r?["memberId"] == 102 && (string?)r?["cellphone"] == "0827654321");
+        Assert.Contains("[button Sync & Sign Out]\n", screen.Render().ReplaceLineEndings("\n"));
+    }
 }
