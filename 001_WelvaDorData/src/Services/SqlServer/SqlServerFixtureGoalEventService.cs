@@ -14,6 +14,8 @@ public class SqlServerFixtureGoalEventService : SqlServerApiServiceBase, ISqlSer
     public Task<bool> UpsertSqlServerFixtureGoalEventsAsync(IEnumerable<SqlServerFixtureGoalEventView> goalEvents) =>
         SendAsync(HttpMethod.Post, "FixtureGoalEvent/UpsertFixtureGoalEvents", goalEvents.ToList());
 
+    // A goal is deleted by what its caller matches it on: fixture, member, league, side, recorded time, type and goal time.
     public Task<bool> DeleteSqlServerFixtureGoalEventsAsync(IList<SqlServerFixtureGoalEventView> goalEvents) =>
-        SendAsync(HttpMethod.Post, "FixtureGoalEvent/DeleteFixtureGoalEvents", goalEvents);
+        SendAsync(HttpMethod.Post, "FixtureGoalEvent/DeleteFixtureGoalEvents",
+            goalEvents.Select(e => new { e.FederationFixtureId, e.AffiliateMemberV1Id, e.AffiliateLeagueV1Id, e.IsHomeTeam, e.CreatedDateTime, e.GoalTypeId, e.GoalTime }).ToList());
 }
