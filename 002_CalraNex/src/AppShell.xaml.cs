@@ -432,6 +432,8 @@ public partial class AppShell : Shell
             // Reload all Shell flyout structures from local DB
             RefreshMenuVisibility();
             ShowLogoutButton(true);
+            // The session's season from the device, for a restart, an offline sign-in or a sync that downloads nothing.
+            await _currentSessionService.LoadAsync();
 
             // Run sync routine once and cache email and roles
             var emailTask = SecureStorage.GetAsync("auth_email");

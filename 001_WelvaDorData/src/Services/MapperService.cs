@@ -325,6 +325,7 @@ namespace WelvaDor.Data.Services
                 RoleId = s.RoleId,
                 RoleName = s.RoleName,
                 MemberCode = s.MemberCode,
+                MemberEmail = s.MemberEmail,
                 IsDelete = false
             };
         }

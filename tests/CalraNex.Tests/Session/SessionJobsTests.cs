@@ -1,10 +1,12 @@
 // Sign-in and session jobs (jobs.md A, B) through the app's pages as MauiProgram joins them, on the stand-ins.
 using CalraNex.Headless;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using CommunityToolkit.Maui.Alerts;
 using Microsoft.Maui.Storage;
 using MimeKit;
 using WelvaDor.Data.Models.Sqlite;
+using static CalraNex.Tests.Sync.DownloadAfterLoginTests;
 
 namespace CalraNex.Tests.Session;
 
@@ -211,5 +213,50 @@ public class SessionJobsTests(StandIns standIns)
 
         Assert.IsType<CalraNex.Pages.MainPage>(app.CurrentPage);
         Assert.Null(await SecureStorage.GetAsync("auth_token"));
+    }
+
+    [Fact]
+    public async Task A_tech_table_user_signed_in_offline_keeps_the_tech_table_menu()
+    {
+        var email = NewEmail("tt-offline");
+        await standIns.UserAsync(email, "Secret1!", "TechTable");
+        await SeedAsync(standIns);
+        // Roles other tests uploaded (SyncMemberRolesFromSqlite) have no server id in the API stand-in, which would fail the role download.
+        await standIns.SeedApiAsync("MemberRole/DeleteMemberRole", new JsonObject { ["sqlServerMemberRoleId"] = null });
+        await standIns.SeedApiAsync("MemberRole/UpsertMemberRole", new JsonObject { ["sqlServerMemberRoleId"] = 900000 + (email.GetHashCode() & 0xFFFF),
+            ["memberId"] = 104, ["roleId"] = "9722F9A2-AF8D-4251-A651-803BA2BEA110", ["memberEmail"] = email, ["roleName"] = "TechTable" });
+        var (app, screen) = standIns.StartApp();
+        StandIns.SignIn(app, screen, email, "Secret1!");
+        SyncNow(app);
+        Do(app, screen, "menu", "tap Online");
+        Alert(app, "Work Offline").Answer("Work Offline");
+        Do(app, screen, "menu", "tap Sign Out");
+
+        StandIns.SignIn(app, screen, email, "Secret1!");
+
+        Assert.Contains("You are logged in offline. Some features may be unavailable.", AlertMessages.Shown);
+        Do(app, screen, "menu");
+        Assert.Contains("[menu Tech Table]", screen.Render());
+    }
+
+    [Fact]
+    public async Task After_a_restart_standings_and_the_add_members_list_read_the_current_season()
+    {
+        var (first, _) = await SignInAffiliateAdminAsync(standIns, "aa-restart@m1.test");
+        SyncNow(first);
+
+        // The same device started again: the session is restored from it, with no download.
+        var app = HeadlessApp.Start(Path.GetDirectoryName(FileSystem.Current.AppDataDirectory)!, MauiProgram.CreateMauiApp);
+        Started.Add(app);
+        var screen = new TextScreen(app);
+        Do(app, screen, "go leaguestandings");
+        var standings = (CalraNex.PageModels.Shared.LeagueStandingsPageModel)app.CurrentPage.BindingContext;
+        Assert.Subset(standings.FilteredItems.Select(s => s.AffiliateLeagueName).ToHashSet(), new HashSet<string?> { "Northgate Men 1", "Riverside Men 1" });
+
+        Do(app, screen, "menu", "tap Teams");
+        Do(app, screen, "tap Add Member"); // Northgate Men 1: Ada and Ben play in it, and they are its club's only men
+        var addMembers = (CalraNex.Pages.CurrentActiveMembersByAffiliateGenderPageModel)app.CurrentPage.BindingContext;
+        Assert.Equal("Northgate Men 1 Members", addMembers.PageTitle);
+        Assert.Empty(addMembers.FilteredMembers);
     }
 }
