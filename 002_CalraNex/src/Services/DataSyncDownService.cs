@@ -798,6 +798,8 @@ namespace CalraNex.Services
             // ids.
             await SyncAssociationFederationAffiliatesAsync(calendarSeasonId, new[] { associationFederationId }).ConfigureAwait(false);
 
+            _loadingService.Show("Sync-down step 4.3 of 6 — syncing affiliate admins...");
+            await SyncAffiliateAdminsAsync(calendarSeasonId).ConfigureAwait(false);
 
             _loadingService.Show("Sync-down step 4.4 of 6 — syncing affiliate leagues...");
             await SyncAffiliateLeaguesAsync(calendarSeasonId).ConfigureAwait(false);

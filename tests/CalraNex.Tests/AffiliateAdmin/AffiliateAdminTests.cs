@@ -204,6 +204,24 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     }
 
     [Fact]
+    public async Task Team_details_coach_change_revokes_the_previous_coachs_team_role_and_keeps_his_umpire_role_on_the_server()
+    {
+        var (app, screen, _) = await AdminAsync("coach");
+        using (var db = Db()) { db.SqliteAffiliateLeagues.Single(l => l.AffiliateLeagueV1Id == HomeTeam).CoachMemberId = 101; db.SaveChanges(); }
+        var umpire = 960000 + Random.Shared.Next(10000);
+        await standIns.SeedApiAsync("MemberRole/UpsertMemberRoles", new[] {
+            new { sqlServerMemberRoleId = umpire, memberId = 101, roleId = "637B527B-2E04-4798-8D48-7D78F38138A5", memberEmail = "ben@club.example", roleName = "Umpire" },
+            new { sqlServerMemberRoleId = umpire + 1, memberId = 101, roleId = "B84087CC-35A2-4556-A33B-6944E39FE27C", memberEmail = "ben@club.example", roleName = "TeamManagerCoach" } });
+
+        Do(app, screen, "go //affiliateleagues", "tap Edit", "pick Coach Cal Player", "tap Save");
+        for (var i = 0; i < 3 && app.Alerts.Count > 0; i++) Do(app, screen, "answer OK");
+
+        var bens = standIns.ApiRows("MemberRole").Where(r => (int?)r?["memberId"] == 101).ToList();
+        Assert.Contains(bens, r => (int?)r?["sqlServerMemberRoleId"] == umpire);
+        Assert.DoesNotContain(bens, r => (string?)r?["roleName"] == "TeamManagerCoach");
+    }
+
+    [Fact]
     public async Task Fixtures_page_lists_the_seasons_fixtures()
     {
         var (app, screen, _) = await AdminAsync("fixtures");

@@ -137,13 +137,20 @@ public class FederationAdminJobTests(StandIns standIns)
     [Fact]
     public void Affiliate_administrators_page_adds_and_removes_an_administrator()
     {
+        // Another club's administrator on the server, under the id a new device's first admin row takes.
+        Wait(async () => { var (other, _, _) = await SeedAsync("j5oth"); await standIns.SeedApiAsync("AffiliateAdmin/UpsertAffiliateAdmins", new[] { new { affiliateAdminId = 1,
+            associationFederationAffiliateId = other, calendarSeasonId = 1, adminAffiliateName = "j5oth", memberName = "Olga", memberSurname = "Other", memberEmail = "olga@j5.test", memberFullname = "Olga Other" } }); return 0; });
         var (app, screen) = SignIn("j5adm");
-        Do(app, screen, "tap Affiliate Administrators", "type Search affiliates or administrators... j5adm", "tap +",
+        Do(app, screen, "tap Affiliate Administrators", "type Search affiliates or administrators... j5oth", "tap ▸");
+        Assert.Contains("Olga Other", screen.Render());
+
+        Do(app, screen, "type Search affiliates or administrators... j5adm", "tap +",
             "type Search members... j5adm", "tap Pat j5adm", "tap 1 Member Selected");
 
         Assert.Contains("1 Administrator", screen.Render());
         Assert.True(Sqlite(db => db.SqliteAffiliateAdmins.AnyAsync(a => a.MemberEmail == "j5adm@j5.test")));
         Assert.Contains(standIns.ApiRows("AffiliateAdmin"), r => (string?)r?["memberEmail"] == "j5adm@j5.test");
+        Assert.Contains(standIns.ApiRows("AffiliateAdmin"), r => (int?)r?["affiliateAdminId"] == 1 && (string?)r?["memberEmail"] == "olga@j5.test");
 
         Do(app, screen, "tap ▸", "tap ×", "answer Remove");
         Assert.False(Sqlite(db => db.SqliteAffiliateAdmins.AnyAsync(a => a.MemberEmail == "j5adm@j5.test")));

@@ -46,7 +46,14 @@ public class OfficialsTests(StandIns standIns) : IDisposable
 
         screen.Execute("tap Dee Turf");
         app.Settle();
-        Assert.Contains("FederationAdminMemberDetailPage", screen.Render());
+        var details = screen.Render();
+        Assert.Contains("FederationAdminMemberDetailPage", details);
+        Assert.Contains("[entry] \"\": 8504045000084", details); // ID Number
+        Assert.Contains("[entry] \"\": 0820000104", details); // Contact No
+
+        screen.Execute("tap Save");
+        Answer(app, "Confirm", "Save");
+        Assert.Equal("Personal information updated successfully.", DownloadAfterLoginTests.WaitForAlert(app, "Saved").Message);
     }
 
     [Fact]

@@ -335,15 +335,16 @@ namespace CalraNex.PageModels.FederationOfficial
             if (item == null) return;
             try
             {
-                // The detail page's MemberId is filled from FederationMemberV1Id, not from the
-                // official's MemberId.
+                // The detail page finds and saves the member by the official's own MemberId.
                 var memberItem = new MemberItem
                 {
-                    MemberId = item.FederationMemberV1Id,
+                    MemberId = item.MemberId,
                     FullName = item.FullName,
                     Email = item.MemberEmail,
                     Affiliate = item.AffiliateName,
-                    MemberNumber = item.MemberCode
+                    MemberNumber = item.MemberCode,
+                    IdNumber = item.IdNumber,
+                    Cellphone = item.Cellphone
                 };
 
                 await Shell.Current.GoToAsync(

@@ -405,7 +405,7 @@ public partial class AffiliateLeagueDetailViewModel : ObservableObject, IQueryAt
                 // that follows. Nothing is rethrown to the caller.
                 try
                 {
-                    await _sqlServerMemberRoleService.DeleteUmpireMemberRoleAsync(previousManagerMemberId.Value);
+                    await _sqlServerMemberRoleService.DeleteMemberRoleAsync(previousManagerMemberId.Value, TeamManagerCoachRoleId);
                     System.Console.WriteLine($"[PushMemberRolesToRemoteAsync] Remote Manager role revoked (MemberId={previousManagerMemberId})");
                 }
                 catch (Exception ex)
@@ -444,7 +444,7 @@ public partial class AffiliateLeagueDetailViewModel : ObservableObject, IQueryAt
             {
                 try
                 {
-                    await _sqlServerMemberRoleService.DeleteUmpireMemberRoleAsync(previousCoachMemberId.Value);
+                    await _sqlServerMemberRoleService.DeleteMemberRoleAsync(previousCoachMemberId.Value, TeamManagerCoachRoleId);
                     System.Console.WriteLine($"[PushMemberRolesToRemoteAsync] Remote Coach role revoked (MemberId={previousCoachMemberId})");
                 }
                 catch (Exception ex)
@@ -704,7 +704,7 @@ public partial class AffiliateLeagueDetailViewModel : ObservableObject, IQueryAt
             {
                 try
                 {
-                    await _sqlServerMemberRoleService.DeleteUmpireMemberRoleAsync(previousMemberId.Value);
+                    await _sqlServerMemberRoleService.DeleteMemberRoleAsync(previousMemberId.Value, TeamManagerCoachRoleId);
                     System.Console.WriteLine($"[AffiliateLeagueDetailViewModel.SyncSlotAsync] Remote role revoked for previous {roleLabel} (MemberId={previousMemberId})");
                 }
                 catch (Exception ex)
