@@ -218,6 +218,7 @@ public sealed class JsonStore
         _tables.TryGetValue(resource, out var table) ? table : _tables[resource] = [];
 
     // The row key: <Resource>Id, <Resource>V1Id, Id, or the first *Id field naming the resource; from the row or else the stored rows.
+    // A device's own SQLite id (sqlite…Id) keys no server row: the server gives such a row its own key.
     static string? KeyName(string resource, JsonObject row, List<JsonObject> table)
     {
         foreach (var sample in table.Prepend(row).Take(2))
@@ -225,7 +226,8 @@ public sealed class JsonStore
                 if (Field(sample, name) is { } found)
                     return found;
         return table.Prepend(row).Take(2).SelectMany(r => r.Select(p => p.Key))
-            .FirstOrDefault(n => n.EndsWith("Id", StringComparison.OrdinalIgnoreCase) && n.Contains(resource, StringComparison.OrdinalIgnoreCase));
+            .FirstOrDefault(n => n.EndsWith("Id", StringComparison.OrdinalIgnoreCase) && n.Contains(resource, StringComparison.OrdinalIgnoreCase)
+                                 && !n.StartsWith("sqlite", StringComparison.OrdinalIgnoreCase));
     }
 
     // The stored row with the same key, or (when the row carries no key) the same values in all its other *Id fields.

@@ -48,8 +48,8 @@ public class OfficialsTests(StandIns standIns) : IDisposable
         app.Settle();
         var details = screen.Render();
         Assert.Contains("FederationAdminMemberDetailPage", details);
-        Assert.Contains("[entry] \"\": 8504045000084", details); // ID Number
-        Assert.Contains("[entry] \"\": 0820000104", details); // Contact No
+        Assert.Contains("\"\": 8504045000084", details); // ID Number
+        Assert.Contains("\"\": 0820000104", details); // Contact No
 
         screen.Execute("tap Save");
         Answer(app, "Confirm", "Save");

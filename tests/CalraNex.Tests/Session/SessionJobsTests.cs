@@ -241,8 +241,6 @@ public class SessionJobsTests(StandIns standIns)
         var email = NewEmail("tt-offline");
         await standIns.UserAsync(email, "Secret1!", "TechTable");
         await SeedAsync(standIns);
-        // Roles other tests uploaded (SyncMemberRolesFromSqlite) have no server id in the API stand-in, which would fail the role download.
-        await standIns.SeedApiAsync("MemberRole/DeleteMemberRole", new JsonObject { ["sqlServerMemberRoleId"] = null });
         await standIns.SeedApiAsync("MemberRole/UpsertMemberRole", new JsonObject { ["sqlServerMemberRoleId"] = 900000 + (email.GetHashCode() & 0xFFFF),
             ["memberId"] = 104, ["roleId"] = "9722F9A2-AF8D-4251-A651-803BA2BEA110", ["memberEmail"] = email, ["roleName"] = "TechTable" });
         var (app, screen) = standIns.StartApp();
