@@ -174,19 +174,26 @@ public class SessionJobsTests(StandIns standIns)
         Assert.Equal("Invalid credentials.", AlertMessages.Shown[^1]);
     }
 
-    [Fact]
-    public async Task Set_pin_saves_it_and_uploads_it()
+    /// <summary>A user with this role, whose member row is on the device (as the download leaves it), signed in.</summary>
+    async Task<(HeadlessApp App, TextScreen Screen, int MemberId)> SignInMemberAsync(string name, string role, int firstId)
     {
-        var email = NewEmail("pin");
-        var memberId = 500000 + (email.GetHashCode() & 0xFFFF);
-        await standIns.UserAsync(email, "Secret1!", "Umpire");
+        var email = NewEmail(name);
+        var memberId = firstId + (email.GetHashCode() & 0xFFFF);
+        await standIns.UserAsync(email, "Secret1!", role);
         var (app, screen) = standIns.StartApp();
-        using (var db = Sync.DownloadAfterLoginTests.Db(app))
+        using (var db = Db(app))
         {
             db.SqliteAllCurrentSeasonMembers.Add(new SqliteAllCurrentSeasonMember { MemberId = memberId, Email = email, MemberEmail = email });
             db.SaveChanges();
         }
         SignIn(app, screen, email, "Secret1!");
+        return (app, screen, memberId);
+    }
+
+    [Fact]
+    public async Task Set_pin_saves_it_and_uploads_it()
+    {
+        var (app, screen, memberId) = await SignInMemberAsync("pin", "Umpire", 500000);
 
         Do(app, screen, "go //setotp");
         Do(app, screen, "type PIN 4821", "type Confirm PIN 4821", "tap Set PIN");
@@ -204,16 +211,7 @@ public class SessionJobsTests(StandIns standIns)
     [Fact]
     public async Task Coach_otp_tile_opens_set_pin_and_the_pin_is_uploaded()
     {
-        var email = NewEmail("coachpin");
-        var memberId = 600000 + (email.GetHashCode() & 0xFFFF);
-        await standIns.UserAsync(email, "Secret1!", "TeamManagerCoach");
-        var (app, screen) = standIns.StartApp();
-        using (var db = Sync.DownloadAfterLoginTests.Db(app))
-        {
-            db.SqliteAllCurrentSeasonMembers.Add(new SqliteAllCurrentSeasonMember { MemberId = memberId, Email = email, MemberEmail = email });
-            db.SaveChanges();
-        }
-        SignIn(app, screen, email, "Secret1!");
+        var (app, screen, memberId) = await SignInMemberAsync("coachpin", "TeamManagerCoach", 600000);
 
         Do(app, screen, "tap OTP");
         Assert.IsType<CalraNex.Pages.SetOtpPage>(app.CurrentPage);
