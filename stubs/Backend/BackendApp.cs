@@ -1,7 +1,7 @@
 // Stand-in for CalraNex's HTTP API backend (not in this code): every path the clients call is served
 // from a JSON document store. The path's first segment after /api names the resource, its last
 // segment the action: Get…/by-…/plain GET read rows filtered by the parameters that name a field,
-// Upsert/Add/Update/Sync/Create…/POST/PUT store rows by key, Delete/Remove…/DELETE remove them.
+// Upsert/Add/Update/Sync/Create…/POST/PUT store rows by key (an empty key makes a new row), Delete/Remove…/DELETE remove them.
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -183,7 +183,7 @@ public sealed class JsonStore
                 }
                 else
                 {
-                    foreach (var (name, value) in row)
+                    foreach (var (name, value) in row.Where(p => key == null || !p.Key.Equals(key, StringComparison.OrdinalIgnoreCase) || !IsEmpty(p.Value)))
                         match[Field(match, name) ?? name] = value?.DeepClone();
                     updated++;
                 }
@@ -230,13 +230,15 @@ public sealed class JsonStore
                                  && !n.StartsWith("sqlite", StringComparison.OrdinalIgnoreCase));
     }
 
-    // The stored row with the same key, or (when the row carries no key) the same values in all its other *Id fields.
+    // The stored row with the same key. A row that carries its key empty (0) is a new row, as a server gives it its own key;
+    // one that carries no key is the stored row with the same values in all its other *Id fields (a member's role: the same
+    // member and role). A device's own SQLite id (sqlite…Id) names no stored row.
     static JsonObject? Match(List<JsonObject> table, JsonObject row, string? key)
     {
-        if (key != null && Get(row, key) is { } value && !IsEmpty(value))
-            return table.FirstOrDefault(r => Same(Get(r, key), Text(value)));
+        if (key != null && Field(row, key) != null)
+            return IsEmpty(Get(row, key)) ? null : table.FirstOrDefault(r => Same(Get(r, key), Text(Get(row, key))));
         var ids = row.Where(p => p.Key.EndsWith("Id", StringComparison.OrdinalIgnoreCase) && p.Value != null
-                                 && !p.Key.Equals(key, StringComparison.OrdinalIgnoreCase)).ToList();
+                                 && !p.Key.StartsWith("sqlite", StringComparison.OrdinalIgnoreCase)).ToList();
         return ids.Count == 0 ? null : table.FirstOrDefault(r => ids.All(p => Same(Get(r, p.Key), Text(p.Value))));
     }
 

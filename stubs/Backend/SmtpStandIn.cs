@@ -128,7 +128,9 @@ public sealed class SmtpStandIn
                         while (await reader.ReadLineAsync() is { } data && data != ".")
                             message.Append(data.StartsWith('.') ? data[1..] : data).Append("\r\n");
                         var file = Path.Combine(_mailFolder, $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{Guid.NewGuid():N}.eml");
-                        await File.WriteAllTextAsync(file, message.ToString(), Encoding.Latin1);
+                        // Written aside and moved in, so a reader of the folder never sees half a message.
+                        await File.WriteAllTextAsync(file + ".part", message.ToString(), Encoding.Latin1);
+                        File.Move(file + ".part", file);
                         await writer.WriteLineAsync($"250 OK queued ({from} -> {string.Join(", ", to)})");
                         break;
                     case "RSET":

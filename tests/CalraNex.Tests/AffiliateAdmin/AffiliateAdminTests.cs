@@ -204,13 +204,19 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         Eventually(app, () => { using var db = Db(); return db.SqliteAffiliateLeagueMembers.Single(m => m.AffiliateMemberV1Id == 1101).PlayerNumber == "13"; });
         Assert.DoesNotContain(standIns.ApiRows("AffiliateLeagueMember"), r => (int?)r?["affiliateMemberV1Id"] == 1101 && (string?)r?["playerNumber"] == "13");
 
+        // Back online the journal and the reconnection's sync (its download declined) both read the affiliate admins anew at
+        // once, and the one that reads while the other rewrites them sends nothing: wait for the row in the store and both ends.
         Do(app, screen, "menu", "tap Offline Forced");
+        var sync = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IDataSyncDownService>();
+        var journalDone = false;
         Eventually(app, () =>
         {
-            if (app.Alerts.FirstOrDefault(a => a.Title is "Pending Uploads" or "Sync Data") is { } prompt) prompt.Answer("Later");
-            return app.Alerts.Any(a => a.Title == "Upload Complete");
+            var alert = app.Alerts.FirstOrDefault(a => a.Title is "Pending Uploads" or "Sync Data" or "Upload Complete");
+            alert?.Answer(alert.Title == "Upload Complete" ? "OK" : alert.Title == "Sync Data" ? "Later" : "Upload Now");
+            journalDone |= alert?.Title == "Upload Complete";
+            return standIns.ApiRows("AffiliateLeagueMember").Any(r => (int?)r?["affiliateMemberV1Id"] == 1101 && (string?)r?["playerNumber"] == "13")
+                && journalDone && !sync.IsSyncing;
         });
-        Do(app, screen, "answer OK");
         Assert.Contains(standIns.ApiRows("AffiliateLeagueMember"), r => (int?)r?["affiliateMemberV1Id"] == 1101 && (string?)r?["playerNumber"] == "13");
     }
 

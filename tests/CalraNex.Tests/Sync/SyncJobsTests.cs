@@ -62,14 +62,26 @@ public class SyncJobsTests(StandIns standIns) : IDisposable
 
         screen.Execute("menu");
         screen.Execute("tap Offline Forced");
-        // Back online the journal is uploaded; the download the reconnection offers is declined here.
-        var end = Environment.TickCount64 + 60000;
-        while (app.Alerts.All(a => a.Title != "Upload Complete") && Environment.TickCount64 < end)
+        // Back online the journal is uploaded, and the reconnection's sync offers the pending change too (its download is
+        // declined here). Both read the affiliate admins anew at once; the one that reads while the other rewrites them
+        // finds none and sends nothing. So the test waits for what it asserts on, and for the sync's end, answering as a user would.
+        var sync = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IDataSyncDownService>();
+        var journalDone = false;
+        bool Uploaded()
         {
-            if (app.Alerts.FirstOrDefault(a => a.Title is "Pending Uploads" or "Sync Data") is { } prompt) prompt.Answer("Later");
+            using var db = Db(app);
+            return standIns.ApiRows("Member").ToJsonString().Contains("0831110001") && journalDone && !sync.IsSyncing
+                && db.SqliteEntityUpdates.Single(u => u.EntityUpdated == "Member").IsSyncToSqlServerSuccess == true
+                && db.SqliteCurrentSeasonMembers.Single(m => m.MemberId == 102).SyncRequired != true;
+        }
+        var end = Environment.TickCount64 + 60000;
+        while (!Uploaded() && Environment.TickCount64 < end)
+        {
+            var alert = app.Alerts.FirstOrDefault(a => a.Title is "Pending Uploads" or "Sync Data" or "Upload Complete");
+            alert?.Answer(alert.Title == "Upload Complete" ? "OK" : alert.Title == "Sync Data" ? "Later" : "Upload Now");
+            journalDone |= alert?.Title == "Upload Complete";
             app.Dispatcher.RunOne(50);
         }
-        WaitForAlert(app, "Upload Complete").Answer("OK");
 
         Assert.Contains("0831110001", standIns.ApiRows("Member").ToJsonString());
         using var check = Db(app);
