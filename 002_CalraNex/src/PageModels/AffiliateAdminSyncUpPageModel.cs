@@ -394,7 +394,7 @@ public partial class AffiliateAdminSyncUpPageModel : ObservableObject
             // Clearing the flag is what drops the team from the pending list when
             // LoadDataCoreAsync reruns.
             team.SyncRequired = false;
-            await _affiliateLeagueService.UpdateSqliteAffiliateLeagueAsync(team);
+            await _affiliateLeagueService.UpdateAffiliateLeagueSyncRequiredAsync(team);
         }
         await LoadAsync();
     }

@@ -160,7 +160,8 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
 
         using var db = Db();
         Assert.Contains(db.SqliteAffiliateLeagueMembers, m => m.AffiliateLeagueV1Id == HomeTeam && m.AffiliateMemberV1Id == 1103);
-        Assert.Contains(standIns.ApiRows("AffiliateLeagueMember"), r => (int?)r?["affiliateMemberV1Id"] == 1103);
+        Assert.Contains(standIns.ApiRows("AffiliateLeagueMember"), r => (int?)r?["affiliateMemberV1Id"] == 1103
+            && (int?)r?["memberId"] == 103 && (int?)r?["associationFederationAffiliateId"] == Affiliate);
     }
 
     [Fact]
@@ -359,5 +360,37 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         Do(app, screen, "tap Upload Members");
         Assert.Contains(standIns.ApiRows("Member"), r => (int?)r?["memberId"] == 102 && (string?)r?["cellphone"] == "0827654321");
         Assert.Contains("[button Sync & Sign Out]\n", screen.Render().ReplaceLineEndings("\n"));
+    }
+
+    /// <summary>A team renamed offline, pending on the sync-up page (the uploader is a member on the device, as a signed-in admin is).</summary>
+    async Task<(HeadlessApp App, TextScreen Screen)> PendingTeamAsync(string name)
+    {
+        var (app, screen, email) = await AdminAsync(name);
+        using var db = Db();
+        var team = db.SqliteAffiliateLeagues.Single(l => l.AffiliateLeagueV1Id == HomeTeam);
+        (team.AffiliateLeagueName, team.SyncRequired) = ($"Riverside {name}", true);
+        db.Add(new SqliteCurrentSeasonMember { MemberId = 100, Email = email, AssociationFederationAffiliateId = Affiliate, CalendarSeasonId = Season });
+        db.SaveChanges();
+        Do(app, screen, "go AffiliateAdminSyncUpPage");
+        return (app, screen);
+    }
+
+    [Fact]
+    public async Task Sync_up_page_uploads_an_edited_team_to_its_own_row()
+    {
+        await standIns.SeedApiAsync("AffiliateLeague/UpsertAffiliateLeagues", new[] { new { affiliateLeagueV1Id = HomeTeam, leagueId = 1, genderId = 2,
+            associationFederationAffiliateId = Affiliate, calendarSeasonId = Season, affiliateLeagueName = "Riverside Men A" } });
+        var (app, screen) = await PendingTeamAsync("Upload");
+        Do(app, screen, "tap Upload Teams");
+        Eventually(app, () => standIns.ApiRows("AffiliateLeague").Any(r => (string?)r?["affiliateLeagueName"] == "Riverside Upload"));
+        Assert.Equal(HomeTeam, (int?)Assert.Single(standIns.ApiRows("AffiliateLeague"), r => (string?)r?["affiliateLeagueName"] == "Riverside Upload")?["affiliateLeagueV1Id"]);
+    }
+
+    [Fact]
+    public async Task Sync_up_page_discard_teams_leaves_them_no_longer_pending()
+    {
+        var (app, screen) = await PendingTeamAsync("Discard");
+        Do(app, screen, "tap Discard Teams", "answer Discard");
+        Eventually(app, () => { using var db = Db(); return db.SqliteAffiliateLeagues.Single(l => l.AffiliateLeagueV1Id == HomeTeam).SyncRequired == false; });
     }
 }

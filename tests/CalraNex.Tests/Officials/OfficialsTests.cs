@@ -124,6 +124,7 @@ public class OfficialsTests(StandIns standIns) : IDisposable
         model.EditOfficialCommand.Execute(model.FilteredOfficials.Single(o => o.FullName == "Ben Stick"));
         app.Settle();
         screen.Execute("tap IsTechTableSwitch");
+        screen.Execute("type CellphoneEntry 0829990102");
         screen.Execute("tap Save");
         Answer(app, "Success", "OK");
 
@@ -132,6 +133,7 @@ public class OfficialsTests(StandIns standIns) : IDisposable
         Assert.True(db.SqliteFederationOfficials.Single(o => o.FederationOfficialId == 2).IsTechTable);
         Assert.Contains(db.SqliteMemberRoles, r => r.MemberId == 102 && r.RoleName == "TechTable");
         Assert.Equal(true, (bool?)ApiOfficial(standIns, 102)?["isTechTable"]);
+        Assert.Contains(standIns.ApiRows("Member"), r => (int?)r?["memberId"] == 102 && (string?)r?["cellphone"] == "0829990102");
     }
 
     [Fact]

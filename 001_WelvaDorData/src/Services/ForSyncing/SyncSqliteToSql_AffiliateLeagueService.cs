@@ -65,6 +65,7 @@ public class SyncSqliteToSql_AffiliateLeagueService : ISyncSqliteToSql_Affiliate
         // again. A null end date becomes 31 December of the current local year at midnight.
         var payload = affiliateLeagues.Select(al => new SqlServerAffiliateLeague
         {
+            AffiliateLeagueV1Id = al.AffiliateLeagueV1Id,
             LeagueId = al.LeagueId,
             GenderId = al.GenderId,
             AffiliateLeagueName = al.AffiliateLeagueName,

@@ -572,6 +572,7 @@ namespace CalraNex.PageModels.FederationOfficial
                                 dbMember.Cellphone = updatedOfficial.Cellphone;
                                 dbMember.SyncRequired = true;
                                 await _sqliteCurrentSeasonMemberService.UpdateMemberAsync(dbMember).ConfigureAwait(false);
+                                await _dataSyncUpService.SyncUpMembersAsync(dbMember).ConfigureAwait(false);
                             }
                         }
                         catch (Exception ex) { System.Console.WriteLine($"[EditOfficial] Failed to update member details for MemberId={updatedOfficial.MemberId}: {ex.Message}"); }
