@@ -360,6 +360,26 @@ namespace CalraNex.Services
                     Console.WriteLine("Server is offline. Skipping fixture member sync.");
                     return false;
                 }
+                // ── Delete pass ──────────────────────────────────────────────────
+                // Re-read from SQLite to get the current state of any deferred-delete rows.
+                var deleteSourceMembers = await _sqliteFixtureMemberService.GetDeletedSyncRequiredAsync();
+                // The delete pass runs before the upsert pass, so a player removed and added again
+                // keeps the row sent below. Its result does not affect the returned value.
+                var deletedMembers = deleteSourceMembers.ToList();
+
+                if (deletedMembers.Count > 0)
+                {
+                    var deleteSuccess = await _syncFixtureMemberService.DeleteFixtureMembersFromServerAsync(deletedMembers).ConfigureAwait(false);
+
+                    if (deleteSuccess)
+                    {
+                        // Local rows are hard-deleted only after the server confirms the delete.
+                        // On failure they stay queued for the next run.
+                        foreach (var member in deletedMembers)
+                            await _sqliteFixtureMemberService.DeleteAsync(member.FixtureMemberId).ConfigureAwait(false);
+                    }
+                }
+
                 // ── Upsert pass ──────────────────────────────────────────────────
                 // Re-read from SQLite so we work with the live state; rows no longer
                 // flagged for sync since the caller loaded its snapshot will not appear here.
@@ -409,8 +429,7 @@ namespace CalraNex.Services
                         if (!isSuccess)
                         {
                             Console.WriteLine($"Failed to sync fixture members for FederationFixtureId {federationFixtureId}");
-                            // Fixtures after the failed one are not attempted on this run. The
-                            // delete pass below still runs.
+                            // Fixtures after the failed one are not attempted on this run.
                             break;
                         }
 
@@ -418,26 +437,6 @@ namespace CalraNex.Services
                         {
                             await _sqliteFixtureMemberService.ResetSyncRequired(thisIdMembers.Select(m => m.FixtureMemberId).ToHashSet()).ConfigureAwait(false);
                         }
-                    }
-                }
-
-                // ── Delete pass ──────────────────────────────────────────────────
-                // Re-read from SQLite to get the current state of any deferred-delete rows.
-                var deleteSourceMembers = await _sqliteFixtureMemberService.GetDeletedSyncRequiredAsync();
-                // The delete pass runs whether or not the upsert pass succeeded. Its result does
-                // not affect the returned value.
-                var deletedMembers = deleteSourceMembers.ToList();
-
-                if (deletedMembers.Count > 0)
-                {
-                    var deleteSuccess = await _syncFixtureMemberService.DeleteFixtureMembersFromServerAsync(deletedMembers).ConfigureAwait(false);
-
-                    if (deleteSuccess)
-                    {
-                        // Local rows are hard-deleted only after the server confirms the delete.
-                        // On failure they stay queued for the next run.
-                        foreach (var member in deletedMembers)
-                            await _sqliteFixtureMemberService.DeleteAsync(member.FixtureMemberId).ConfigureAwait(false);
                     }
                 }
 
@@ -1006,6 +1005,17 @@ namespace CalraNex.Services
                         var r = await SyncUpFixtureCardEventsAsync(pending);
                         allSucceeded &= r;
                         if (r) await DrainQueueAsync("FixtureCardEvents");
+                    }
+                }
+
+                if (pendingTypes.Contains(nameof(SqliteFixturePenaltyStrokeEvent)))
+                {
+                    var pending = (await _sqliteFixturePenaltyStrokeEventService.GetFixturePenaltyStrokeEventsSyncRequiredAsync()).ToList();
+                    if (pending.Count > 0)
+                    {
+                        var r = await SyncUpFixturePenaltyStrokeEventsAsync(pending);
+                        allSucceeded &= r;
+                        if (r) await DrainQueueAsync(nameof(SqliteFixturePenaltyStrokeEvent));
                     }
                 }
 

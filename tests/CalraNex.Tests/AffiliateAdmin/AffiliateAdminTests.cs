@@ -269,6 +269,15 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         using (var db = Db())
             Assert.Equal(2, db.SqliteFixtureMembers.Count(m => m.FederationFixtureId == Fixture && m.IsHomeTeam && m.IsDeleted != true));
         Eventually(app, () => standIns.ApiRows("FixtureMember").Any(r => r!.AsObject().Any(p => string.Equals(p.Key, "federationFixtureId", StringComparison.OrdinalIgnoreCase) && (int?)p.Value == Fixture)));
+
+        // Ben removed, then the defaults again: his new row is uploaded and not deleted with the old one.
+        Do(app, screen, "tap Remove", "answer Remove", "tap Use Default", "answer Replace");
+        Eventually(app, () => { using var db = Db(); return db.SqliteEntityUpdates.All(u => u.EntityUpdated != "SqliteFixtureMember" || u.IsSyncToSqlServerSuccess == true); });
+        using (var db = Db())
+        {
+            var ben = db.SqliteFixtureMembers.Single(m => m.FederationFixtureId == Fixture && m.AffiliateMemberV1Id == 1101 && m.IsDeleted != true).FixtureMemberId;
+            Assert.Contains(standIns.ApiRows("FixtureMember"), r => (int?)r?["FixtureMemberId"] == ben && (int?)r?["AffiliateMemberV1Id"] == 1101);
+        }
     }
 
     [Fact]

@@ -169,6 +169,15 @@ public class ScorecardTests(StandIns standIns)
     }
 
     [Fact]
+    public void Penalty_strokes_reach_the_server_and_a_deleted_one_leaves_it()
+    {
+        Open(8610);
+        Do("tap Penalty Stroke", "pick MemberPicker Hugo Home", "tap Confirm", "tap Penalty Stroke", "pick MemberPicker Hanna Home", "tap Confirm", "tap Delete", "answer Delete");
+        Assert.True(Until(() => standIns.ApiRows("FixturePenaltyStrokeEvent").Where(r => (int?)r?["FederationFixtureId"] == 8610)
+            .Select(r => (string?)r?["MemberFullname"]).SequenceEqual(["Hanna Home"])));
+    }
+
+    [Fact]
     public void Deleted_penalty_stroke_stays_deleted_on_reopening_and_in_the_export()
     {
         Open(8609);

@@ -49,6 +49,35 @@ public class SyncJobsTests(StandIns standIns) : IDisposable
     }
 
     [Fact]
+    public async Task Provisional_player_on_a_team_sheet_comes_back_with_his_name_after_hard_sync()
+    {
+        // Northgate HC (affiliate 1) on the SQL stand-in, so the new member gets an affiliate member row there.
+        await standIns.SqlAsync("INSERT INTO AssociationFederations (AssociationId, Name) SELECT 1, 'Federation' WHERE NOT EXISTS (SELECT 1 FROM AssociationFederations)");
+        await standIns.SqlAsync("INSERT INTO AssociationFederationAffiliates (AssociationFederationAffiliateId, AssociationFederationId, Name) SELECT 1, (SELECT MIN(AssociationFederationId) FROM AssociationFederations), 'Northgate HC' " +
+            "WHERE NOT EXISTS (SELECT 1 FROM AssociationFederationAffiliates WHERE AssociationFederationAffiliateId = 1)");
+        await SeedAsync(standIns);
+        var email = $"tt-sheet-{Guid.NewGuid():N}@j2.test";
+        await standIns.UserAsync(email, "Pass#1234", "TechTable");
+        var (app, screen) = standIns.StartApp();
+        Started.Add(app);
+        StandIns.SignIn(app, screen, email, "Pass#1234");
+        SyncNow(app);
+        var name = "Pia" + new string(Guid.NewGuid().ToString("N").Where(char.IsLetter).Take(6).ToArray());
+        foreach (var line in new[] { "go techtablefixturedetail?fixtureId=501", "tap Provision Player", $"type Enter first name {name}", "type Enter surname Newby", "tap Create Player", "answer Create" })
+        { screen.Execute(line); app.Settle(); }
+        WaitForAlert(app, "Success").Answer("OK");
+        app.Settle();
+
+        screen.Execute("menu");
+        screen.Execute("tap SyncNowButton");
+        WaitForAlert(app, "⚠\uFE0F Hard Sync").Answer("Hard Sync");
+        WaitForAlert(app, "Hard Sync Complete").Answer("OK");
+        screen.Execute("go techtablefixturedetail?fixtureId=501");
+        app.Settle();
+        Assert.Contains($"{name} Newby", screen.Render());
+    }
+
+    [Fact]
     public async Task Change_made_offline_is_journalled_and_uploaded_on_going_back_online()
     {
         var (app, screen) = await SignInAffiliateAdminAsync(standIns, "aa-offline@j2.test");

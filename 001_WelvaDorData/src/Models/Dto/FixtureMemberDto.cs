@@ -13,6 +13,10 @@ namespace WelvaDor.Data.Models.Dto
         public int AffiliateMemberV1Id { get; set; }
         public int? AffiliateLeagueMemberV1Id { get; set; }
         public int? CalendarSeasonId { get; set; }
+        public int? MemberId { get; set; }
+        public string? MemberName { get; set; }
+        public string? MemberSurname { get; set; }
+        public string? MemberFullname { get; set; }
         public string? PlayerNumber { get; set; }
         public bool? IsCaptain { get; set; }
         public bool? IsViceCaptain { get; set; }
