@@ -183,7 +183,7 @@ public sealed class JsonStore
                 }
                 else
                 {
-                    foreach (var (name, value) in row.Where(p => key == null || !p.Key.Equals(key, StringComparison.OrdinalIgnoreCase) || !IsEmpty(p.Value)))
+                    foreach (var (name, value) in row)
                         match[Field(match, name) ?? name] = value?.DeepClone();
                     updated++;
                 }
@@ -232,11 +232,11 @@ public sealed class JsonStore
 
     // The stored row with the same key. A row that carries its key empty (0) is a new row, as a server gives it its own key;
     // one that carries no key is the stored row with the same values in all its other *Id fields (a member's role: the same
-    // member and role). A device's own SQLite id (sqlite…Id) names no stored row.
+    // member and role), so a stored key is never overwritten by 0. A device's own SQLite id (sqlite…Id) names no stored row.
     static JsonObject? Match(List<JsonObject> table, JsonObject row, string? key)
     {
-        if (key != null && Field(row, key) != null)
-            return IsEmpty(Get(row, key)) ? null : table.FirstOrDefault(r => Same(Get(r, key), Text(Get(row, key))));
+        if (key != null && Field(row, key) is { } sent)
+            return IsEmpty(row[sent]) ? null : table.FirstOrDefault(r => Same(Get(r, key), Text(row[sent])));
         var ids = row.Where(p => p.Key.EndsWith("Id", StringComparison.OrdinalIgnoreCase) && p.Value != null
                                  && !p.Key.StartsWith("sqlite", StringComparison.OrdinalIgnoreCase)).ToList();
         return ids.Count == 0 ? null : table.FirstOrDefault(r => ids.All(p => Same(Get(r, p.Key), Text(p.Value))));
