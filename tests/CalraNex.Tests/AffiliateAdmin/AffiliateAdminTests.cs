@@ -212,9 +212,7 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         var journalDone = false;
         Eventually(app, () =>
         {
-            var alert = app.Alerts.FirstOrDefault(a => a.Title is "Pending Uploads" or "Sync Data" or "Upload Complete");
-            alert?.Answer(alert.Title == "Upload Complete" ? "OK" : alert.Title == "Sync Data" ? "Later" : "Upload Now");
-            journalDone |= alert?.Title == "Upload Complete";
+            journalDone |= Sync.DownloadAfterLoginTests.AnswerReconnection(app);
             return standIns.ApiRows("AffiliateLeagueMember").Any(r => (int?)r?["affiliateMemberV1Id"] == 1101 && (string?)r?["playerNumber"] == "13")
                 && journalDone && !sync.IsSyncing;
         });

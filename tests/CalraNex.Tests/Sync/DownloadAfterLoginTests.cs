@@ -80,6 +80,14 @@ public class DownloadAfterLoginTests(StandIns standIns) : IDisposable
         throw new TimeoutException($"no alert \"{title}\"; open: {string.Join(", ", app.Alerts.Select(a => a.Title))}");
     }
 
+    /// <summary>Answers what going back online asks, as a user would: upload now, no download; true once the journal's upload ended.</summary>
+    internal static bool AnswerReconnection(HeadlessApp app)
+    {
+        var alert = app.Alerts.FirstOrDefault(a => a.Title is "Pending Uploads" or "Sync Data" or "Upload Complete");
+        alert?.Answer(alert.Title == "Upload Complete" ? "OK" : alert.Title == "Sync Data" ? "Later" : "Upload Now");
+        return alert?.Title == "Upload Complete";
+    }
+
     internal static SqliteDbContext Db(HeadlessApp app) =>
         app.MauiApp.Services.GetRequiredService<IDbContextFactory<SqliteDbContext>>().CreateDbContext();
 

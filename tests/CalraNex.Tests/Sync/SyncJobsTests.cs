@@ -106,9 +106,7 @@ public class SyncJobsTests(StandIns standIns) : IDisposable
         var end = Environment.TickCount64 + 60000;
         while (!Uploaded() && Environment.TickCount64 < end)
         {
-            var alert = app.Alerts.FirstOrDefault(a => a.Title is "Pending Uploads" or "Sync Data" or "Upload Complete");
-            alert?.Answer(alert.Title == "Upload Complete" ? "OK" : alert.Title == "Sync Data" ? "Later" : "Upload Now");
-            journalDone |= alert?.Title == "Upload Complete";
+            journalDone |= AnswerReconnection(app);
             app.Dispatcher.RunOne(50);
         }
 
