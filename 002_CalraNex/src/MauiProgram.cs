@@ -1156,6 +1156,11 @@ public static class MauiProgram
             // so it is not populated during registration.
             ServiceProvider = app.Services;
             app.Services.RunStartupTasks();
+            // The stroke and corner services push at once only while the last server check
+            // answered, so the check runs at start and again whenever connectivity changes.
+            var sqlServerStatus = app.Services.GetRequiredService<WelvaDor.Data.Services.SqlServer.ISqlServerStatus>();
+            _ = sqlServerStatus.InitializeAsync();
+            app.Services.GetRequiredService<CalraNex.Services.IConnectivityService>().ConnectivityChanged += (_, _) => _ = sqlServerStatus.RefreshAsync();
 
             // Ensure SQLite DB & tables exist (create-only, no destructive ops on startup)
             using (var scope = app.Services.CreateScope())

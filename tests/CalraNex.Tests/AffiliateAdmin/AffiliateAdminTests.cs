@@ -289,11 +289,14 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     public async Task Choose_member_adds_the_picked_player_to_the_team_sheet()
     {
         var (app, screen, _) = await AdminAsync("choose");
+        var connectivity = app.MauiApp.Services.GetRequiredService<CalraNex.Services.IConnectivityService>();
+        Eventually(app, () => connectivity.IsOnline);
         Do(app, screen, "go //affiliateadminfixtures", "tap Riverside Men A vs Hillside Men A", "tap Choose Member", "tap Dan Player", "tap Add Selected");
         for (var i = 0; i < 3 && app.Alerts.Count > 0; i++) Do(app, screen, "answer OK");
 
-        using var db = Db();
-        Assert.Contains(db.SqliteFixtureMembers, m => m.FederationFixtureId == Fixture && m.AffiliateMemberV1Id == 1103);
+        using (var db = Db())
+            Assert.Contains(db.SqliteFixtureMembers, m => m.FederationFixtureId == Fixture && m.AffiliateMemberV1Id == 1103 && m.MemberId == 103);
+        Eventually(app, () => standIns.ApiRows("FixtureMember").Any(r => (int?)r?["AffiliateMemberV1Id"] == 1103 && (int?)r?["MemberId"] == 103));
     }
 
     [Fact]
@@ -397,6 +400,22 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         Do(app, screen, "tap Upload Teams");
         Eventually(app, () => standIns.ApiRows("AffiliateLeague").Any(r => (string?)r?["affiliateLeagueName"] == "Riverside Upload"));
         Assert.Equal(HomeTeam, (int?)Assert.Single(standIns.ApiRows("AffiliateLeague"), r => (string?)r?["affiliateLeagueName"] == "Riverside Upload")?["affiliateLeagueV1Id"]);
+    }
+
+    [Fact]
+    public async Task Sync_up_page_uploads_a_team_member_added_offline_with_his_ids_and_name()
+    {
+        var (app, screen) = await PendingTeamAsync("Members");
+        using (var db = Db())
+        {
+            // Dan on the team as an add made offline leaves him.
+            db.Add(new SqliteAffiliateLeagueMember { AffiliateLeagueMemberV1Id = 5103, AffiliateLeagueV1Id = HomeTeam, AssociationFederationAffiliateId = Affiliate,
+                AffiliateMemberV1Id = 1103, MemberId = 103, CalendarSeasonId = Season, Name = "Dan", Surname = "Player", MemberCode = "M103", IsActive = true, SyncRequired = true });
+            db.SaveChanges();
+        }
+        Do(app, screen, "go AffiliateAdminSyncUpPage", "tap Upload Team Members");
+        Eventually(app, () => standIns.ApiRows("AffiliateLeagueMember").Any(r => (int?)r?["affiliateMemberV1Id"] == 1103
+            && (int?)r?["memberId"] == 103 && (int?)r?["associationFederationAffiliateId"] == Affiliate && (string?)r?["name"] == "Dan"));
     }
 
     [Fact]

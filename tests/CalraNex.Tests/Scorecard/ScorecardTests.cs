@@ -172,7 +172,9 @@ public class ScorecardTests(StandIns standIns)
     public void Penalty_strokes_reach_the_server_and_a_deleted_one_leaves_it()
     {
         Open(8610);
-        Do("tap Penalty Stroke", "pick MemberPicker Hugo Home", "tap Confirm", "tap Penalty Stroke", "pick MemberPicker Hanna Home", "tap Confirm", "tap Delete", "answer Delete");
+        Do("tap Penalty Stroke", "pick MemberPicker Hugo Home", "tap Confirm", "tap Penalty Stroke", "pick MemberPicker Hanna Home", "tap Confirm");
+        Assert.True(Until(() => standIns.ApiRows("FixturePenaltyStrokeEvent").Count(r => (int?)r?["FederationFixtureId"] == 8610) == 2));
+        Do("tap Delete", "answer Delete");
         Assert.True(Until(() => standIns.ApiRows("FixturePenaltyStrokeEvent").Where(r => (int?)r?["FederationFixtureId"] == 8610)
             .Select(r => (string?)r?["MemberFullname"]).SequenceEqual(["Hanna Home"])));
     }

@@ -10,7 +10,8 @@ namespace WelvaDor.Data.Services.ForSyncing;
 
 /// <summary>
 /// Posts local affiliate league members to the server's upsert endpoint, the nine fields
-/// SqlServerAffiliateLeagueMemberService sends there. The caller clears SyncRequired on true.
+/// SqlServerAffiliateLeagueMemberService sends there with the member and club ids, code and names,
+/// as the online add sends them. The caller clears SyncRequired on true.
 /// </summary>
 public class SyncSqliteToSql_AffiliateLeagueMemberService : ISyncSqliteToSql_AffiliateLeagueMemberService
 {
@@ -46,6 +47,12 @@ public class SyncSqliteToSql_AffiliateLeagueMemberService : ISyncSqliteToSql_Aff
         {
             m.AffiliateLeagueV1Id,
             m.AffiliateMemberV1Id,
+            m.MemberId,
+            m.AssociationFederationAffiliateId,
+            m.MemberCode,
+            m.Name,
+            m.Surname,
+            m.Email,
             m.AffiliateLeagueMemberDateFrom,
             m.AffiliateLeagueMemberDateTo,
             m.CalendarSeasonId,

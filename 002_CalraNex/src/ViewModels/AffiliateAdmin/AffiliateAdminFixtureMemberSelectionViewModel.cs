@@ -152,6 +152,7 @@ public partial class AffiliateAdminFixtureMemberSelectionViewModel : ObservableO
                         AffiliateLeagueV1Id                = LeagueId,
                         AssociationFederationAffiliateId   = AffiliateId,
                         AffiliateMemberV1Id                = m.AffiliateMemberV1Id ?? 0,
+                        MemberId                           = m.MemberId,
                         Name                               = m.Name,
                         Surname                            = m.Surname,
                         Email                              = m.Email,
@@ -181,6 +182,7 @@ public partial class AffiliateAdminFixtureMemberSelectionViewModel : ObservableO
                         AffiliateLeagueV1Id                = LeagueId,
                         AssociationFederationAffiliateId   = AffiliateId,
                         AffiliateMemberV1Id                = m.AffiliateMemberV1Id ?? 0,
+                        MemberId                           = m.MemberId,
                         Name                               = m.Name,
                         Surname                            = m.Surname,
                         Email                              = m.Email,
@@ -233,7 +235,7 @@ public partial class AffiliateAdminFixtureMemberSelectionViewModel : ObservableO
                 await _fixtureMemberService.AddAsync(new SqliteFixtureMember
                 {
                     FederationFixtureId = FixtureId, IsHomeTeam = IsHomeTeam, AffiliateLeagueV1Id = LeagueId,
-                    AffiliateMemberV1Id = member.AffiliateMemberV1Id, Name = member.Name, Surname = member.Surname,
+                    AffiliateMemberV1Id = member.AffiliateMemberV1Id, MemberId = member.MemberId, Name = member.Name, Surname = member.Surname,
                     MemberFullname = member.MemberFullname, MemberCode = member.MemberCode,
                     CalendarSeasonId = member.CalendarSeasonId, IsActive = true,
                     IsCaptain = member.IsCaptain, IsViceCaptain = member.IsViceCaptain, PlayerNumber = member.PlayerNumber
@@ -299,6 +301,7 @@ public partial class AffiliateAdminFixtureMemberSelectionViewModel : ObservableO
         {
             var allFixtureMembers = await _fixtureMemberService.GetByFixtureAsync(fixtureId, isHomeTeam);
             var serverFixtureMembers = allFixtureMembers.ToList();
+            await _dataSyncUpService.SyncUpFixtureMembersAsync(serverFixtureMembers);
         }
         catch (Exception) { }
     }
