@@ -410,12 +410,14 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         {
             // Dan on the team as an add made offline leaves him.
             db.Add(new SqliteAffiliateLeagueMember { AffiliateLeagueMemberV1Id = 5103, AffiliateLeagueV1Id = HomeTeam, AssociationFederationAffiliateId = Affiliate,
-                AffiliateMemberV1Id = 1103, MemberId = 103, CalendarSeasonId = Season, Name = "Dan", Surname = "Player", MemberCode = "M103", IsActive = true, SyncRequired = true });
+                AffiliateMemberV1Id = 1103, MemberId = 103, CalendarSeasonId = Season, Name = "Dan", Surname = "Player", MemberCode = "M103",
+                GenderId = 2, AffiliateLeagueName = "Riverside Members", IsActive = true, SyncRequired = true });
             db.SaveChanges();
         }
         Do(app, screen, "go AffiliateAdminSyncUpPage", "tap Upload Team Members");
         Eventually(app, () => standIns.ApiRows("AffiliateLeagueMember").Any(r => (int?)r?["affiliateMemberV1Id"] == 1103
-            && (int?)r?["memberId"] == 103 && (int?)r?["associationFederationAffiliateId"] == Affiliate && (string?)r?["name"] == "Dan"));
+            && (int?)r?["memberId"] == 103 && (int?)r?["associationFederationAffiliateId"] == Affiliate && (string?)r?["name"] == "Dan"
+            && (int?)r?["genderId"] == 2 && (string?)r?["affiliateLeagueName"] == "Riverside Members"));
     }
 
     [Fact]
