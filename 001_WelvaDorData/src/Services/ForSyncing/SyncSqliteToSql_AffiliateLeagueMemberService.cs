@@ -10,8 +10,9 @@ namespace WelvaDor.Data.Services.ForSyncing;
 
 /// <summary>
 /// Posts local affiliate league members to the server's upsert endpoint, the nine fields
-/// SqlServerAffiliateLeagueMemberService sends there with the member and club ids, code and names,
-/// as the online add sends them. The caller clears SyncRequired on true.
+/// SqlServerAffiliateLeagueMemberService sends there with the member and club ids, the team's gender,
+/// league and name, and the member's code and names, as the online add sends them. The caller clears
+/// SyncRequired on true.
 /// </summary>
 public class SyncSqliteToSql_AffiliateLeagueMemberService : ISyncSqliteToSql_AffiliateLeagueMemberService
 {
