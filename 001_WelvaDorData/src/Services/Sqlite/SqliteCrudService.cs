@@ -315,12 +315,17 @@ public class SqliteCrudService<T> : ISqliteCrudService<T> where T : class
             throw new InvalidOperationException($"No primary key defined in EF model for type {typeof(TSqlite).FullName}.");
         }
 
+        // The delete and the insert are one transaction, so a caller replacing the same table at
+        // the same time neither reads it empty nor inserts into it twice.
+        using var transaction = await ctx.Database.BeginTransactionAsync();
+
         // ✅ Bulk delete existing data using EF
         await set.ExecuteDeleteAsync();
 
         // ✅ Insert *deduplicated* data
         await set.AddRangeAsync(cleanEntities);
         await ctx.SaveChangesAsync();
+        await transaction.CommitAsync();
 
         // Returns the table as re-read from the database, not the mapped input list. It therefore
         // reflects skipped duplicates and any values the database produced.
