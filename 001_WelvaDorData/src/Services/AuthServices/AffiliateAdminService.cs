@@ -129,7 +129,8 @@ namespace WelvaDor.Data.Services.AuthServices
 
         public async Task<List<int>> GetAffiliatesAsync(CancellationToken cancellationToken = default)
         {
-            var response = await _http.GetAsync(_allUrl, cancellationToken).ConfigureAwait(false);
+            var url = _baseApi.TrimEnd('/') + _affiliatesPath;
+            var response = await _http.GetAsync(url, cancellationToken).ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
             {
                 return new List<int>();
@@ -143,14 +144,15 @@ namespace WelvaDor.Data.Services.AuthServices
 
         public async Task<bool> CheckAffiliatesForAdminAsync(string username, CancellationToken cancellationToken = default)
         {
-            var response = await _http.GetAsync(_allUrl, cancellationToken).ConfigureAwait(false);
+            var url = _baseApi.TrimEnd('/') + _byEmailPath;
+            using var response = await _http.PostAsJsonAsync(url, new { username }, cancellationToken).ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
             {
                 return false;
             }
 
-            var affiliates = await response.Content.ReadFromJsonAsync<List<int>>(cancellationToken).ConfigureAwait(false)
-                ?? new List<int>();
+            var affiliates = await response.Content.ReadFromJsonAsync<List<SqlServerCalendarSeasonAffiliateAdmin>>(cancellationToken).ConfigureAwait(false)
+                ?? new List<SqlServerCalendarSeasonAffiliateAdmin>();
 
             if (affiliates.Count > 0)
             {
