@@ -38,6 +38,7 @@ public sealed class AffiliateMemberService : IAffiliateMemberService
         _allUrl = !string.IsNullOrWhiteSpace(allUrl) ? allUrl : throw new ArgumentException("allUrl required.", nameof(allUrl));
         _baseApi = !string.IsNullOrWhiteSpace(baseApi) ? baseApi : throw new ArgumentException("baseApi required.", nameof(baseApi));
         _affiliatesPath = string.IsNullOrWhiteSpace(affiliatesPath) ? "/affiliate-admins/affiliates" : affiliatesPath;
+        _byEmailPath = "/affiliate-admins/by-email";
         _isAdminPath = string.IsNullOrWhiteSpace(isAdminPath) ? "/affiliate-admins/is-admin" : isAdminPath;
          _affiliateMembersByAffiliateIdsApi = string.IsNullOrWhiteSpace(affiliateMembersByAffiliateIdsApi) ? "/affiliate-admins/members-by-affiliate-ids" : affiliateMembersByAffiliateIdsApi;
     }
