@@ -49,9 +49,9 @@ namespace WelvaDor.Data.Services.Email
             message.Body = new TextPart(MimeKit.Text.TextFormat.Html) { Text = htmlBody };
 
             using var client = new SmtpClient();
-            // SslOnConnect expects TLS from the first byte; with the default port 587, which
-            // usually expects STARTTLS, the connection can fail.
-            await client.ConnectAsync(_host, _port, SecureSocketOptions.SslOnConnect).ConfigureAwait(false);
+            // The default port 587 upgrades the connection with STARTTLS; other ports, such as
+            // the configured one, expect TLS from the first byte.
+            await client.ConnectAsync(_host, _port, _port == 587 ? SecureSocketOptions.StartTls : SecureSocketOptions.SslOnConnect).ConfigureAwait(false);
             await client.AuthenticateAsync(_user, _password).ConfigureAwait(false);
             await client.SendAsync(message).ConfigureAwait(false);
             // A fresh SMTP connection is opened and closed for every message.
