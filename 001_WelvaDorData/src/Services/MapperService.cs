@@ -554,6 +554,12 @@ namespace WelvaDor.Data.Services
                 AwayUmpireFullname = sqliteFederationFixture.AwayUmpireFullname,
                 HomeUmpireMemberid = sqliteFederationFixture.HomeUmpireMemberid,
                 AwayUmpireMemberid = sqliteFederationFixture.AwayUmpireMemberid,
+                TechTableMemberId = sqliteFederationFixture.TechTableMemberId,
+                FixtureStatus = sqliteFederationFixture.FixtureStatus,
+                HomeTeamCoachMemberId = sqliteFederationFixture.HomeTeamCoachMemberId,
+                HomeTeamManagerMemberId = sqliteFederationFixture.HomeTeamManagerMemberId,
+                AwayTeamCoachMemberId = sqliteFederationFixture.AwayTeamCoachMemberId,
+                AwayTeamManagerMemberId = sqliteFederationFixture.AwayTeamManagerMemberId,
             };
         }
 
@@ -605,7 +611,8 @@ namespace WelvaDor.Data.Services
                 MemberCode = m.MemberCode,
                 IsCaptain = m.IsCaptain,
                 IsViceCaptain = m.IsViceCaptain,
-                IsGoalKeeper = m.IsGoalKeeper
+                IsGoalKeeper = m.IsGoalKeeper,
+                PlayerNumber = m.PlayerNumber
             };
         }
         /// <summary>
@@ -832,8 +839,8 @@ namespace WelvaDor.Data.Services
         }
 
         /// <summary>
-        /// Unlike the other server-to-local event mappers, this one sets SyncRequired to true, so
-        /// rows pulled from the server are queued for upload again. Official, remark and action are
+        /// Like the other server-to-local event mappers, this one sets SyncRequired to false, so
+        /// rows pulled from the server are not queued for upload again. Official, remark and action are
         /// not copied from the server row.
         /// </summary>
         internal SqliteFixturePenaltyStrokeEvent MapSqlToSqliteFixturePenaltyStrokeEvent(SqlServerFixturePenaltyStrokeEvent s)
@@ -848,7 +855,7 @@ namespace WelvaDor.Data.Services
                 IsHomeTeam = s.IsHomeTeam,
                 PenaltyStrokeTime = s.PenaltyStrokeTime,
                 CreatedDateTime = s.CreatedDateTime,
-                SyncRequired = true,
+                SyncRequired = false,
                 MemberId = s.MemberId,
                 MemberFullname = s.MemberFullname,
             };
