@@ -98,7 +98,8 @@ public class SqlServerFederationFixtureService : ISqlServerFederationFixtureServ
         // Key example: federation 12, season 2024 gives "FederationFixtures_12_2024". The fixture
         // and officials services each have their own dictionary, so keys only need to be unique
         // within this class.
-        return await GetWithCacheAsync($"FederationFixtures_{federationId}_{calendarSeasonId}", async () =>
+        bool noToken = false;
+        var result = await GetWithCacheAsync($"FederationFixtures_{federationId}_{calendarSeasonId}", async () =>
         {
             string apiUrl = $"{_baseUrl}/FederationFixture/GetCurrentSeasonFederationFixtures?federationId={federationId}&calendarSeasonId={calendarSeasonId}";
 
@@ -111,6 +112,7 @@ public class SqlServerFederationFixtureService : ISqlServerFederationFixtureServ
                 if (string.IsNullOrWhiteSpace(token))
                 {
                     Console.WriteLine("[FederationFixture] No token available.");
+                    noToken = true;
                     return Enumerable.Empty<SqlServerFederationFixture>();
                 }
 
@@ -148,6 +150,11 @@ public class SqlServerFederationFixtureService : ISqlServerFederationFixtureServ
                 throw;
             }
         });
+        if (noToken)
+        {
+            _cache.Remove($"FederationFixtures_{federationId}_{calendarSeasonId}");
+        }
+        return result;
     }
 
     public async Task<SqlServerFederationFixture> GetSqlServerFederationFixtureFromApiAsync(FederationFixtureLookupDto federationFixtureLookupDto)

@@ -69,7 +69,8 @@ public class SqlServerFederationOfficialService : ISqlServerFederationOfficialSe
     {
         Console.WriteLine($"Entering GetSqlServerFederationOfficialsFromApiAsync");
         // A fixed key, so all callers share one officials list per 15 minutes.
-        return await GetWithCacheAsync("FederationOfficials", async () =>
+        bool noToken = false;
+        var result = await GetWithCacheAsync("FederationOfficials", async () =>
         {
             string apiUrl = _baseUrl + "/FederationOfficial/GetFederationOfficials";
 
@@ -79,6 +80,7 @@ public class SqlServerFederationOfficialService : ISqlServerFederationOfficialSe
                 if (string.IsNullOrEmpty(token))
                 {
                     Console.WriteLine("[GetSqlServerFederationOfficialsFromApiAsync] Cannot fetch: no active authenticated session.");
+                    noToken = true;
                     return Enumerable.Empty<SqlServerFederationOfficialView>();
                 }
 
@@ -115,6 +117,11 @@ public class SqlServerFederationOfficialService : ISqlServerFederationOfficialSe
                 throw;
             }
         });
+        if (noToken)
+        {
+            _cache.Remove("FederationOfficials");
+        }
+        return result;
     }
 
     public async Task<IEnumerable<SqlServerFederationOfficialView>> GetSqlServerTechTableAdminOfficialsFromApiAsync()
