@@ -311,9 +311,16 @@ namespace WelvaDor.Data.Services.Sqlite
                     {
                         member.MemberFullname = existing.MemberFullname;
                     }
+                    // Keep local manager/coach changes that have not been synced yet
+                    if (existing.SyncRequired == true)
+                    {
+                        member.SyncRequired = existing.SyncRequired;
+                        member.ManagerMemberId = existing.ManagerMemberId;
+                        member.CoachMemberId = existing.CoachMemberId;
+                    }
                     // SetValues copies every mapped property from the incoming object, including
                     // the key and SyncRequired, so the local row takes the server's values except
-                    // for the names kept above.
+                    // for the names and unsynced fields kept above.
                     _dbContext.Entry(existing).CurrentValues.SetValues(member);
                 }
             }
