@@ -61,7 +61,7 @@ public class SqliteAffiliateLeagueService : ISqliteAffiliateLeagueService
     public async Task<IEnumerable<SqliteAffiliateLeague>> GetSqliteAffiliateLeaguesAsync(int associationFedeartionAffiliateLeagueId)
     {
         // The server call sits outside the try, so a failure while fetching reaches the caller,
-        // while a failure while syncing returns null instead of an empty list.
+        // and a failure while syncing is passed on to the caller as well.
         var sqlServerAffiliateLeagues = await _sqlServerAffiliateLeagueService.GetSqlServerAffiliateLeaguesFromApiAsync(associationFedeartionAffiliateLeagueId).ConfigureAwait(false);
 
         try
@@ -71,7 +71,7 @@ public class SqliteAffiliateLeagueService : ISqliteAffiliateLeagueService
         }
         catch (System.Exception)
         {
-            return null;
+            throw;
         }
     }
 
@@ -86,7 +86,7 @@ public class SqliteAffiliateLeagueService : ISqliteAffiliateLeagueService
         }
         catch (System.Exception)
         {
-            return null;
+            throw;
         }
     }
 
@@ -102,13 +102,13 @@ public class SqliteAffiliateLeagueService : ISqliteAffiliateLeagueService
             var synced = await _sqlServerCrudService.SyncSqliteFromSqlServerAsync<WelvaDor.Data.Models.SqlServer.SqlServerAffiliateLeague, SqliteAffiliateLeague>(
                 activeAffiliateLeagues, s => _mapperService.MapSqlToSqliteAffiliateLeague(s)).ConfigureAwait(false);
             // Name backfill runs after the sync so it works on the stored rows; if it throws, the
-            // whole call returns null even though the sync already happened.
+            // error reaches the caller even though the sync already happened.
             await BackfillLeagueFullnamesAsync(synced).ConfigureAwait(false);
             return synced;
         }
         catch (System.Exception)
         {
-            return null;
+            throw;
         }
     }
 
