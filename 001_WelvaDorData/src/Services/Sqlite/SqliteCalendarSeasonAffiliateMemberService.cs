@@ -74,11 +74,10 @@ namespace WelvaDor.Data.Services.Sqlite
             // table, not with the match count.
             var allResults = await crudService.GetAllAsync();
 
-            // The gender test uses equality on a nullable value, so a null genderId matches only
-            // rows whose GenderId is null, not every gender.
+            // A null genderId skips the gender test, so members of every gender are returned.
             return allResults
                 .Where(s => s.CalendarSeasonId == calendarSeasonId && s.AssociationFederationAffiliateId == affiliateId &&
-                        s.GenderId == genderId);
+                        (genderId == null || s.GenderId == genderId));
         }
     }
 }
