@@ -143,7 +143,7 @@ public class SqliteCrudService<T> : ISqliteCrudService<T> where T : class
             if (count <= 0)
             {
                 // Ensure the table is created when it is missing
-                await ctx.Database.EnsureCreatedAsync();
+                await CreateTableFromModelAsync<TTable>();
             }
         }
         finally
@@ -369,7 +369,7 @@ public class SqliteCrudService<T> : ISqliteCrudService<T> where T : class
 
             // primary key handling
             bool isPk = pk != null && pk.Properties.Contains(p);
-            if (isPk)
+            if (isPk && pk.Properties.Count == 1)
             {
                 if (sqliteType == "INTEGER" ) // auto-increment concept
                 {
@@ -432,6 +432,9 @@ public class SqliteCrudService<T> : ISqliteCrudService<T> where T : class
 
             columnDefs.Add(columnSb.ToString());
         }
+
+        if (pk != null && pk.Properties.Count > 1)
+            columnDefs.Add($"PRIMARY KEY ({string.Join(", ", pk.Properties.Select(k => $"\"{k.GetColumnName(StoreObjectIdentifier.Table(tableName, null)) ?? k.Name}\""))})");
 
         // Compose CREATE TABLE SQL (SQLite syntax)
         var createSql = $"CREATE TABLE IF NOT EXISTS \"{tableName}\" (\n    {string.Join(",\n    ", columnDefs)}\n);";
@@ -519,6 +522,7 @@ public class SqliteCrudService<T> : ISqliteCrudService<T> where T : class
     {
         // treat Nullable<T> as T
         var t = Nullable.GetUnderlyingType(clrType) ?? clrType;
+        if (t.IsEnum) t = Enum.GetUnderlyingType(t);
 
         if (t == typeof(int) || t == typeof(long) || t == typeof(short) || t == typeof(byte))
             return "INTEGER";
@@ -557,9 +561,12 @@ public class SqliteCrudService<T> : ISqliteCrudService<T> where T : class
             return b ? "1" : "0";
 
         if (value is DateTime dt)
-            return $"'{dt:yyyy-MM-dd HH:mm:ss}'";
+            return $"'{dt.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'";
+
+        if (value is Guid g)
+            return $"'{g}'";
 
         // fallback to plain string representation
-        return value.ToString()!;
+        return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)!;
     }
 }
