@@ -303,7 +303,7 @@ public class SqliteCurrentSeasonMemberService : ISqliteCurrentSeasonMemberServic
         // This is a deferred LINQ query, not a list. It is enumerated once to fill
         // AffiliateMembers and again by whoever enumerates the returned value, so the filter and
         // sort run again each time.
-        var relevantMembers = (await _crudSqliteCurrentSeasonMemberService.GetAllAsync().ConfigureAwait(false))
+        var relevantMembers = (await _crudSqliteCurrentSeasonMemberService.GetAllAsync())
             .Where(m => m.AssociationFederationAffiliateId == associationFederationAffiliateId)
             .OrderBy(m => m.AffiliateName)
             .ThenBy(m => m.MemberFullname);
@@ -328,9 +328,9 @@ public class SqliteCurrentSeasonMemberService : ISqliteCurrentSeasonMemberServic
         // the last call left in it.
         AffiliateMembers.Clear();
 
-        var affiliateMembersAlreadyInLeagueMembers = await _sqliteAffiliateLeagueMemberService.GetSqliteAffiliateLeagueMembersFromSqliteAsync(associationFederationAffiliateId, genderId, (int)FedAffAdminLeagueRoleId.Admin).ConfigureAwait(false);
+        var affiliateMembersAlreadyInLeagueMembers = await _sqliteAffiliateLeagueMemberService.GetSqliteAffiliateLeagueMembersFromSqliteAsync(associationFederationAffiliateId, genderId, (int)FedAffAdminLeagueRoleId.Admin);
 
-        var sqliteCurrentSeasonMembers = await _crudSqliteCurrentSeasonMemberService.GetAllAsync().ConfigureAwait(false);
+        var sqliteCurrentSeasonMembers = await _crudSqliteCurrentSeasonMemberService.GetAllAsync();
 
         var adminAffiliateMembersAlreadyInLeagueMembers = affiliateMembersAlreadyInLeagueMembers.ToList();
 
