@@ -148,7 +148,7 @@ public class SqliteFederationFixtureService : ISqliteFederationFixtureService
             ctx.Set<SqliteFederationFixture>().Update(fixture);
             await ctx.SaveChangesAsync().ConfigureAwait(false);
         }
-        catch (Exception ex) when (ex.Message.Contains("no such column", StringComparison.OrdinalIgnoreCase))
+        catch (Exception ex) when (ex.GetBaseException().Message.Contains("no such column", StringComparison.OrdinalIgnoreCase))
         {
             Console.WriteLine($"[SqliteFederationFixtureService.UpdateAsync] Schema mismatch — migrating columns. {ex.Message}");
             await MigrateColumnsAsync().ConfigureAwait(false);
@@ -171,7 +171,8 @@ public class SqliteFederationFixtureService : ISqliteFederationFixtureService
             ctx.Set<SqliteFederationFixture>().Add(fixture);
             await ctx.SaveChangesAsync().ConfigureAwait(false);
         }
-        catch (Exception ex) when (ex.Message.Contains("no such column", StringComparison.OrdinalIgnoreCase))
+        catch (Exception ex) when (ex.GetBaseException().Message.Contains("no such column", StringComparison.OrdinalIgnoreCase)
+                                   || ex.GetBaseException().Message.Contains("has no column named", StringComparison.OrdinalIgnoreCase))
         {
             Console.WriteLine($"[SqliteFederationFixtureService.InsertAsync] Schema mismatch — migrating. {ex.Message}");
             await MigrateColumnsAsync().ConfigureAwait(false);
