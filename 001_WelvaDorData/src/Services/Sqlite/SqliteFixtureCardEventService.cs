@@ -38,10 +38,10 @@ public class SqliteFixtureCardEventService : ISqliteFixtureCardEventService
     
     public async Task<IEnumerable<SqliteFixtureCardEvent>> GetByFixtureAsync(int fixtureId, bool isHomeTeam)
     {
-        // Unlike GetByCalendarSeasonAsync, this also returns rows whose Action is "Delete".
+        // Like GetByCalendarSeasonAsync, this skips rows whose Action is "Delete".
         return await _dbContext.SqliteFixtureCardEvents
             .AsNoTracking()
-            .Where(m => m.FederationFixtureId == fixtureId && m.IsHomeTeam == isHomeTeam)
+            .Where(m => m.FederationFixtureId == fixtureId && m.IsHomeTeam == isHomeTeam && m.Action != "Delete")
             .OrderByDescending(m => m.CardTime)
             .ToListAsync()
             .ConfigureAwait(false);
@@ -234,7 +234,8 @@ public class SqliteFixtureCardEventService : ISqliteFixtureCardEventService
 
         return await _dbContext.SqliteFixtureCardEvents
             .Where(m => m.FederationFixtureId == previousFixture.FederationFixtureId &&
-                        m.IsHomeTeam == prevIsHomeTeam)
+                        m.IsHomeTeam == prevIsHomeTeam &&
+                        m.Action != "Delete")
             .ToListAsync().ConfigureAwait(false);
     }
     
