@@ -190,7 +190,8 @@ namespace WelvaDor.Data.Services.Sqlite
             // 4. Obtener los goalEvents del partido anterior
             var goalEvents = await ctx.SqliteFixtureGoalEvents
                 .Where(m => m.FederationFixtureId == previousFixture.FederationFixtureId && 
-                           m.IsHomeTeam == prevIsHomeTeam)
+                           m.IsHomeTeam == prevIsHomeTeam &&
+                           m.Action != "Delete")
                 .ToListAsync()
                 .ConfigureAwait(false);
             
