@@ -292,7 +292,8 @@ namespace WelvaDor.Data.Services.Sqlite
 
             return await _dbContext.SqliteFixtureMembers
                 .Where(m => m.FederationFixtureId == previousFixture.FederationFixtureId
-                    && m.IsHomeTeam == prevIsHomeTeam)
+                    && m.IsHomeTeam == prevIsHomeTeam
+                    && (m.IsDeleted == null || m.IsDeleted == false))
                 .ToListAsync()
                 .ConfigureAwait(false);
         }

@@ -50,7 +50,8 @@ public class SuggestFixtureMembersService(
         var counts = await ctx.SqliteFixtureMembers
             .Where(fm => fm.AffiliateLeagueV1Id == leagueId
                          && fm.CalendarSeasonId == calendarSeasonId
-                         && fm.FederationFixtureId != fixtureId)
+                         && fm.FederationFixtureId != fixtureId
+                         && (fm.IsDeleted == null || fm.IsDeleted == false))
             .GroupBy(fm => fm.AffiliateMemberV1Id)
             .Select(g => new { AffiliateMemberV1Id = g.Key, Count = g.Count() })
             .ToListAsync()
