@@ -45,10 +45,13 @@ public sealed class SqliteTableAdmin : ISqliteTableAdmin
             if (entity == null || string.IsNullOrEmpty(tableName))
                 throw new InvalidOperationException($"Could not determine table name for type {type.Name}.");
 
+            var keyColumns = entity.FindPrimaryKey()?.Properties.Select(k => k.GetColumnName()).ToList() ?? new List<string>();
+            var keyConstraint = keyColumns.Count > 1 ? new[] { "PRIMARY KEY (" + string.Join(", ", keyColumns.Select(c => "[" + c + "]")) + ")" } : Array.Empty<string>();
             var columnDefinitions = entity.GetProperties().Select(p =>
             {
                 var columnName = p.GetColumnName();
-                var clrType = p.ClrType;
+                var clrType = Nullable.GetUnderlyingType(p.ClrType) ?? p.ClrType;
+                if (clrType.IsEnum) clrType = Enum.GetUnderlyingType(clrType);
                 var isPrimaryKey = p.IsPrimaryKey();
                 var isNullable = p.IsColumnNullable();
 
@@ -63,8 +66,7 @@ public sealed class SqliteTableAdmin : ISqliteTableAdmin
                 }
                 else
                 {
-                    // Nullable value types such as int? do not equal typeof(int), so they fall to
-                    // TEXT; bool is stored as 0 or 1 and decimal as REAL, which can lose
+                    // Bool is stored as 0 or 1 and decimal as REAL, which can lose
                     // precision.
                     sqliteType = clrType == typeof(int) ? "INTEGER" :
                                  clrType == typeof(long) ? "INTEGER" :
@@ -77,7 +79,7 @@ public sealed class SqliteTableAdmin : ISqliteTableAdmin
                                  "TEXT";
                 }
 
-                var pk = isPrimaryKey ? "PRIMARY KEY" : "";
+                var pk = isPrimaryKey && keyColumns.Count == 1 ? "PRIMARY KEY" : "";
                 // Primary key columns get no NOT NULL here; an INTEGER PRIMARY KEY is SQLite's
                 // rowid alias and gets a value on insert.
                 var nullConstraint = (!isNullable && !isPrimaryKey) ? "NOT NULL" : "";
@@ -87,9 +89,9 @@ public sealed class SqliteTableAdmin : ISqliteTableAdmin
                 return $"[{columnName}] {sqliteType} {pk} {nullConstraint}".Trim();
             });
 
-            // Only columns are emitted; indexes, foreign keys and composite keys from the model
+            // Only columns and the primary key are emitted; indexes and foreign keys from the model
             // are not created.
-            var columnsSql = string.Join(",\n    ", columnDefinitions);
+            var columnsSql = string.Join(",\n    ", columnDefinitions.Concat(keyConstraint));
 
             var createSql = $@"
 CREATE TABLE IF NOT EXISTS [{tableName}] (
@@ -149,10 +151,13 @@ CREATE TABLE IF NOT EXISTS [{tableName}] (
 
             // Same column mapping as CreateTableAsync; both must change together or the two paths
             // build different schemas.
+            var keyColumns = entity.FindPrimaryKey()?.Properties.Select(k => k.GetColumnName()).ToList() ?? new List<string>();
+            var keyConstraint = keyColumns.Count > 1 ? new[] { "PRIMARY KEY (" + string.Join(", ", keyColumns.Select(c => "[" + c + "]")) + ")" } : Array.Empty<string>();
             var columnDefinitions = entity.GetProperties().Select(p =>
             {
                 var columnName = p.GetColumnName();
-                var clrType = p.ClrType;
+                var clrType = Nullable.GetUnderlyingType(p.ClrType) ?? p.ClrType;
+                if (clrType.IsEnum) clrType = Enum.GetUnderlyingType(clrType);
                 var isPrimaryKey = p.IsPrimaryKey();
                 var isNullable = p.IsColumnNullable();
 
@@ -176,7 +181,7 @@ CREATE TABLE IF NOT EXISTS [{tableName}] (
                                  "TEXT";
                 }
 
-                var pk = isPrimaryKey ? "PRIMARY KEY" : "";
+                var pk = isPrimaryKey && keyColumns.Count == 1 ? "PRIMARY KEY" : "";
                 var nullConstraint = (!isNullable && !isPrimaryKey) ? "NOT NULL" : "";
 
                 return $"[{columnName}] {sqliteType} {pk} {nullConstraint}".Trim();
@@ -184,7 +189,7 @@ CREATE TABLE IF NOT EXISTS [{tableName}] (
 
             var createSql = $@"
 CREATE TABLE IF NOT EXISTS [{tableName}] (
-    {string.Join(",\n    ", columnDefinitions)}
+    {string.Join(",\n    ", columnDefinitions.Concat(keyConstraint))}
 );";
 
             await _db.Database.ExecuteSqlRawAsync(createSql).ConfigureAwait(false);
