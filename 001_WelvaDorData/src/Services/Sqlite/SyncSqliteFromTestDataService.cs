@@ -19,6 +19,7 @@ namespace WelvaDor.Data.Services.Sqlite
     public class SyncSqliteFromTestDataService
     {
         private readonly SqliteAssociationService _sqliteAssociationService;
+        private readonly string _sqlConnectionString;
         public SyncSqliteFromTestDataService(
               string sqlConnectionString,
             SqliteCurrentSeasonMemberService sqliteMemberService,
@@ -31,6 +32,7 @@ namespace WelvaDor.Data.Services.Sqlite
             SqliteCalendarSeasonAffiliateMemberService sqliteCalendarSeasonAffiliateMemberService)
         {
             _sqliteAssociationService = sqliteAssociationService;
+            _sqlConnectionString = sqlConnectionString;
         }
 
         /// <summary>
@@ -39,7 +41,7 @@ namespace WelvaDor.Data.Services.Sqlite
         /// </summary>
         public async Task<bool> TestSqlServerConnectionAsync()
         {
-            const string connectionString = "Server=203.0.113.10;Database=ChakkaV1;TrustServerCertificate=True;MultipleActiveResultSets=true;User Id=app_user;Password=<password>;";
+            string connectionString = _sqlConnectionString;
 
             try
             {
