@@ -23,13 +23,13 @@ namespace WelvaDor.Data.Services
         }
 
         /// <summary>
-        /// calendarSeasonId is not used; the loader always receives 2 as its first argument.
+        /// calendarSeasonId is passed through to the loader as its first argument.
         /// </summary>
         public async Task<IEnumerable<SqliteAffiliateAdminMember>> RecreateAndLoadSqliteAffiliateAdminMembersAsync(int calendarSeasonId, string userEmail)
         {
             // The table is emptied before loading, so a failed load leaves no local rows.
             await _sqliteDropAndRecreateTableService.DropAndRecreateTableAsync<SqliteAffiliateAdminMember>().ConfigureAwait(false);
-            return await _sqliteAffiliateAdminMemberService.LoadSqliteAffiliateAdminMembersFromSqlServerAsync(2, userEmail).ConfigureAwait(false);
+            return await _sqliteAffiliateAdminMemberService.LoadSqliteAffiliateAdminMembersFromSqlServerAsync(calendarSeasonId, userEmail).ConfigureAwait(false);
 
         }
         /// <summary>
