@@ -19,7 +19,7 @@ namespace WelvaDor.Data.Converters
         public override void Write(Utf8JsonWriter writer, TimeSpan value, JsonSerializerOptions options)
         {
             // Serialize back to "14:30:00" format
-            writer.WriteStringValue(value.ToString(@"hh\:mm\:ss"));
+            writer.WriteStringValue(value.ToString("c"));
         }
     }
 
@@ -44,7 +44,7 @@ namespace WelvaDor.Data.Converters
                 return;
             }
 
-            writer.WriteStringValue(value.Value.ToString(@"hh\:mm\:ss"));
+            writer.WriteStringValue(value.Value.ToString("c"));
         }
     }
 }

@@ -22,11 +22,11 @@ public class TimeSpanJsonConverter : JsonConverter<TimeSpan>
     }
 
     /// <summary>
-    /// Drops days and fractions, so 1.02:03:04.5 writes "02:03:04".
+    /// Writes the constant format, so 1.02:03:04.5 writes "1.02:03:04.5000000".
     /// </summary>
     public override void Write(
       Utf8JsonWriter writer,
       TimeSpan value,
       JsonSerializerOptions options)
-    => writer.WriteStringValue(value.ToString("hh\\:mm\\:ss"));
+    => writer.WriteStringValue(value.ToString("c"));
 }
