@@ -126,12 +126,12 @@ public partial class AppShell : Shell
 			Icon = CreateFlyoutIcon("\uf777") // Screwdriver/wrench icon for admin
 		};
 
-		// This content uses the same route as the Tech Table home, so a user holding both
-		// TechTable and TechTableAdmin gets two items sharing "techtablelandingpage".
+		// This content has its own route, separate from the Tech Table home, so a user holding
+		// both TechTable and TechTableAdmin gets two distinct items.
 		techTableAdminFlyoutItem.Items.Add(new ShellContent
 		{
 			Title = "Home",
-			Route = "techtablelandingpage",
+			Route = "techtableadminlanding",
 			Icon = CreateFlyoutIcon("\uf481"), // Home icon
 			ContentTemplate = new DataTemplate(() =>
 				MauiProgram.ServiceProvider.GetRequiredService<Pages.TechTableAdmin.TechTableAdminLandingPage>())
@@ -267,7 +267,7 @@ public partial class AppShell : Shell
 			// AffiliateAdmin, then TechTable, then umpire. For example, roles TechTable and
 			// TeamManagerCoach open the Tech Table page, not the team manager page.
 			if (roles.Contains(AuthenticationRole.TechTableAdmin, StringComparer.OrdinalIgnoreCase))
-				await Shell.Current.GoToAsync("//techtablelandingpage");
+				await Shell.Current.GoToAsync("//techtableadminlanding");
 			else if (roles.Contains(AuthenticationRole.FederationAdmin, StringComparer.OrdinalIgnoreCase))
 				await Shell.Current.GoToAsync("//federationadminlandingpage");
 			else if (roles.Contains(AuthenticationRole.AffiliateAdmin, StringComparer.OrdinalIgnoreCase))
