@@ -39,7 +39,7 @@ public class HandCursorBehavior : Behavior<View>
     private static void SetCursor(PointerEventArgs e, bool isHovering)
     {
 #if WINDOWS
-        var uiElement = e.PlatformArgs?.GetType().GetProperty("UiElement")?.GetValue(e.PlatformArgs) as Microsoft.UI.Xaml.UIElement;
+        var uiElement = e.PlatformArgs?.Sender as Microsoft.UI.Xaml.UIElement;
         if (uiElement != null)
         {
             var shape  = isHovering
@@ -47,7 +47,7 @@ public class HandCursorBehavior : Behavior<View>
                 : Microsoft.UI.Input.InputSystemCursorShape.Arrow;
             var cursor = Microsoft.UI.Input.InputSystemCursor.Create(shape);
             typeof(Microsoft.UI.Xaml.UIElement)
-                .GetProperty("ProtectedCursor")
+                .GetProperty("ProtectedCursor", BindingFlags.Instance | BindingFlags.NonPublic)
                 ?.SetValue(uiElement, cursor);
         }
 #endif
