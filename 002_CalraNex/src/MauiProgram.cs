@@ -766,11 +766,11 @@ public static class MauiProgram
             builder.Services.AddSingleton<WelvaDor.Data.Services.Sqlite.Interface.ISqliteFixturePenaltyCornerEventService, WelvaDor.Data.Services.Sqlite.SqliteFixturePenaltyCornerEventService>();
             builder.Services.AddSingleton<WelvaDor.Data.Services.Sqlite.Interface.ISqliteFixturePenaltyStrokeEventService, WelvaDor.Data.Services.Sqlite.SqliteFixturePenaltyStrokeEventService>();
             builder.Services.AddSingleton<WelvaDor.Data.Services.Sqlite.Interface.ISqliteFixtureCardEventService, WelvaDor.Data.Services.Sqlite.SqliteFixtureCardEventService>();
-            // This singleton takes SqliteDbContext from the root provider. Because the context is
-            // registered as transient, it gets one instance that is held for the app's lifetime.
+            // This singleton opens a short-lived SqliteDbContext from the factory for each call, so
+            // the sync loop and the OTP page never share one context.
             builder.Services.AddSingleton<WelvaDor.Data.Services.Sqlite.Interface.ISqliteMemberOtpService>(sp =>
                 new WelvaDor.Data.Services.Sqlite.SqliteMemberOtpService(
-                    sp.GetRequiredService<WelvaDor.Data.Context.SqliteDbContext>(),
+                    sp.GetRequiredService<IDbContextFactory<WelvaDor.Data.Context.SqliteDbContext>>(),
                     sp.GetRequiredService<WelvaDor.Data.Services.SqlServer.Interface.ISqlServerMemberOtpService>()));
             builder.Services.AddSingleton<WelvaDor.Data.Services.Sqlite.Interface.ISuggestFixtureMembersService, WelvaDor.Data.Services.Sqlite.SuggestFixtureMembersService>();
             builder.Services.AddSingleton<WelvaDor.Data.Services.ForSyncing.Interfaces.ISyncSqliteFromSql_FixtureMemberService, WelvaDor.Data.Services.SyncSqliteFromSql_FixtureMemberService>();

@@ -11,23 +11,25 @@ namespace WelvaDor.Data.Services.Sqlite
 {
     public class SqliteMemberOtpService : ISqliteMemberOtpService
     {
-        private readonly SqliteDbContext _context;
+        private readonly IDbContextFactory<SqliteDbContext> _ctxFactory;
         private readonly ISqlServerMemberOtpService _sqlServerMemberOtpService;
 
-        public SqliteMemberOtpService(SqliteDbContext context, ISqlServerMemberOtpService sqlServerMemberOtpService)
+        public SqliteMemberOtpService(IDbContextFactory<SqliteDbContext> ctxFactory, ISqlServerMemberOtpService sqlServerMemberOtpService)
         {
-            _context = context;
+            _ctxFactory = ctxFactory;
             _sqlServerMemberOtpService = sqlServerMemberOtpService;
         }
 
         public async Task<SqliteMemberOtp?> GetByMemberIdAsync(int memberId)
         {
-            return await _context.SqliteMemberOtps
+            using var context = _ctxFactory.CreateDbContext();
+            return await context.SqliteMemberOtps
                 .FirstOrDefaultAsync(o => o.MemberId == memberId);
         }
 
         public async Task<bool> SaveOtpAsync(int memberId, string plainOtpPin)
         {
+            using var context = _ctxFactory.CreateDbContext();
             try
             {
                 if (string.IsNullOrWhiteSpace(plainOtpPin))
@@ -35,7 +37,7 @@ namespace WelvaDor.Data.Services.Sqlite
                 
                 // Hash the OTP PIN with SHA256 for storage
                 var hashedPin = HashPin(plainOtpPin);
-                var existing = await GetByMemberIdAsync(memberId);
+                var existing = await context.SqliteMemberOtps.FirstOrDefaultAsync(o => o.MemberId == memberId);
                 
                 if (existing != null)
                 {
@@ -53,10 +55,10 @@ namespace WelvaDor.Data.Services.Sqlite
                         CreatedAt = DateTime.UtcNow,
                         SyncRequired = true
                     };
-                    await _context.SqliteMemberOtps.AddAsync(otp);
+                    await context.SqliteMemberOtps.AddAsync(otp);
                 }
 
-                await _context.SaveChangesAsync();
+                await context.SaveChangesAsync();
                 return true;
             }
             catch
@@ -83,9 +85,10 @@ namespace WelvaDor.Data.Services.Sqlite
         /// </summary>
         private async Task<bool> VerifyIdNumberFallbackAsync(int memberId, string pin)
         {
+            using var context = _ctxFactory.CreateDbContext();
             try
             {
-                var member = await _context.SqliteCurrentSeasonMembers
+                var member = await context.SqliteCurrentSeasonMembers
                     .AsNoTracking()
                     .FirstOrDefaultAsync(m => m.MemberId == memberId);
                 var idNumber = member?.IdNumber;
@@ -104,14 +107,15 @@ namespace WelvaDor.Data.Services.Sqlite
 
         public async Task<bool> DeleteByMemberIdAsync(int memberId)
         {
+            using var context = _ctxFactory.CreateDbContext();
             try
             {
-                var record = await GetByMemberIdAsync(memberId);
+                var record = await context.SqliteMemberOtps.FirstOrDefaultAsync(o => o.MemberId == memberId);
                 if (record == null)
                     return false;
 
-                _context.SqliteMemberOtps.Remove(record);
-                await _context.SaveChangesAsync();
+                context.SqliteMemberOtps.Remove(record);
+                await context.SaveChangesAsync();
                 return true;
             }
             catch
@@ -134,7 +138,8 @@ namespace WelvaDor.Data.Services.Sqlite
         /// </summary>
         public async Task<int?> GetMemberIdByPinHashAsync(string pinHash)
         {
-            var otp = await _context.SqliteMemberOtps
+            using var context = _ctxFactory.CreateDbContext();
+            var otp = await context.SqliteMemberOtps
                 .FirstOrDefaultAsync(o => o.HashedOtpPin == pinHash);
             return otp?.MemberId;
         }
@@ -154,6 +159,7 @@ namespace WelvaDor.Data.Services.Sqlite
         /// </summary>
         public async Task<bool> SetPinAsync(int currentMemberId, string pin)
         {
+            using var context = _ctxFactory.CreateDbContext();
             try
             {
                 if (string.IsNullOrWhiteSpace(pin) || pin.Length != 4 || !pin.All(char.IsDigit))
@@ -165,7 +171,7 @@ namespace WelvaDor.Data.Services.Sqlite
 
                 // Hash and store the PIN
                 var pinHash = HashPin(pin);
-                var existing = await _context.SqliteMemberOtps
+                var existing = await context.SqliteMemberOtps
                     .FirstOrDefaultAsync(o => o.MemberId == currentMemberId);
 
                 if (existing != null)
@@ -185,10 +191,10 @@ namespace WelvaDor.Data.Services.Sqlite
                         ModifiedAt = DateTime.UtcNow,
                         SyncRequired = true
                     };
-                    await _context.SqliteMemberOtps.AddAsync(otp);
+                    await context.SqliteMemberOtps.AddAsync(otp);
                 }
 
-                await _context.SaveChangesAsync();
+                await context.SaveChangesAsync();
                 return true;
             }
             catch
@@ -198,8 +204,9 @@ namespace WelvaDor.Data.Services.Sqlite
         }
         public async Task<IEnumerable<SqliteMemberOtp>> GetAllSyncRequiredAsync()
         {
+            using var context = _ctxFactory.CreateDbContext();
             // Use single context for query
-            var syncRequiredList = await _context.SqliteMemberOtps
+            var syncRequiredList = await context.SqliteMemberOtps
                 .Where(o => o.SyncRequired == true)
                 .ToListAsync()
                 .ConfigureAwait(false);
@@ -209,10 +216,11 @@ namespace WelvaDor.Data.Services.Sqlite
 
         public async Task<bool> MarkAsSyncedAsync(int sqliteMemberOtpId)
         {
+            using var context = _ctxFactory.CreateDbContext();
             try
             {
                 // Use single context for update operations
-                var sqliteMemberOtp = await _context.SqliteMemberOtps
+                var sqliteMemberOtp = await context.SqliteMemberOtps
                     .FindAsync(sqliteMemberOtpId)
                     .ConfigureAwait(false);
 
@@ -224,7 +232,7 @@ namespace WelvaDor.Data.Services.Sqlite
                 sqliteMemberOtp.SyncRequired = false;
                 sqliteMemberOtp.ModifiedAt = DateTime.UtcNow;
 
-                await _context.SaveChangesAsync().ConfigureAwait(false);
+                await context.SaveChangesAsync().ConfigureAwait(false);
                 return true;
             }
             catch
@@ -235,13 +243,14 @@ namespace WelvaDor.Data.Services.Sqlite
 
         public async Task<IEnumerable<SqliteMemberOtp>> LoadSqliteMemberOtpsFromSqlServerAsync()
         {
+            using var context = _ctxFactory.CreateDbContext();
             try
             {
                 var serverOtp = await _sqlServerMemberOtpService.GetMemberOtpAllAsync().ConfigureAwait(false);
                 if (serverOtp == null)
                     return Enumerable.Empty<SqliteMemberOtp>();
 
-                var existing = await GetByMemberIdAsync(serverOtp.MemberId).ConfigureAwait(false);
+                var existing = await context.SqliteMemberOtps.FirstOrDefaultAsync(o => o.MemberId == serverOtp.MemberId).ConfigureAwait(false);
                 if (existing != null)
                 {
                     existing.HashedOtpPin = serverOtp.HashedOtpPin;
@@ -258,11 +267,11 @@ namespace WelvaDor.Data.Services.Sqlite
                         ModifiedAt = serverOtp.ModifiedAt,
                         SyncRequired = false
                     };
-                    await _context.SqliteMemberOtps.AddAsync(otp).ConfigureAwait(false);
+                    await context.SqliteMemberOtps.AddAsync(otp).ConfigureAwait(false);
                 }
 
-                await _context.SaveChangesAsync().ConfigureAwait(false);
-                return await _context.SqliteMemberOtps
+                await context.SaveChangesAsync().ConfigureAwait(false);
+                return await context.SqliteMemberOtps
                     .Where(o => o.MemberId == serverOtp.MemberId)
                     .ToListAsync().ConfigureAwait(false);
             }
