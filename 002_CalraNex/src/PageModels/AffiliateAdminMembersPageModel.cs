@@ -107,19 +107,24 @@ namespace CalraNex.PageModels
 			{
 				IsChecking = true;
 
-				// With no stored email, affiliateIds stays empty and the unfiltered overload below
-				// is used, which loads members of every affiliate.
+				// With no stored email, affiliateIds stays empty and no members are loaded.
 				var userEmail = await Microsoft.Maui.Storage.SecureStorage.GetAsync("auth_email");
 				var affiliateIds = new List<int>();
 
 				if (!string.IsNullOrWhiteSpace(userEmail))
 				{
-					// ConfigureAwait(false) lets the rest of this method continue off the UI
-					// thread. The property and collection updates below then run on whatever
-					// thread that is.
+					// The await resumes on the calling thread, so the property and collection
+					// updates below stay on the UI thread.
 					var adminAffiliates = await _sqliteAffiliateAdminService
-						.GetSqliteAdminAffiliatesByUserAsync(userEmail).ConfigureAwait(false);
+						.GetSqliteAdminAffiliatesByUserAsync(userEmail);
 					affiliateIds = adminAffiliates.Select(x => x.AssociationFederationAffiliateId).ToList();
+				}
+
+				if (!affiliateIds.Any())
+				{
+					_allMembers = new List<MemberItem>();
+					ApplyFilter();
+					return;
 				}
 
 				var members = affiliateIds.Any()
