@@ -443,11 +443,11 @@ namespace CalraNex.PageModels
                 // The row leaves the team's member list only after the local delete and logging
                 // have not thrown; if they throw, the error alert is shown and the member stays
                 // visible.
-                league?.Members.Remove(member);
+                await MainThread.InvokeOnMainThreadAsync(() => { league?.Members.Remove(member); });
             }
             catch (Exception ex)
             {
-                await _alertService.ShowAsync("Error", $"Failed to remove member: {ex.Message}", "OK");
+                await MainThread.InvokeOnMainThreadAsync(() => _alertService.ShowAsync("Error", $"Failed to remove member: {ex.Message}", "OK"));
             }
         }
 
