@@ -95,14 +95,11 @@ public class AffiliateMembersPageModel : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// The adminAffiliateIds argument is not read. The stored scope is always the single id 9.
+    /// The adminAffiliateIds argument is stored as the scope used by LoadMembersAsync.
     /// </summary>
     public void SetAdminAffiliateIds(List<int> adminAffiliateIds)
     {
-        _adminAffiliateIds = new List<int>
-        {
-            9
-        };
+        _adminAffiliateIds = adminAffiliateIds;
     }
 
     private async Task LoadMembersAsync()
