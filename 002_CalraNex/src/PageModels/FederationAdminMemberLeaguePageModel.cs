@@ -34,6 +34,7 @@ public class FederationAdminMemberLeaguePageModel : INotifyPropertyChanged
     private bool _isBusy;
     private bool _isLoadingMembers;
     private int _calendarSeasonId;
+    private int _loadMembersVersion;
 
     // Backing fields for all properties
     private List<AffiliateItem> _affiliates = new();
@@ -105,7 +106,7 @@ public class FederationAdminMemberLeaguePageModel : INotifyPropertyChanged
                 
                 // A member load starts only once both an affiliate and a gender are chosen. The
                 // task is started without waiting for it, so quickly changing either selector can
-                // leave two loads running, and whichever finishes last sets the lists.
+                // leave two loads running; only the most recently started load sets the lists.
                 if (value != null && _selectedGender != null)
                 {
                     _ = LoadMembersAsync();
@@ -355,6 +356,8 @@ public class FederationAdminMemberLeaguePageModel : INotifyPropertyChanged
         if (_selectedAffiliate == null || _selectedGender == null)
             return;
 
+        var loadVersion = ++_loadMembersVersion;
+
         try
         {
             IsLoadingMembers = true;
@@ -370,7 +373,9 @@ public class FederationAdminMemberLeaguePageModel : INotifyPropertyChanged
             }
 
             // Load all leagues for affiliate first
-            var allLeagues = await _sqliteAffiliateLeagueService.GetSqliteAffiliateLeaguesFromSqliteAsync(_selectedAffiliate.AssociationFederationAffiliateId).ConfigureAwait(false);
+            var allLeagues = await _sqliteAffiliateLeagueService.GetSqliteAffiliateLeaguesFromSqliteAsync(_selectedAffiliate.AssociationFederationAffiliateId);
+            if (loadVersion != _loadMembersVersion)
+                return;
             
             // Filter leagues by selected gender AND active status
             var genderLeagues = allLeagues
@@ -437,7 +442,9 @@ public class FederationAdminMemberLeaguePageModel : INotifyPropertyChanged
                 _selectedAffiliate.AssociationFederationAffiliateId,
                 _selectedGender.GenderId,
                 _calendarSeasonId
-            ).ConfigureAwait(false);
+            );
+            if (loadVersion != _loadMembersVersion)
+                return;
 
             _allMembers = members
                 .Select(m =>
@@ -499,7 +506,8 @@ public class FederationAdminMemberLeaguePageModel : INotifyPropertyChanged
         }
         finally
         {
-            IsLoadingMembers = false;
+            if (loadVersion == _loadMembersVersion)
+                IsLoadingMembers = false;
         }
     }
 
