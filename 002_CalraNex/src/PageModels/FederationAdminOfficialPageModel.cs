@@ -332,10 +332,12 @@ public class FederationAdminOfficialPageModel : INotifyPropertyChanged, Communit
                     ? _currentSessionService.CurrentCalendarSeasonId
                     : 3;
 
-                var existingIds = _allOfficials.ToList();
-                // New ids are one more than the largest currently loaded id. For ids 4 and 9 the
-                // next are 10, 11 and so on. Only loaded officials are considered, so with a
-                // season filter the ids may collide with rows in other seasons.
+                var existingIds = ((await _sqliteFederationOfficialService
+                    .GetSqliteFederationOfficialsAsync()
+                    .ConfigureAwait(false)) ?? Enumerable.Empty<SqliteFederationOfficial>()).ToList();
+                // New ids are one more than the largest stored id. For ids 4 and 9 the
+                // next are 10, 11 and so on. Officials of every season are considered, not
+                // only the loaded ones.
                 var nextId = existingIds.Any() ? existingIds.Max(o => o.FederationOfficialId) + 1 : 1;
 
                 foreach (var member in message.SelectedMembers)
