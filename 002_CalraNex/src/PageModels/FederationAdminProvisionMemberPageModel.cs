@@ -160,22 +160,30 @@ public partial class FederationAdminProvisionMemberPageModel : ObservableObject
             catch { }
 
             // Assign the league if one was selected
+            var leagueAssigned = false;
             if (SelectedLeague?.AffiliateLeagueV1Id != null)
             {
-                // The league result is ignored; a failed assignment still reports success. Passing
+                // A failed assignment is reported to the user; the member itself stays created. Passing
                 // a null current league makes this a first assignment.
-                var (_, _) = await _directSqlServerMemberLeagueService.UpdateMemberLeagueAssignmentAsync(
+                var (leagueSuccess, _) = await _directSqlServerMemberLeagueService.UpdateMemberLeagueAssignmentAsync(
                     memberId: memberId.Value,
                     affiliateLeagueMemberV1Id: null,
                     newAffiliateLeagueV1Id: SelectedLeague.AffiliateLeagueV1Id,
                     associationFederationAffiliateId: AffiliateId,
                     genderId: GenderId,
                     calendarSeasonId: calendarSeasonId);
+
+                leagueAssigned = leagueSuccess;
+                if (!leagueSuccess)
+                {
+                    await _alertService.ShowAsync("Warning",
+                        $"{Name} {Surname} was created, but the league could not be assigned.", "OK");
+                }
             }
 
             // Sent only after creation, so listening pages can refresh with the new member id.
             WeakReferenceMessenger.Default.Send(new MemberProvisionedMessage { MemberId = memberId.Value });
-            var msg = SelectedLeague?.AffiliateLeagueV1Id != null
+            var msg = leagueAssigned
                 ? $"{Name} {Surname} has been provisioned and assigned to {SelectedLeague.LeagueName}."
                 : $"{Name} {Surname} has been provisioned successfully.";
             await _alertService.ShowAsync("Success", msg, "OK");
