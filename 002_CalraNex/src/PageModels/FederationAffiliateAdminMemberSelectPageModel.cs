@@ -143,10 +143,9 @@ public class FederationAffiliateAdminMemberSelectPageModel : INotifyPropertyChan
     public void ToggleSelection(AffiliateAdminMemberSelectItem item)
     {
         item.IsSelected = !item.IsSelected;
+        _selectedItems.RemoveAll(i => ReferenceEquals(i.Member, item.Member));
         if (item.IsSelected)
             _selectedItems.Add(item);
-        else
-            _selectedItems.Remove(item);
 
         NotifySelection();
     }
