@@ -342,6 +342,11 @@ public class FederationAffiliateAdministratorsPageModel : INotifyPropertyChanged
     private async Task HandleOfficialSelectedAsync(Models.FederationOfficialSelectedMessage message)
     {
         var currentCalendarSeason = await _sqliteCalendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync().ConfigureAwait(false);
+        if (currentCalendarSeason == null)
+        {
+            await MainThread.InvokeOnMainThreadAsync(() => _alertService.ShowAsync("Error", "No active calendar season found. Please sync your data and try again.", "OK"));
+            return;
+        }
 
         // The group is looked up in the unfiltered list, so an active search does not hide the
         // target affiliate. If the affiliate is not loaded, nothing is inserted at all.
