@@ -215,6 +215,7 @@ public class FederationOfficialMemberSelectPageModel : INotifyPropertyChanged
                 VirtualMembers.Clear();
                 foreach (var item in _allMemberItems)
                     VirtualMembers.Add(item);
+                ApplyFilter();
                 OnPropertyChanged(nameof(MemberCountLabel));
                 OnPropertyChanged(nameof(HasSelection));
                 MembersReloaded?.Invoke(this, EventArgs.Empty);
