@@ -678,14 +678,13 @@ namespace CalraNex.PageModels.FederationOfficial
 
                 foreach (var member in message.SelectedMembers)
                 {
-                    // A null FederationMemberV1Id becomes 0, so this member matches any stored
-                    // official whose V1 id is also 0. The email test uses string.Equals, which is
-                    // true for two nulls. A member without an email therefore matches an official
-                    // without one.
+                    // A null FederationMemberV1Id becomes 0. A V1 id of 0 or a blank email is not
+                    // used to match a stored official.
                     var federationMemberV1Id = member.FederationMemberV1Id ?? 0;
                     var existing = allExisting.FirstOrDefault(o =>
-                        o.FederationMemberV1Id == federationMemberV1Id ||
-                        string.Equals(o.MemberEmail, member.Email, StringComparison.OrdinalIgnoreCase));
+                        (federationMemberV1Id > 0 && o.FederationMemberV1Id == federationMemberV1Id) ||
+                        (!string.IsNullOrWhiteSpace(member.Email) &&
+                         string.Equals(o.MemberEmail, member.Email, StringComparison.OrdinalIgnoreCase)));
 
                     if (existing is not null)
                     {
