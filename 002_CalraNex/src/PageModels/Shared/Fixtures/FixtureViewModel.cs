@@ -441,7 +441,8 @@ public partial class FixtureViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The fixture is looked up in the current season only; with no current season, id 0 is used.
+    /// The fixture is looked up in the current season; with no current season, the season with the
+    /// highest id is used, and id 0 when there is no season at all.
     /// If the fixture is not found the method returns silently and changes nothing.
     /// </summary>
     public async Task SaveOfficialsAsync(AdminFixtureItem item, int? umpire1Id, int? umpire2Id)
@@ -449,6 +450,9 @@ public partial class FixtureViewModel : ObservableObject
         try
         {
             var calendarSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync();
+            calendarSeason ??= (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync())
+                .OrderByDescending(s => s.CalendarSeasonId)
+                .FirstOrDefault();
             var fixtures = await _sqliteFederationFixtureService.GetFederationFixturesByCalendarSeasonAsync(calendarSeason?.CalendarSeasonId ?? 0);
             var fixture = fixtures.FirstOrDefault(f => f.FederationFixtureId == item.FederationFixtureId);
             if (fixture is null) return;
