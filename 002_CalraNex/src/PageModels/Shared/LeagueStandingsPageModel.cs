@@ -254,9 +254,9 @@ public class LeagueStandingsPageModel : INotifyPropertyChanged
         {
             string lower = SearchText.ToLower();
             query = query.Where(s =>
-                s.AffiliateName.ToLower().Contains(lower) ||
-                s.AffiliateLeagueName.ToLower().Contains(lower) ||
-                s.LeagueName.ToLower().Contains(lower));
+                (s.AffiliateName ?? string.Empty).ToLower().Contains(lower) ||
+                (s.AffiliateLeagueName ?? string.Empty).ToLower().Contains(lower) ||
+                (s.LeagueName ?? string.Empty).ToLower().Contains(lower));
         }
 
         // Every branch starts a fresh OrderBy, so only the chosen sort applies. Unknown indices
@@ -313,13 +313,13 @@ public class LeagueStandingsPageModel : INotifyPropertyChanged
                 .GenerateStandingsHtmlAsync(FilteredItems, GetSelectedLeagueName())
                 .ConfigureAwait(false);
 
-            // The share sheet is opened after ConfigureAwait(false); any error, including a failed
+            // The share sheet is opened on the main thread; any error, including a failed
             // generate or share, is logged and not shown to the user.
-            await Share.Default.RequestAsync(new ShareFileRequest
+            await MainThread.InvokeOnMainThreadAsync(() => Share.Default.RequestAsync(new ShareFileRequest
             {
                 Title = "Share League Standings",
                 File  = new ShareFile(path),
-            });
+            }));
         }
         catch (Exception ex)
         {
@@ -337,11 +337,11 @@ public class LeagueStandingsPageModel : INotifyPropertyChanged
 
             // Opens the generated HTML file in the platform's default viewer, from which it can be
             // printed.
-            await Launcher.Default.OpenAsync(new OpenFileRequest
+            await MainThread.InvokeOnMainThreadAsync(() => Launcher.Default.OpenAsync(new OpenFileRequest
             {
                 File  = new ReadOnlyFile(path),
                 Title = "Print League Standings",
-            });
+            }));
         }
         catch (Exception ex)
         {
