@@ -26,6 +26,7 @@ public class TechTableAdminMemberSelectPageModel : INotifyPropertyChanged
 
     private List<SqliteFederationOfficial> _allItems    = new();
     private List<SqliteFederationOfficial> _selectedItems = new();
+    private List<SqliteFederationOfficial> _preselectedItems = new();
 
     public event PropertyChangedEventHandler? PropertyChanged;
     public event EventHandler? ItemsReloaded;
@@ -87,8 +88,8 @@ public class TechTableAdminMemberSelectPageModel : INotifyPropertyChanged
     public List<SqliteFederationOfficial> SelectedOfficialsList
     {
         // Stores the caller's list itself, not a copy, so later Select, Deselect and Toggle calls
-        // also change that list. A reload clears it.
-        set { _selectedItems = value; NotifySelection(); }
+        // also change that list. A reload restores the contents it had when assigned.
+        set { _selectedItems = value; _preselectedItems = new List<SqliteFederationOfficial>(value); NotifySelection(); }
     }
 
     public void Select(SqliteFederationOfficial official)
@@ -196,8 +197,9 @@ public class TechTableAdminMemberSelectPageModel : INotifyPropertyChanged
             }
             System.Console.WriteLine($"[TechTableAdminMemberSelectPageModel] Total officials to display: {officials.Count}.");
 
-            // Reset selections on each fresh load
+            // Reset selections to the pre-selection on each fresh load
             _selectedItems.Clear();
+            _selectedItems.AddRange(_preselectedItems);
             OnPropertyChanged(nameof(AddButtonText));
             OnPropertyChanged(nameof(HasSelection));
             OnPropertyChanged(nameof(SelectionCountLabel));
