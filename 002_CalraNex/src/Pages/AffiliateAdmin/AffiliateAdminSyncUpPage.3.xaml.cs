@@ -82,7 +82,7 @@ public partial class AffiliateAdminSyncUpPage : ContentPage
         Members.Clear();
 
         // Fetch data from the local database
-        var sqliteDataList = await _appDbContext.SqliteAffiliateAdmins.AsNoTracking().ToListAsync();
+        var sqliteDataList = await _appDbContext.SqliteAffiliateAdmins.ToListAsync();
 
         // 2. Connectivity Check with Toast
         bool isOnline = await _azureDbContext.CheckDatabaseConnectionAsync();
@@ -120,9 +120,17 @@ public partial class AffiliateAdminSyncUpPage : ContentPage
                 whereClause = $"(IsApplied = 1 AND MemberFullname = '{member.MemberFullname.Replace("'", "''")}')"
             };
             var uri = new Uri($"{CalraNex.Constants.FederationAppCoreEndpontServiceV1.UpDeleteAffiliateProvision}");
-            var httpResponseMessage = await _httpClient.PostAsJsonAsync(uri, payload);
+            HttpResponseMessage? httpResponseMessage = null;
+            try
+            {
+                httpResponseMessage = await _httpClient.PostAsJsonAsync(uri, payload);
+            }
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+            {
+                _logger.LogWarning(ex, "Sync request failed for member {Member}", member.MemberFullname);
+            }
 
-            if (httpResponseMessage.IsSuccessStatusCode)
+            if (httpResponseMessage?.IsSuccessStatusCode == true)
             {
                 isSynced = true;
             }
