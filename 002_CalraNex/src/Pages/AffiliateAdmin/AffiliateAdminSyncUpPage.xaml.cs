@@ -7,5 +7,6 @@ public partial class AffiliateAdminSyncUpPage : ContentPage
     public AffiliateAdminSyncUpPage(AffiliateAdminSyncUpPageModel pageModel)
     {
         InitializeComponent();
+        BindingContext = pageModel;
     }
 }
