@@ -51,17 +51,17 @@ public partial class AffiliateLeaguePage : ContentPage
         try
         {
             // Get logged-in user's email from SecureStorage
-            var email = await SecureStorage.GetAsync("auth_email").ConfigureAwait(false);
+            var email = await SecureStorage.GetAsync("auth_email");
             // Falls back to a second stored key when the first is missing or blank.
             if (string.IsNullOrWhiteSpace(email))
-                email = await SecureStorage.GetAsync("LoggedInEmail").ConfigureAwait(false);
+                email = await SecureStorage.GetAsync("LoggedInEmail");
 
             // Stays empty when no e-mail is stored, and the empty list is still passed to the view
             // model.
             var adminAffiliateIds = new List<int>();
             if (!string.IsNullOrWhiteSpace(email))
             {
-                var adminAffiliates = await _sqliteAffiliateAdminService.GetSqliteAdminAffiliatesByUserAsync(email).ConfigureAwait(false);
+                var adminAffiliates = await _sqliteAffiliateAdminService.GetSqliteAdminAffiliatesByUserAsync(email);
                 adminAffiliateIds = adminAffiliates.Select(x => x.AssociationFederationAffiliateId).ToList();
             }
 
