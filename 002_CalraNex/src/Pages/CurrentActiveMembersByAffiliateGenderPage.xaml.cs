@@ -45,7 +45,7 @@ public partial class CurrentActiveMembersByAffiliateGenderPageModel : Observable
 	public int AffiliateLeagueV1Id
 	{
 		get => _affiliateLeagueV1Id;
-		set => SetProperty(ref _affiliateLeagueV1Id, value);
+		set { if (SetProperty(ref _affiliateLeagueV1Id, value)) InvalidateCache(); }
 	}
 
 	// -----------------------------------------------------------------------
@@ -266,10 +266,13 @@ public partial class CurrentActiveMembersByAffiliateGenderPageModel : Observable
 
 		// Removal happens after the sync attempt, so members leave the list whether or not the
 		// sync succeeded.
-		foreach (var memberToRemove in membersToRemove)
-			Members.Remove(memberToRemove);
+		await MainThread.InvokeOnMainThreadAsync(() =>
+		{
+			foreach (var memberToRemove in membersToRemove)
+				Members.Remove(memberToRemove);
 
-		ApplyFilterAndSort();
+			ApplyFilterAndSort();
+		});
 	}
 
 	// -----------------------------------------------------------------------
@@ -507,6 +510,7 @@ public partial class CurrentActiveMembersByAffiliateGenderPageModel : Observable
 	/// </summary>
 	partial void OnAssociationFederationAffiliateIdChanged(int value) => InvalidateCache();
 	partial void OnGenderIdChanged(int value) => InvalidateCache();
+	partial void OnAffiliateLeagueNameChanged(string value) => InvalidateCache();
 
 	/// <summary>
 	/// Replacing Members rebuilds FilteredMembers with the current search text and sort order.
