@@ -191,11 +191,11 @@ public partial class TechTableAdminDashboardPage : ContentPage
         cardsContent.Children.Add(noCardsLabel);
         content.Children.Add(CreateCard(cardsContent));
 
-        var refreshView = new RefreshView { Content = content };
+        var refreshView = new RefreshView { Content = new ScrollView { Content = content } };
         refreshView.SetBinding(RefreshView.IsRefreshingProperty, "IsBusy");
         refreshView.SetBinding(RefreshView.CommandProperty, "RefreshCommand");
 
-        Content = new ScrollView { Content = refreshView };
+        Content = refreshView;
     }
 
     /// <summary>
