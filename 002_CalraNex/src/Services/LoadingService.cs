@@ -70,6 +70,12 @@ public class LoadingService : ILoadingService
                         Grid.SetRowSpan(_loadingOverlay, System.Math.Max(1, grid.RowDefinitions.Count));
                         grid.Add(_loadingOverlay);
                     }
+                    else if (page.Content is AbsoluteLayout absoluteLayout)
+                    {
+                        absoluteLayout.Add(_loadingOverlay);
+                        AbsoluteLayout.SetLayoutBounds(_loadingOverlay, new Microsoft.Maui.Graphics.Rect(0, 0, 1, 1));
+                        AbsoluteLayout.SetLayoutFlags(_loadingOverlay, Microsoft.Maui.Layouts.AbsoluteLayoutFlags.All);
+                    }
                     else if (page.Content is not AbsoluteLayout)
                     {
                         // The existing content is moved into an absolute layout scaled to the full
