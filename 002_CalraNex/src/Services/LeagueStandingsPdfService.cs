@@ -14,9 +14,9 @@ public class LeagueStandingsPdfService : ILeagueStandingsPdfService
         IEnumerable<LeagueStandingRow> rows, string title)
     {
         // Spaces and slashes are replaced so the title makes a valid file name, e.g. "U12 A/B"
-        // becomes "U12_A-B". Other characters that are invalid in file names pass through
-        // unchanged.
+        // becomes "U12_A-B"; other characters that are invalid in file names become "_".
         var safeName = title.Replace(" ", "_").Replace("/", "-");
+        safeName = string.Join("_", safeName.Split(Path.GetInvalidFileNameChars()));
         // The timestamp down to the second keeps repeated exports from overwriting one another.
         var fileName = $"LeagueStandings_{safeName}_{DateTime.Now:yyyyMMdd_HHmmss}.html";
         var filePath = Path.Combine(FileSystem.CacheDirectory, fileName);

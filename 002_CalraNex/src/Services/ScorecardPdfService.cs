@@ -35,6 +35,7 @@ namespace CalraNex.Services
 
             // Generate filename
             string fileName = $"Scorecard_{viewModel.Fixture.HomeLeagueName}_vs_{viewModel.Fixture.AwayLeagueName}_{DateTime.Now:yyyyMMdd_HHmmss}.html";
+            fileName = string.Join("_", fileName.Split(Path.GetInvalidFileNameChars()));
 
             // Create local storage path
             string localPath = Path.Combine(FileSystem.CacheDirectory, fileName);
