@@ -12,6 +12,7 @@ public class SyncBannerService : ISyncBannerService
     private Grid?            _wrapper;
     private View?            _savedContent;
     private ContentPage?     _targetPage;
+    private readonly SemaphoreSlim _bannerGate = new(1, 1);
 
     public async Task<bool> ShowSyncPendingBannerAsync(
         string message,
@@ -22,6 +23,9 @@ public class SyncBannerService : ISyncBannerService
         // does not go on to run the dismissal inline.
         var tcs = new TaskCompletionSource<bool>(
             TaskCreationOptions.RunContinuationsAsynchronously);
+
+        // Only one banner is shown at a time; a later request waits until the current one is dismissed.
+        await _bannerGate.WaitAsync().ConfigureAwait(false);
 
         // The task is completed only by a banner button, or by a false result when the page is
         // unsuitable or building the banner throws.
@@ -72,9 +76,16 @@ public class SyncBannerService : ISyncBannerService
 
         // ConfigureAwait(false) is fine here because DismissAsync marshals its own work back to
         // the main thread.
-        var result = await tcs.Task.ConfigureAwait(false);
-        await DismissAsync().ConfigureAwait(false);
-        return result;
+        try
+        {
+            var result = await tcs.Task.ConfigureAwait(false);
+            await DismissAsync().ConfigureAwait(false);
+            return result;
+        }
+        finally
+        {
+            _bannerGate.Release();
+        }
     }
 
     private async Task DismissAsync()
