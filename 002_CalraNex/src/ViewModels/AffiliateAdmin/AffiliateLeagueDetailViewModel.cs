@@ -313,7 +313,7 @@ public partial class AffiliateLeagueDetailViewModel : ObservableObject, IQueryAt
         {
             // The old holder loses the role before the new holder gets it. When a slot goes from
             // empty to a member, only the upsert runs.
-            if (previousManagerMemberId.HasValue)
+            if (previousManagerMemberId.HasValue && previousManagerMemberId != SelectedCoach?.MemberId)
             {
                 await _sqliteMemberRoleService.DeleteMemberRoleAsync(previousManagerMemberId.Value, TeamManagerCoachRoleId);
                 System.Console.WriteLine($"[SaveMemberRolesLocallyAsync] Removed Manager role (MemberId={previousManagerMemberId})");
@@ -338,7 +338,7 @@ public partial class AffiliateLeagueDetailViewModel : ObservableObject, IQueryAt
 
         if (coachChanged)
         {
-            if (previousCoachMemberId.HasValue)
+            if (previousCoachMemberId.HasValue && previousCoachMemberId != SelectedManager?.MemberId)
             {
                 await _sqliteMemberRoleService.DeleteMemberRoleAsync(previousCoachMemberId.Value, TeamManagerCoachRoleId);
                 System.Console.WriteLine($"[SaveMemberRolesLocallyAsync] Removed Coach role (MemberId={previousCoachMemberId})");
@@ -399,7 +399,7 @@ public partial class AffiliateLeagueDetailViewModel : ObservableObject, IQueryAt
         {
             // The remote revoke needs both a previous ID and a non-blank previous email. A
             // previous holder without an email keeps their server role.
-            if (previousManagerMemberId.HasValue && !string.IsNullOrWhiteSpace(previousManagerEmail))
+            if (previousManagerMemberId.HasValue && previousManagerMemberId != SelectedCoach?.MemberId && !string.IsNullOrWhiteSpace(previousManagerEmail))
             {
                 // Each remote call has its own try, so a failed revoke does not stop the assign
                 // that follows. Nothing is rethrown to the caller.
@@ -440,7 +440,7 @@ public partial class AffiliateLeagueDetailViewModel : ObservableObject, IQueryAt
 
         if (coachChanged)
         {
-            if (previousCoachMemberId.HasValue && !string.IsNullOrWhiteSpace(previousCoachEmail))
+            if (previousCoachMemberId.HasValue && previousCoachMemberId != SelectedManager?.MemberId && !string.IsNullOrWhiteSpace(previousCoachEmail))
             {
                 try
                 {
@@ -675,7 +675,7 @@ public partial class AffiliateLeagueDetailViewModel : ObservableObject, IQueryAt
         if (previousMemberId == selectedMember?.MemberId) return;  // no change
 
         // ── Remove role for the previous assignee (local SQLite) ───────────────
-        if (previousMemberId.HasValue)
+        if (previousMemberId.HasValue && previousMemberId != SelectedManager?.MemberId && previousMemberId != SelectedCoach?.MemberId)
         {
             // The local delete and the remote revoke are independent. Either one can fail while
             // the other still runs.
