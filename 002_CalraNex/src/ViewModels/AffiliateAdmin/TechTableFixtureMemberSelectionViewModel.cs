@@ -172,16 +172,16 @@ public partial class TechTableFixtureMemberSelectionViewModel : ObservableObject
             if (_currentSessionService.CurrentCalendarSeasonId == 0)
             {
                 // Loaded only when no season is set yet, so later loads reuse the session.
-                await _currentSessionService.LoadAsync().ConfigureAwait(false);
+                await _currentSessionService.LoadAsync();
             }
 
             // Get members already on this fixture side (to exclude from the list)
             IEnumerable<SqliteFixtureMember> membersAlreadyOnFixture =
-                await _fixtureMemberService.GetByFixtureAsync(FixtureId, IsHomeTeam).ConfigureAwait(false);
+                await _fixtureMemberService.GetByFixtureAsync(FixtureId, IsHomeTeam);
 
             // The current-season list wins whenever it has any rows. The league store is read only
             // when it is empty, and only this branch applies the affiliate filter.
-            List<SqliteAllCurrentSeasonMember> allCurrentSeasonMembers = (await _allCurrentSeasonMemberService.GetAllMembersAsync().ConfigureAwait(false)).ToList();
+            List<SqliteAllCurrentSeasonMember> allCurrentSeasonMembers = (await _allCurrentSeasonMemberService.GetAllMembersAsync()).ToList();
 
             IEnumerable<SqliteAffiliateLeagueMember> filteredMembers;
 
@@ -237,8 +237,7 @@ public partial class TechTableFixtureMemberSelectionViewModel : ObservableObject
             {
                 // Get members from sqlAffiliateLeagueMember storage and exclude those already on this fixture side.
                 filteredMembers = (await _sqliteAffiliateLeagueMemberService
-                .GetSqliteAffiliateLeagueMembersFromSqliteAsync(LeagueId)
-                .ConfigureAwait(false))
+                .GetSqliteAffiliateLeagueMembersFromSqliteAsync(LeagueId))
                 .Where(m =>
                 {   
                     // check whether this member is already on the fixture...
@@ -298,7 +297,7 @@ public partial class TechTableFixtureMemberSelectionViewModel : ObservableObject
         {
             // Re-fetch current fixture members at moment of save (prevents duplicates if list was stale)
             IEnumerable<SqliteFixtureMember> existingOnFixtureNow =
-                await _fixtureMemberService.GetByFixtureAsync(FixtureId, IsHomeTeam).ConfigureAwait(false);
+                await _fixtureMemberService.GetByFixtureAsync(FixtureId, IsHomeTeam);
 
             // Reloaded at save time so rows added since the screen loaded are caught. A set gives
             // constant-time lookups per selected member.
