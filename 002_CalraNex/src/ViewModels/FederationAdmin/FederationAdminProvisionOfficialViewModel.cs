@@ -116,7 +116,7 @@ public partial class FederationAdminProvisionOfficialViewModel : ObservableObjec
             // season id.
             if (_currentSessionService.CurrentCalendarSeasonId == 0)
             {
-                await _currentSessionService.LoadAsync().ConfigureAwait(false);
+                await _currentSessionService.LoadAsync();
             }
             var seasonId = _currentSessionService.CurrentCalendarSeasonId;
             // The new id is the current maximum plus one, e.g. 41 becomes 42; the same id is
@@ -142,7 +142,7 @@ public partial class FederationAdminProvisionOfficialViewModel : ObservableObjec
             };
             // The three inserts are separate calls, so a failure part-way leaves the earlier rows
             // stored; the catch only reports the message.
-            await _allCurrentSeasonMemberService.AddAsync(newMember).ConfigureAwait(false);
+            await _allCurrentSeasonMemberService.AddAsync(newMember);
 
             // 2. CurrentSeasonMember — activates them in the app's member pool
             var seasonMember = new SqliteCurrentSeasonMember
@@ -163,7 +163,7 @@ public partial class FederationAdminProvisionOfficialViewModel : ObservableObjec
                 SyncRequired = true
             };
             // SyncRequired is set on every row, marking it as not yet sent up.
-            await _currentSeasonMemberService.AddAsync(seasonMember).ConfigureAwait(false);
+            await _currentSeasonMemberService.AddAsync(seasonMember);
 
             // 3. FederationOfficial — basic official right, no specialisation flags
             var f = new SqliteFederationOfficial
@@ -183,9 +183,9 @@ public partial class FederationAdminProvisionOfficialViewModel : ObservableObjec
             };
             // Sync runs only after all three local inserts succeed, and only the season member is
             // passed to it.
-            await _federationOfficialService.AddSqliteFederationOfficialAsync(f).ConfigureAwait(false);
+            await _federationOfficialService.AddSqliteFederationOfficialAsync(f);
 
-            await _dataSyncUpService.SyncUpMembersAsync(seasonMember).ConfigureAwait(false);
+            await _dataSyncUpService.SyncUpMembersAsync(seasonMember);
 
             await _alertService.ShowAsync("Success",
                 $"{newMember.MemberFullname} has been provisioned and added as an official.", "OK");
