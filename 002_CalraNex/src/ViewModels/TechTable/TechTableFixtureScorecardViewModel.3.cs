@@ -66,7 +66,7 @@ public partial class TechTableFixtureScorecardViewModel : ObservableObject, IDis
                 await db.SaveChangesAsync();
 
                 if (_activeChakkaNumber == chakkaNumber && EnableChakkaStopwatch)
-                    StopChakkaTimer();
+                    StopChakkaTimerOnly();
             }
         }
         finally
@@ -800,7 +800,7 @@ public partial class TechTableFixtureScorecardViewModel : ObservableObject, IDis
                 AffiliateLeagueId_Away = Fixture.AffiliateLeagueId_Away,
                 IsHomeTeam            = entry.IsHomeTeam,
                 IsIncrement           = true,
-                FixtureMemberId       = entry.Member.FixtureMemberId,
+                FixtureMemberId       = entry.Member?.FixtureMemberId ?? 0,
                 MemberId              = entry.Member?.MemberId ?? 0,
                 MemberName            = entry.Member?.Name,
                 MemberSurname         = entry.Member?.Surname,
@@ -816,8 +816,13 @@ public partial class TechTableFixtureScorecardViewModel : ObservableObject, IDis
             await _sqliteCardEventService.AddAsync(record);
             entry.FixtureCardEventId = record.FixtureCardEventId;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            Debug.WriteLine($"[ScorecardVM] PersistCardEventAsync failed: {ex}");
+            (entry.IsHomeTeam ? HomeCardEvents : AwayCardEvents).Remove(entry); // restore so the UI stays consistent with SQLite
+            OnPropertyChanged(entry.IsHomeTeam ? nameof(HomeYellowCardCount) : nameof(AwayYellowCardCount));
+            OnPropertyChanged(entry.IsHomeTeam ? nameof(HomeGreenCardCount) : nameof(AwayGreenCardCount));
+            OnPropertyChanged(entry.IsHomeTeam ? nameof(HomeRedCardCount) : nameof(AwayRedCardCount));
         }
     }
 
