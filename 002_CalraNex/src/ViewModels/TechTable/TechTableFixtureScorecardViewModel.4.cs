@@ -524,6 +524,7 @@ public partial class TechTableFixtureScorecardViewModel : ObservableObject, IDis
         catch (Exception ex)
         {
             var asd = ex.InnerException;
+            StatusMessage = $"Error saving sign-off: {ex.Message}";
         }
     }
 
