@@ -374,9 +374,10 @@ public partial class TechTableAdminFixtureViewModel : ObservableObject
     /// </summary>
     public async Task<IReadOnlyList<SqliteAllCurrentSeasonMember>> GetAllMembersAsync()
     {
-        // There is no fallback season here, unlike LoadFixturesAsync. With no current season the
-        // officials are queried for season 0.
-        var currentSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync();
+        // Falls back to the latest season as LoadFixturesAsync does; season 0 only when there is
+        // no season at all.
+        var currentSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync()
+            ?? (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync()).OrderByDescending(s => s.CalendarSeasonId).FirstOrDefault();
         int calendarSeasonId = currentSeason?.CalendarSeasonId ?? 0;
 
         var officials = await _federationOfficialService.GetSqliteFederationOfficialsBySeasonAsync(calendarSeasonId);
@@ -438,10 +439,11 @@ public partial class TechTableAdminFixtureViewModel : ObservableObject
     {
         try
         {
-            var currentSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync();
-            // The fixture is looked up only within the current season. An item from another
-            // season, or from season 0, is not found, and the method returns without saving or
-            // alerting.
+            var currentSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync()
+                ?? (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync()).OrderByDescending(s => s.CalendarSeasonId).FirstOrDefault();
+            // The fixture is looked up only within the season the list uses, falling back to the
+            // latest season as LoadFixturesAsync does. An item from another season, or from
+            // season 0, is not found, and the method returns without saving or alerting.
             var allFixtures   = await _sqliteFederationFixtureService.GetFederationFixturesByCalendarSeasonAsync(currentSeason?.CalendarSeasonId ?? 0);
             var fixture = allFixtures.FirstOrDefault(f => f.FederationFixtureId == item.FederationFixtureId);
             if (fixture is null) return;
