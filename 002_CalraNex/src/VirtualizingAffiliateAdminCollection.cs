@@ -60,10 +60,12 @@ namespace CalraNex
         }
 
         // Explicit interface implementation for ISupportIncrementalLoading
-        void ISupportIncrementalLoading.LoadMoreItemsAsync(uint count)
+        async void ISupportIncrementalLoading.LoadMoreItemsAsync(uint count)
         {
-            // Blocks until the page has loaded and been added.
-            LoadMoreItemsAsync(count).GetAwaiter().GetResult();
+            // Returns at once; the page is added when loading completes.
+            // An async void method has no caller to pass a failure to, so it is logged here.
+            try { await LoadMoreItemsAsync(count); }
+            catch (Exception ex) { System.Diagnostics.Debug.WriteLine($"[VirtualizingAffiliateAdminCollection] Load failed: {ex.Message}"); }
         }
     }
 }
