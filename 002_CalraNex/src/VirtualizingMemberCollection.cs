@@ -59,8 +59,10 @@ public class VirtualizingMemberCollection : ObservableCollection<SqliteCurrentSe
     }
 
     // Explicit interface implementation for ISupportIncrementalLoading
-    void ISupportIncrementalLoading.LoadMoreItemsAsync(uint count)
+    async void ISupportIncrementalLoading.LoadMoreItemsAsync(uint count)
     {
-        LoadMoreItemsAsync(count).GetAwaiter().GetResult();
+        // An async void method has no caller to pass a failure to, so it is logged here.
+        try { await LoadMoreItemsAsync(count); }
+        catch (Exception ex) { System.Diagnostics.Debug.WriteLine($"[VirtualizingMemberCollection] Load failed: {ex.Message}"); }
     }
 }
