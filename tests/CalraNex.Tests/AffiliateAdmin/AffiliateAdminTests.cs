@@ -254,6 +254,23 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     }
 
     [Fact]
+    public async Task Team_details_manager_and_coach_swap_keeps_both_team_roles_on_the_server()
+    {
+        var (app, screen, _) = await AdminAsync("swap");
+        using (var db = Db()) { var team = db.SqliteAffiliateLeagues.Single(l => l.AffiliateLeagueV1Id == HomeTeam); team.ManagerMemberId = 101; team.CoachMemberId = 102; db.SaveChanges(); }
+        var role = 970000 + Random.Shared.Next(10000);
+        await standIns.SeedApiAsync("MemberRole/UpsertMemberRoles", new[] {
+            new { sqlServerMemberRoleId = role, memberId = 101, roleId = "B84087CC-35A2-4556-A33B-6944E39FE27C", memberEmail = "ben@club.example", roleName = "TeamManagerCoach" },
+            new { sqlServerMemberRoleId = role + 1, memberId = 102, roleId = "B84087CC-35A2-4556-A33B-6944E39FE27C", memberEmail = "cal@club.example", roleName = "TeamManagerCoach" } });
+
+        Do(app, screen, "go //affiliateleagues", "tap Edit", "pick Manager Cal Player", "pick Coach Ben Player", "tap Save");
+        for (var i = 0; i < 3 && app.Alerts.Count > 0; i++) Do(app, screen, "answer OK");
+
+        foreach (var member in new[] { 101, 102 })
+            Assert.Contains(standIns.ApiRows("MemberRole"), r => (int?)r?["memberId"] == member && (string?)r?["roleName"] == "TeamManagerCoach");
+    }
+
+    [Fact]
     public async Task Fixtures_page_lists_the_seasons_fixtures()
     {
         var (app, screen, _) = await AdminAsync("fixtures");
