@@ -111,6 +111,17 @@ public class ScorecardTests(StandIns standIns)
     }
 
     [Fact]
+    public async Task Penalty_stroke_downloaded_from_the_server_is_not_queued_for_upload_again()
+    {
+        var id = 970000 + Random.Shared.Next(10000);
+        await standIns.SeedApiAsync("FixturePenaltyStrokeEvent/UpsertFixturePenaltyStrokeEvents", new[] { new { fixturePenaltyStrokeEventId = id,
+            federationFixtureId = 502, calendarSeasonId = 3, affiliateLeagueV1Id = 11, affiliateLeagueId_Home = 11, affiliateLeagueId_Away = 12,
+            isHomeTeam = true, penaltyStrokeTime = "00:10:00", createdDateTime = DateTime.UtcNow } });
+        await OpenDownloadedAsync("tt-stroke", 502);
+        Assert.False(Db(db => db.SqliteFixturePenaltyStrokeEvents.AsNoTracking().SingleAsync(s => s.FixturePenaltyStrokeEventId == id)).SyncRequired);
+    }
+
+    [Fact]
     public void Chakka_clock_starts_after_confirming_pauses_and_ends_enabling_the_next_chakka()
     {
         var vm = Open(8601);
@@ -146,6 +157,16 @@ public class ScorecardTests(StandIns standIns)
         Assert.Single(vm.ActiveSuspensions);
         Assert.Equal(1, Db(db => db.SqliteFixtureCardEvents.CountAsync(c => c.FederationFixtureId == 8603 && c.CardColour == (int)CalraNex.Models.CardColour.Yellow)));
         Assert.True(Until(() => InApi("FixtureCardEvent", 8603)));
+    }
+
+    [Fact]
+    public void Card_without_a_player_is_stored_and_one_deleted_offline_stays_gone_on_reopening()
+    {
+        Open(8611);
+        Do("menu", "tap Online", "answer Work Offline", "go techtablefixturescorecard?fixtureId=8611", "tap Yellow", "pick CardTimePicker 5", "tap Confirm");
+        Assert.True(Until(() => Db(db => db.SqliteFixtureCardEvents.CountAsync(c => c.FederationFixtureId == 8611)) == 1));
+        Do("tap Delete", "answer Delete", "back", "go techtablefixturescorecard?fixtureId=8611");
+        Assert.Empty(((TechTableFixtureScorecardViewModel)_app.CurrentPage.BindingContext).HomeCardEvents);
     }
 
     [Fact]
