@@ -523,7 +523,6 @@ public partial class TechTableFixtureScorecardViewModel : ObservableObject, IDis
         }
         catch (Exception ex)
         {
-            var asd = ex.InnerException;
             StatusMessage = $"Error saving sign-off: {ex.Message}";
         }
     }
