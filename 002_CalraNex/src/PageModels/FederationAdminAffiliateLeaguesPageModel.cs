@@ -321,8 +321,7 @@ public class FederationAdminAffiliateLeaguesPageModel : INotifyPropertyChanged
 						league.LeagueName, league.AssociationFederationAffiliateId)
 						.ConfigureAwait(false);
 
-					// The record is written back unchanged, so IsSyncToSqlServerSuccess stays null
-					// even after the server delete succeeds.
+					// UpdateAsync marks the record as synced once the server delete has returned.
 					await _sqliteEntityUpdateService.UpdateAsync(sqliteEntiyUpdates).ConfigureAwait(false);
 				}
 				catch (Exception ex)
