@@ -28,6 +28,10 @@ namespace WelvaDor.Data.Services.Sqlite.Interface
         /// </summary>
         Task<SqliteCalendarSeason> GetCurrentCalendarSeasonFromSqliteAsync();
         /// <summary>
+        /// Gets the current calendar season, or the latest one when none is flagged current.
+        /// </summary>
+        Task<SqliteCalendarSeason?> GetCurrentOrLatestCalendarSeasonFromSqliteAsync();
+        /// <summary>
         /// Gets the current SqliteCalendarSeasonId.
         /// </summary>
         Task<int?> GetCurrentCalendarSeasonAsync();

@@ -144,8 +144,7 @@ public partial class TechTableAdminFixtureViewModel : ObservableObject
 
             // Falls back to the season with the highest CalendarSeasonId when none is flagged
             // current. It returns null only when the local season table is empty.
-            var currentSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync()
-                ?? (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync()).OrderByDescending(s => s.CalendarSeasonId).FirstOrDefault();
+            var currentSeason = await _calendarSeasonService.GetCurrentOrLatestCalendarSeasonFromSqliteAsync();
 
             if (currentSeason is null)
             {
@@ -346,8 +345,7 @@ public partial class TechTableAdminFixtureViewModel : ObservableObject
         var venuesRaw = await _venueService.GetSqliteFederationVenuesAsync();
         var venues = venuesRaw.Where(v => v.IsActive).OrderBy(v => v.FederationVenueName).ToList();
 
-        var calendarSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync()
-            ?? (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync()).OrderByDescending(s => s.CalendarSeasonId).FirstOrDefault();
+        var calendarSeason = await _calendarSeasonService.GetCurrentOrLatestCalendarSeasonFromSqliteAsync();
         // When no season exists, CalendarSeasonId comes back as 0 rather than null, and callers
         // get 0 as the season for a new fixture.
         return (leagues, affiliateLeagues, calendarSeason?.CalendarSeasonId ?? 0, venues, leagueNames, affiliateNames);
@@ -376,8 +374,7 @@ public partial class TechTableAdminFixtureViewModel : ObservableObject
     {
         // Falls back to the latest season as LoadFixturesAsync does; season 0 only when there is
         // no season at all.
-        var currentSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync()
-            ?? (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync()).OrderByDescending(s => s.CalendarSeasonId).FirstOrDefault();
+        var currentSeason = await _calendarSeasonService.GetCurrentOrLatestCalendarSeasonFromSqliteAsync();
         int calendarSeasonId = currentSeason?.CalendarSeasonId ?? 0;
 
         var officials = await _federationOfficialService.GetSqliteFederationOfficialsBySeasonAsync(calendarSeasonId);
@@ -439,8 +436,7 @@ public partial class TechTableAdminFixtureViewModel : ObservableObject
     {
         try
         {
-            var currentSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync()
-                ?? (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync()).OrderByDescending(s => s.CalendarSeasonId).FirstOrDefault();
+            var currentSeason = await _calendarSeasonService.GetCurrentOrLatestCalendarSeasonFromSqliteAsync();
             // The fixture is looked up only within the season the list uses, falling back to the
             // latest season as LoadFixturesAsync does. An item from another season, or from
             // season 0, is not found, and the method returns without saving or alerting.

@@ -59,6 +59,18 @@ namespace WelvaDor.Data.Services.Sqlite
         }
 
         /// <summary>
+        /// The season flagged current, else the season with the highest id; null only when the
+        /// local season table is empty.
+        /// </summary>
+        public async Task<SqliteCalendarSeason?> GetCurrentOrLatestCalendarSeasonFromSqliteAsync()
+        {
+            var allResults = await _crudService.GetAllAsync();
+
+            return allResults.FirstOrDefault(x => x.IsCurrent)
+                ?? allResults.OrderByDescending(x => x.CalendarSeasonId).FirstOrDefault();
+        }
+
+        /// <summary>
         /// Applies the same rule as GetCurrentCalendarSeasonFromSqliteAsync but returns only the
         /// id, which is null when no season is current.
         /// </summary>

@@ -141,11 +141,8 @@ public partial class FixtureViewModel : ObservableObject
             IsBusy = true;
             StatusMessage = string.Empty;
 
-            var calendarSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync();
             // When no season is marked as current, the season with the highest id is used instead.
-            calendarSeason ??= (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync())
-                .OrderByDescending(s => s.CalendarSeasonId)
-                .FirstOrDefault();
+            var calendarSeason = await _calendarSeasonService.GetCurrentOrLatestCalendarSeasonFromSqliteAsync();
 
             if (calendarSeason == null)
             {
@@ -412,10 +409,7 @@ public partial class FixtureViewModel : ObservableObject
         var venues = (await _venueService.GetSqliteFederationVenuesAsync())
             .Where(v => v.IsActive).OrderBy(v => v.FederationVenueName).ToList();
 
-        var calendarSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync();
-        calendarSeason ??= (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync())
-            .OrderByDescending(s => s.CalendarSeasonId)
-            .FirstOrDefault();
+        var calendarSeason = await _calendarSeasonService.GetCurrentOrLatestCalendarSeasonFromSqliteAsync();
 
         return (leagues, affiliateLeagues, calendarSeason?.CalendarSeasonId ?? 0, venues, leagueNames, affiliateNames);
     }
@@ -449,10 +443,7 @@ public partial class FixtureViewModel : ObservableObject
     {
         try
         {
-            var calendarSeason = await _calendarSeasonService.GetCurrentCalendarSeasonFromSqliteAsync();
-            calendarSeason ??= (await _calendarSeasonService.GetSqliteCalendarSeasonsAsync())
-                .OrderByDescending(s => s.CalendarSeasonId)
-                .FirstOrDefault();
+            var calendarSeason = await _calendarSeasonService.GetCurrentOrLatestCalendarSeasonFromSqliteAsync();
             var fixtures = await _sqliteFederationFixtureService.GetFederationFixturesByCalendarSeasonAsync(calendarSeason?.CalendarSeasonId ?? 0);
             var fixture = fixtures.FirstOrDefault(f => f.FederationFixtureId == item.FederationFixtureId);
             if (fixture is null) return;
