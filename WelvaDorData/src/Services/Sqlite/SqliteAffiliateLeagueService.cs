@@ -60,34 +60,19 @@ public class SqliteAffiliateLeagueService : ISqliteAffiliateLeagueService
     // get from the SqlServer api and update the Sqlite db
     public async Task<IEnumerable<SqliteAffiliateLeague>> GetSqliteAffiliateLeaguesAsync(int associationFedeartionAffiliateLeagueId)
     {
-        // The server call sits outside the try, so a failure while fetching reaches the caller,
-        // and a failure while syncing is passed on to the caller as well.
+        // A failure while fetching or while syncing reaches the caller.
         var sqlServerAffiliateLeagues = await _sqlServerAffiliateLeagueService.GetSqlServerAffiliateLeaguesFromApiAsync(associationFedeartionAffiliateLeagueId).ConfigureAwait(false);
 
-        try
-        {
-            return await _sqlServerCrudService.SyncSqliteFromSqlServerAsync<WelvaDor.Data.Models.SqlServer.SqlServerAffiliateLeague, SqliteAffiliateLeague>(
-                sqlServerAffiliateLeagues, s => _mapperService.MapSqlToSqliteAffiliateLeague(s)).ConfigureAwait(false);
-        }
-        catch (System.Exception)
-        {
-            throw;
-        }
+        return await _sqlServerCrudService.SyncSqliteFromSqlServerAsync<WelvaDor.Data.Models.SqlServer.SqlServerAffiliateLeague, SqliteAffiliateLeague>(
+            sqlServerAffiliateLeagues, s => _mapperService.MapSqlToSqliteAffiliateLeague(s)).ConfigureAwait(false);
     }
 
     public async Task<IEnumerable<SqliteAffiliateLeague>> LoadSqliteAffiliateLeaguesFromSqlServerAsync(int calendarSeasonId)
     {
         var sqlServerAffiliateLeagues = await _sqlServerAffiliateLeagueService.GetSqlServerAffiliateLeaguesFromApiAsync(calendarSeasonId).ConfigureAwait(false);
 
-        try
-        {
-            return await _sqlServerCrudService.SyncSqliteFromSqlServerAsync<WelvaDor.Data.Models.SqlServer.SqlServerAffiliateLeague, SqliteAffiliateLeague>(
-                sqlServerAffiliateLeagues, s => _mapperService.MapSqlToSqliteAffiliateLeague(s)).ConfigureAwait(false);
-        }
-        catch (System.Exception)
-        {
-            throw;
-        }
+        return await _sqlServerCrudService.SyncSqliteFromSqlServerAsync<WelvaDor.Data.Models.SqlServer.SqlServerAffiliateLeague, SqliteAffiliateLeague>(
+            sqlServerAffiliateLeagues, s => _mapperService.MapSqlToSqliteAffiliateLeague(s)).ConfigureAwait(false);
     }
 
     public async Task<IEnumerable<SqliteAffiliateLeague>> LoadSqliteAffiliateLeaguesActiveFromSqlServerAsync(int calendarSeasonId)
@@ -97,19 +82,12 @@ public class SqliteAffiliateLeagueService : ISqliteAffiliateLeagueService
         // ones from this path.
         var activeAffiliateLeagues = sqlServerAffiliateLeagues.Where(l => l.IsActive);
 
-        try
-        {
-            var synced = await _sqlServerCrudService.SyncSqliteFromSqlServerAsync<WelvaDor.Data.Models.SqlServer.SqlServerAffiliateLeague, SqliteAffiliateLeague>(
-                activeAffiliateLeagues, s => _mapperService.MapSqlToSqliteAffiliateLeague(s)).ConfigureAwait(false);
-            // Name backfill runs after the sync so it works on the stored rows; if it throws, the
-            // error reaches the caller even though the sync already happened.
-            await BackfillLeagueFullnamesAsync(synced).ConfigureAwait(false);
-            return synced;
-        }
-        catch (System.Exception)
-        {
-            throw;
-        }
+        var synced = await _sqlServerCrudService.SyncSqliteFromSqlServerAsync<WelvaDor.Data.Models.SqlServer.SqlServerAffiliateLeague, SqliteAffiliateLeague>(
+            activeAffiliateLeagues, s => _mapperService.MapSqlToSqliteAffiliateLeague(s)).ConfigureAwait(false);
+        // Name backfill runs after the sync so it works on the stored rows; if it throws, the
+        // error reaches the caller even though the sync already happened.
+        await BackfillLeagueFullnamesAsync(synced).ConfigureAwait(false);
+        return synced;
     }
 
     // get from the SqlServer api and update the Sqlite db
@@ -118,8 +96,7 @@ public class SqliteAffiliateLeagueService : ISqliteAffiliateLeagueService
         var sqlServerAffiliateLeagues = await _sqlServerAffiliateLeagueService.GetSqlServerAffiliateLeaguesFromApiAsync(associationFederationAffiliateIds, calendarSeasonId).ConfigureAwait(false);
         var activeAffiliateLeagues = sqlServerAffiliateLeagues.Where(l => l.IsActive);
 
-        // Unlike the single-season overloads this one has no try, so sync or backfill errors reach
-        // the caller.
+        // As in the single-season overloads, sync or backfill errors reach the caller.
         var synced = await _sqlServerCrudService.SyncSqliteFromSqlServerAsync<WelvaDor.Data.Models.SqlServer.SqlServerAffiliateLeague, SqliteAffiliateLeague>(
             activeAffiliateLeagues, s => _mapperService.MapSqlToSqliteAffiliateLeague(s)).ConfigureAwait(false);
         await BackfillLeagueFullnamesAsync(synced).ConfigureAwait(false);
