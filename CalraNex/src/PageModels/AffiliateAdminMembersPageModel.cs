@@ -127,9 +127,7 @@ namespace CalraNex.PageModels
 					return;
 				}
 
-				var members = affiliateIds.Any()
-					? await _sqliteCurrentSeasonMemberService.GetSqliteCurrentSeasonMembersAsync(affiliateIds)
-					: await _sqliteCurrentSeasonMemberService.GetSqliteCurrentSeasonMembersAsync();
+				var members = await _sqliteCurrentSeasonMemberService.GetSqliteCurrentSeasonMembersAsync(affiliateIds);
 
 				// Null optional fields become empty strings because ApplyFilter calls Contains on
 				// Email, Affiliate and MemberNumber without null checks. FullName is not
