@@ -212,11 +212,8 @@ public class FederationOfficialMemberSelectPageModel : INotifyPropertyChanged
             Application.Current?.Dispatcher.Dispatch(() =>
             {
                 _allMemberItems = items;
-                VirtualMembers.Clear();
-                foreach (var item in _allMemberItems)
-                    VirtualMembers.Add(item);
+                // ApplyFilter rebuilds VirtualMembers and raises MemberCountLabel.
                 ApplyFilter();
-                OnPropertyChanged(nameof(MemberCountLabel));
                 OnPropertyChanged(nameof(HasSelection));
                 MembersReloaded?.Invoke(this, EventArgs.Empty);
             });
