@@ -98,8 +98,9 @@ public class SqlServerFederationFixtureService : ISqlServerFederationFixtureServ
         // Key example: federation 12, season 2024 gives "FederationFixtures_12_2024". The fixture
         // and officials services each have their own dictionary, so keys only need to be unique
         // within this class.
+        var cacheKey = $"FederationFixtures_{federationId}_{calendarSeasonId}";
         bool noToken = false;
-        var result = await GetWithCacheAsync($"FederationFixtures_{federationId}_{calendarSeasonId}", async () =>
+        var result = await GetWithCacheAsync(cacheKey, async () =>
         {
             string apiUrl = $"{_baseUrl}/FederationFixture/GetCurrentSeasonFederationFixtures?federationId={federationId}&calendarSeasonId={calendarSeasonId}";
 
@@ -152,7 +153,7 @@ public class SqlServerFederationFixtureService : ISqlServerFederationFixtureServ
         });
         if (noToken)
         {
-            _cache.Remove($"FederationFixtures_{federationId}_{calendarSeasonId}");
+            _cache.Remove(cacheKey);
         }
         return result;
     }
