@@ -72,7 +72,7 @@ namespace WelvaDor.Data.Services.Sqlite
                     return false;
                 }
 
-                var pinHash = HashPin(pin);
+                var pinHash = HashPin(pin, storedPin.PinHash);
                 return storedPin.PinHash == pinHash;
             }
             catch
@@ -106,12 +106,15 @@ namespace WelvaDor.Data.Services.Sqlite
             }
         }
 
-        private static string HashPin(string pin)
+        /// <summary>
+        /// PBKDF2 over the PIN with a random salt, stored as "salt:hash". A PIN is checked by hashing
+        /// it again with the salt of the stored value.
+        /// </summary>
+        private static string HashPin(string pin, string? storedHash = null)
         {
-            using var sha256 = SHA256.Create();
-            var bytes = Encoding.UTF8.GetBytes(pin);
-            var hash = sha256.ComputeHash(bytes);
-            return Convert.ToBase64String(hash);
+            var salt = storedHash == null ? RandomNumberGenerator.GetBytes(16) : Convert.FromBase64String(storedHash.Split(':')[0]);
+            var hash = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(pin), salt, 100_000, HashAlgorithmName.SHA256, 32);
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash);
         }
     }
 }
