@@ -288,9 +288,10 @@ public class LoginPageModel : INotifyPropertyChanged
         await SecureStorage.SetAsync("user_role", role);
         await SecureStorage.SetAsync("user_roles", allRoles);
 
-        // Token and expiry are also written to Preferences because the synchronous startup check
-        // reads only from there.
-        Preferences.Set("AuthToken", authUser.Token);
+        // The expiry is also written to Preferences because the synchronous startup check reads
+        // only from there; the token stays in secure storage, and a copy an earlier version left
+        // in Preferences is removed.
+        Preferences.Remove("AuthToken");
         Preferences.Set("AuthTokenExpiry", expiryString);
     }
 
@@ -303,10 +304,9 @@ public class LoginPageModel : INotifyPropertyChanged
     {
         // Preferences are read synchronously, so this can run during AppShell startup without
         // awaiting.
-        var token = Preferences.Get("AuthToken", null);
         var expiry = Preferences.Get("AuthTokenExpiry", null);
 
-        if (string.IsNullOrEmpty(token) || string.IsNullOrEmpty(expiry))
+        if (string.IsNullOrEmpty(expiry))
             return false;
 
         // An unparsable expiry counts as expired.
