@@ -4,12 +4,11 @@ using System.Text.Json.Serialization;
 namespace WelvaDor.Data.Models.SqlServer
 {
     /// <summary>
-    /// A home-side member row for a fixture. The key is CalendarSeasonFixtureId, so if EF Core
-    /// tracks it, only one row per fixture can be held despite several home members.
+    /// A home-side member row for a fixture, keyed by its fixture member id like the local home
+    /// row, so each of a fixture's home members is a row of its own.
     /// </summary>
     public class SqlServerCalendarSeasonFixtureMemberHome
     {
-        [Key]
         [JsonPropertyName("calendarSeasonFixtureId")]
         public int CalendarSeasonFixtureId { get; set; }
 
@@ -22,6 +21,7 @@ namespace WelvaDor.Data.Models.SqlServer
         [JsonPropertyName("homeMemberId")]
         public int HomeMemberId { get; set; }
 
+        [Key]
         [JsonPropertyName("calendarSeasonFixtureMemberId")]
         public int CalendarSeasonFixtureMemberId { get; set; }
 
