@@ -48,14 +48,18 @@ public class SqlServerMemberRoleService : ISqlServerMemberRoleService
 
     public async Task<IEnumerable<SqlServerMemberRoleView>> GetSqlServerMemberRolesFromApiAsync(string sqlServerUserEmail)
     {
-        var apiUrl = $"{_baseUrl}/MemberRole/GetMemberRoles";
+        // Only the roles of this user are asked for, with the bearer token as the overload
+        // without an email sends it.
+        var apiUrl = $"{_baseUrl}/MemberRole/GetMemberRoles?memberEmail={Uri.EscapeDataString(sqlServerUserEmail)}";
         try
         {
             // The timeout covers both the connection and the response headers for this single
             // call. When it fires, a TaskCanceledException is thrown, which is caught below and
             // turned into an empty result.
             using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(_timeoutSeconds));
-            var response = await _httpClient.GetAsync(apiUrl, cts.Token).ConfigureAwait(false);
+            using var request = new HttpRequestMessage(HttpMethod.Get, apiUrl);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", await _authService.GetTokenAsync());
+            var response = await _httpClient.SendAsync(request, cts.Token).ConfigureAwait(false);
             response.EnsureSuccessStatusCode();
 
             var json = await response.Content.ReadAsStringAsync();
