@@ -23,18 +23,18 @@ namespace WelvaDor.Data.Services.SqlServer
             _baseUrl = config.GetSection("Api")["BaseUrl"] ?? "https://www.leaguehub.example/api";
         }
 
-        public async Task<IEnumerable<SqlServerCalendarSeasonFixtureMember>> GetSqlServerCalendarSeasonFixtureMembersHomeFromApiAsync()
+        public async Task<IEnumerable<SqlServerCalendarSeasonFixtureMemberHome>> GetSqlServerCalendarSeasonFixtureMembersHomeFromApiAsync()
         {
             Console.WriteLine("Entering GetSqlServerCalendarSeasonFixtureMembersHomeFromApiAsync");
             var jsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
             var apiUrl = $"{_baseUrl}/SqlServerCalendarSeasonFixtureMembersHome";
             // Non-success statuses throw HttpRequestException from GetFromJsonAsync; a null body
             // becomes an empty sequence.
-            var result = await _http.GetFromJsonAsync<List<SqlServerCalendarSeasonFixtureMember>>(
+            var result = await _http.GetFromJsonAsync<List<SqlServerCalendarSeasonFixtureMemberHome>>(
                 apiUrl, jsonOptions);
             
             Console.WriteLine($"API returned {result?.Count ?? 0} items");
-            return result ?? Enumerable.Empty<SqlServerCalendarSeasonFixtureMember>();
+            return result ?? Enumerable.Empty<SqlServerCalendarSeasonFixtureMemberHome>();
         }
     }
 }

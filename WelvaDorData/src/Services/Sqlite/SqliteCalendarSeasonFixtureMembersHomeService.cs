@@ -67,13 +67,13 @@ namespace WelvaDor.Data.Services.Sqlite
         /// No table is created here, so EnsureSqliteCalendarSeasonFixtureMembersHomeTableAsync must
         /// have run on a fresh database first.
         /// </summary>
-        public async Task<IEnumerable<SqliteCalendarSeasonFixtureMember>> LoadSqliteCalendarSeasonFixtureMembersHomeFromSqlServerAsync()
+        public async Task<IEnumerable<SqliteCalendarSeasonFixtureMemberHome>> LoadSqliteCalendarSeasonFixtureMembersHomeFromSqlServerAsync()
         {
             // Fetch SQL Server members
             var sqlServerCalendarSeasonFixtureMembers = await _sqlServerCalendarSeasonFixtureMembersHomeService.GetSqlServerCalendarSeasonFixtureMembersHomeFromApiAsync().ConfigureAwait(false);
 
             return await _crudService.SyncSqliteFromSqlServerAsync(
-                sqlServerCalendarSeasonFixtureMembers, s => MapperService.MapSqlToSqliteCalendarSeasonFixtureMember(s)).ConfigureAwait(false);
+                sqlServerCalendarSeasonFixtureMembers, s => MapperService.MapSqlToSqliteCalendarSeasonFixtureMemberHome(s)).ConfigureAwait(false);
 
         }
     }
