@@ -328,17 +328,19 @@ public class SqliteCurrentSeasonMemberService : ISqliteCurrentSeasonMemberServic
         // the last call left in it.
         AffiliateMembers.Clear();
 
-        var affiliateMembersAlreadyInLeagueMembers = await _sqliteAffiliateLeagueMemberService.GetSqliteAffiliateLeagueMembersFromSqliteAsync(associationFederationAffiliateId, genderId, (int)FedAffAdminLeagueRoleId.Admin);
-
         var sqliteCurrentSeasonMembers = await _crudSqliteCurrentSeasonMemberService.GetAllAsync();
+
+        // The league members are those of the season the current-season members belong to.
+        var affiliateMembersAlreadyInLeagueMembers = await _sqliteAffiliateLeagueMemberService.GetSqliteAffiliateLeagueMembersFromSqliteAsync(associationFederationAffiliateId, genderId, sqliteCurrentSeasonMembers.FirstOrDefault()?.CalendarSeasonId ?? 0);
 
         var adminAffiliateMembersAlreadyInLeagueMembers = affiliateMembersAlreadyInLeagueMembers.ToList();
 
-        // Members must match both the affiliate and the gender. The sort is by affiliate name,
-        // then by member full name.
+        // Members must match both the affiliate and the gender, and not be in a league already.
+        // The sort is by affiliate name, then by member full name.
         var relevantMembers = sqliteCurrentSeasonMembers
             .Where(m => m.AssociationFederationAffiliateId == associationFederationAffiliateId
-            && m.GenderId == genderId )
+            && m.GenderId == genderId
+            && !adminAffiliateMembersAlreadyInLeagueMembers.Any(l => l.AffiliateMemberV1Id == m.AffiliateMemberV1Id))
             .OrderBy(m => m.AffiliateName)
             .ThenBy(m => m.MemberFullname);
 
