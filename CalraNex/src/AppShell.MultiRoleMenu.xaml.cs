@@ -63,6 +63,9 @@ public partial class AppShell : Shell
 				if (hasTeamManagerCoach)
 					AddTeamManagerCoachMenuItems();
 
+				if (shouldShowUmpireMenu)
+					DoUmpireMenuItems();
+
 				// The flag passed here only decides whether Set OTP is added under Settings; it is
 				// true for TechTable users and for anyone shown the umpire menu, whether by role
 				// or by assignment.
@@ -186,6 +189,29 @@ public partial class AppShell : Shell
 		Items.Add(affiliateAdminFlyoutItem);
 	}
 
+	private void DoUmpireMenuItems()
+	{
+		_hasUmpireInMenu = true;
+
+		// Umpire FlyoutItem (for users with the Umpire role or assigned as umpire to a fixture)
+		var umpireFlyoutItem = new FlyoutItem
+		{
+			Title = "Umpire",
+			Icon = CreateFlyoutIcon("\ue24f")
+		};
+
+		umpireFlyoutItem.Items.Add(new ShellContent
+		{
+			Title = "Home",
+			Route = "umpirelanding",
+			Icon = CreateFlyoutIcon("\uf481"), // Home icon
+			ContentTemplate = new DataTemplate(() =>
+				MauiProgram.ServiceProvider.GetRequiredService<Pages.Umpire.UmpireLandingPage>())
+		});
+
+		Items.Add(umpireFlyoutItem);
+	}
+
 	private void AddTechTableAdminMenuItems()
 	{
 	}
@@ -275,7 +301,7 @@ public partial class AppShell : Shell
 			else if (roles.Contains(AuthenticationRole.TechTable, StringComparer.OrdinalIgnoreCase))
 				await Shell.Current.GoToAsync("//techtablelandingpage");
 			else if (shouldShowUmpireMenu)
-				await Shell.Current.GoToAsync("umpirelanding");
+				await Shell.Current.GoToAsync("//umpirelanding");
 			else if (roles.Contains(AuthenticationRole.TeamManagerCoach, StringComparer.OrdinalIgnoreCase) &&
 				!roles.Contains(AuthenticationRole.TechTableAdmin, StringComparer.OrdinalIgnoreCase) &&
 				!roles.Contains(AuthenticationRole.FederationAdmin, StringComparer.OrdinalIgnoreCase) &&
