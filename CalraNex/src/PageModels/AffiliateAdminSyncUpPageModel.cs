@@ -294,11 +294,14 @@ public partial class AffiliateAdminSyncUpPageModel : ObservableObject
         IsBusy = true;
         try
         {
-            // These three uploads run in sequence. If one throws, the remaining uploads, the sync
-            // down and the navigation are all skipped, and the page stays open.
+            // The uploads of every listed section run in sequence. If one throws, the remaining
+            // uploads, the sync down and the navigation are all skipped, and the page stays open.
+            await _dataSyncUpService.SyncUpAffiliateAdminsAsync(AffiliateAdmins.ToList());
             await _dataSyncUpService.SyncUpMembersAsync(Members.ToList());
             await _dataSyncUpService.SyncUpAffiliateLeagueMembersAsync(TeamMembers.ToList());
             await _dataSyncUpService.SyncUpAffiliateLeaguesAsync(Teams.ToList());
+            await _dataSyncUpService.SyncUpFederationFixturesAsync(Fixtures.ToList());
+            await _dataSyncUpService.SyncUpFixtureMembersAsync(FixtureMemberUpdates.ToList());
 
             // Automatically sync down after successful sync up
             FileLogger.Log("[SyncUpNowAsync] Sync up succeeded — triggering sync down.");
@@ -361,7 +364,10 @@ public partial class AffiliateAdminSyncUpPageModel : ObservableObject
             "Discard",
             "Cancel");
         if (!confirmed) return;
-        AffiliateAdmins.Clear();
+        // Clearing the flag is what drops the administrator from the pending list when
+        // LoadDataCoreAsync reruns.
+        foreach (var admin in AffiliateAdmins.ToList())
+            await _affiliateAdminService.ResetAffiliateAdminSyncUpAsync(admin);
         await LoadAsync();
     }
 
@@ -408,7 +414,13 @@ public partial class AffiliateAdminSyncUpPageModel : ObservableObject
             "Discard",
             "Cancel");
         if (!confirmed) return;
-        TeamMembers.Clear();
+        foreach (var member in TeamMembers.ToList())
+        {
+            // Clearing the flag is what drops the team member from the pending list when
+            // LoadDataCoreAsync reruns.
+            member.SyncRequired = false;
+            await _affiliateLeagueMemberService.UpdateAsync(member);
+        }
         await LoadAsync();
     }
 
