@@ -58,8 +58,25 @@ public partial class TechTableFixtureScorecardPage : ContentPage, IQueryAttribut
     }
 
     /// <summary>
+    /// Subscribes again when the page comes back after another page was shown over it; removing
+    /// first keeps the constructor's subscriptions from being doubled on the first appearance.
+    /// </summary>
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        Shell.Current.Navigating -= OnShellNavigating;
+        Shell.Current.Navigating += OnShellNavigating;
+        if (BindingContext is TechTableFixtureScorecardViewModel vm)
+        {
+            vm.BreakTimerRequested -= OnBreakTimerRequested;
+            vm.BreakTimerRequested += OnBreakTimerRequested;
+        }
+    }
+
+    /// <summary>
     /// Unsubscribing here stops the Shell and the view model from invoking this page after it has
-    /// left the screen. The timer redraw lambda stays attached because it has no name to remove.
+    /// left the screen; OnAppearing subscribes again. The timer redraw lambda stays attached
+    /// because it has no name to remove.
     /// </summary>
     protected override void OnDisappearing()
     {
