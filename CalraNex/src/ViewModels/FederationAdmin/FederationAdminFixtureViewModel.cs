@@ -44,8 +44,8 @@ public partial class FederationAdminFixtureViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Ignores blank input and any send made while busy. IsBusy is set here and not cleared in this
-    /// method, so later sends return early until something else resets it.
+    /// Ignores blank input and any send made while busy. IsBusy is set for the send and cleared
+    /// when it ends, so the next message is taken.
     /// </summary>
     [RelayCommand]
     private async Task SendAsync()
@@ -53,11 +53,18 @@ public partial class FederationAdminFixtureViewModel : ObservableObject
         var text = UserInput.Trim();
         if (string.IsNullOrWhiteSpace(text) || IsBusy) return;
 
-        Messages.Add(new FederationAdminFixtureMessage { Text = text, IsUser = true });
-        // The input is cleared after the message is captured so the text already trimmed is what
-        // gets posted.
-        UserInput = string.Empty;
         IsBusy = true;
+        try
+        {
+            Messages.Add(new FederationAdminFixtureMessage { Text = text, IsUser = true });
+            // The input is cleared after the message is captured so the text already trimmed is
+            // what gets posted.
+            UserInput = string.Empty;
+        }
+        finally
+        {
+            IsBusy = false;
+        }
     }
 
     [RelayCommand] private void ClearHistory()
