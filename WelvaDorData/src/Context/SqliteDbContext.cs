@@ -64,6 +64,7 @@ namespace WelvaDor.Data.Context
         public DbSet<SqliteCalendarSeasonFixture> SqliteCalendarSeasonFixtures { get; set; }
         public DbSet<SqliteCalendarSeasonFixtureMember> SqliteCalendarSeasonFixtureMembers { get; set; }
         public DbSet<SqliteCalendarSeasonFixtureMemberHome> SqliteCalendarSeasonFixtureMembersHome { get; set; }
+        public DbSet<SqliteCalendarSeasonFixtureMemberAway> SqliteCalendarSeasonFixtureMembersAway { get; set; }
         public DbSet<SqliteMemberMovement> SqliteMemberMovements { get; set; }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)

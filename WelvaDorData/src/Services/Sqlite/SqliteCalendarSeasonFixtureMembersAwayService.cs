@@ -14,20 +14,19 @@ namespace WelvaDor.Data.Services.Sqlite
     using System.Threading.Tasks;
 
     /// <summary>
-    /// Serves and refreshes away-side fixture members, working through a crud service typed on the
-    /// home member model.
+    /// Serves and refreshes away-side fixture members through the shared crud service.
     /// </summary>
     public class SqliteCalendarSeasonFixtureMembersAwayService
     {
         private readonly SqliteDbContext _dbContext;
         private readonly SqlServerCalendarSeasonFixtureMembersAwayService _sqlServerCalendarSeasonFixtureMembersAwayService;
-        private readonly SqliteCrudService<SqliteCalendarSeasonFixtureMemberHome> _crudService;
+        private readonly SqliteCrudService<SqliteCalendarSeasonFixtureMemberAway> _crudService;
         private readonly MapperService _mapperService;
 
         public SqliteCalendarSeasonFixtureMembersAwayService(
             SqliteDbContext dbContext,
             SqlServerCalendarSeasonFixtureMembersAwayService sqlServerCalendarSeasonFixtureMembersAwayService,
-            SqliteCrudService<SqliteCalendarSeasonFixtureMemberHome> crudService,
+            SqliteCrudService<SqliteCalendarSeasonFixtureMemberAway> crudService,
             MapperService mapperService)
         {
             _dbContext = dbContext;
@@ -52,12 +51,13 @@ namespace WelvaDor.Data.Services.Sqlite
         }
 
         /// <summary>
-        /// The season and league arguments are not used; every row is returned.
+        /// Returns the away members of the given team. An away row holds no season of its own; the
+        /// team (affiliate league) belongs to one season.
         /// </summary>
-        public async Task<List<SqliteCalendarSeasonFixtureMemberHome>> GetSqliteCalendarSeasonFixtureMembersAwayAsync(
+        public async Task<List<SqliteCalendarSeasonFixtureMemberAway>> GetSqliteCalendarSeasonFixtureMembersAwayAsync(
             int CalendarSeasonId, int AffiliateLeagueId )
         {
-            return await _crudService.GetAllAsync();
+            return (await _crudService.GetAllAsync()).Where(m => m.AwayAffiliateLeagueId == AffiliateLeagueId).ToList();
         }
 
         public async Task DeleteAllCalendarSeasonFixtureMembersAwayAsync()
