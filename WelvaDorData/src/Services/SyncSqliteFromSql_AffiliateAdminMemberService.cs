@@ -33,12 +33,11 @@ namespace WelvaDor.Data.Services
 
         }
         /// <summary>
-        /// Drops the SqliteAffiliateAdmin table, not the member table, then loads members with no
-        /// season or user filter.
+        /// Drops the member table, then loads members with no season or user filter.
         /// </summary>
         public async Task<IEnumerable<SqliteAffiliateAdminMember>> RecreateAndLoadSqliteAffiliateAdminsAsync()
         {
-            await _sqliteDropAndRecreateTableService.DropAndRecreateTableAsync<SqliteAffiliateAdmin>().ConfigureAwait(false);
+            await _sqliteDropAndRecreateTableService.DropAndRecreateTableAsync<SqliteAffiliateAdminMember>().ConfigureAwait(false);
             return await _sqliteAffiliateAdminMemberService.LoadSqliteAffiliateAdminMembersFromSqlServerAsync().ConfigureAwait(false);
         }
     }
