@@ -60,26 +60,17 @@ public class SqliteAffiliateAdminService : ISqliteAffiliateAdminService
     }
 
     /// <summary>
-    /// A sync failure is swallowed and yields an empty list. Errors from the API fetch above are
-    /// not caught.
+    /// A sync failure reaches the caller, as errors from the API fetch above do, rather than
+    /// passing for an empty list.
     /// </summary>
     public async Task<IEnumerable<SqliteAffiliateAdmin>> LoadSqliteAffiliateAdminsFromSqlServerAsync(string userEmail)
     {
         var sqlServerAffiliateAdmins = await _sqlServerAffiliateAdminService
             .GetSqlServerAffiliateAdminsFromApiAsync(userEmail)
             .ConfigureAwait(false);
-        try
-        {
-            return await _crud.SyncSqliteFromSqlServerAsync<SqlServerAffiliateAdmin, SqliteAffiliateAdmin>(
-                sqlServerAffiliateAdmins,
-                s => _mapper.MapSqlToSqliteAffiliateAdmin(s)).ConfigureAwait(false);
-         }
-         catch (Exception)
-         {
-
-         }
-         
-         return new List<SqliteAffiliateAdmin>();
+        return await _crud.SyncSqliteFromSqlServerAsync<SqlServerAffiliateAdmin, SqliteAffiliateAdmin>(
+            sqlServerAffiliateAdmins,
+            s => _mapper.MapSqlToSqliteAffiliateAdmin(s)).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -91,7 +82,7 @@ public class SqliteAffiliateAdminService : ISqliteAffiliateAdminService
     }
 
     /// <summary>
-    /// Like the email overload, an empty list here can mean either no admins or a failed sync.
+    /// An empty list here can mean either no admins or a failed sync.
     /// </summary>
     public async Task<IEnumerable<SqliteAffiliateAdmin>> GetSqliteAffiliateAdminsAsync()
     {
