@@ -77,6 +77,10 @@ namespace CalraNex.Services
         // don't call Hide() prematurely — the routine controls the overall loading state.
         private volatile bool _isBatchSyncing;
 
+        // Set by a sync helper whose download failed, so the routine neither records the sync as
+        // successful nor reports it complete; cleared when a routine starts its batch.
+        private volatile bool _subSyncFailed;
+
         // Set to true when the user has confirmed a hard sync (full data reset).
         // Passed as isHardSync to detail-table sync services so CurrentSeasonMemberId
         // is used as the sole identity key instead of the team-scoped composite key.
@@ -386,6 +390,7 @@ namespace CalraNex.Services
             // Suppress per-call Hide() inside the sync methods — the routine owns the
             // loading state and will call Hide() only once at the very end.
             _isBatchSyncing = true;
+            _subSyncFailed = false;
 
             _loadingService.Show("Sync-down started — clearing local journal...");
 
@@ -483,10 +488,10 @@ namespace CalraNex.Services
 
             // ── 5) Mark sync as successful in the local DB ────────────────────
             _loadingService.Show("Sync-down step 5 of 6 — finalising sync record...");
-            // syncRecord is null when the server returned no update row. In that case no success
-            // is written, and the next IsRemoteUpdateNeededAsync call still finds no local success
-            // record.
-            if (syncRecord is not null)
+            // syncRecord is null when the server returned no update row, and a failed download
+            // leaves it unmarked. In either case no success is written, and the next
+            // IsRemoteUpdateNeededAsync call still finds no local success record.
+            if (syncRecord is not null && !_subSyncFailed)
             {
                 await _sqliteDbUpdateService.UpdateSqliteDatabaseUpdateOnSqlServerAsync(syncRecord);
                 FileLogger.Log("[RunSyncRoutineAsync] Sync record marked as successful.");
@@ -499,7 +504,10 @@ namespace CalraNex.Services
 
             await MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                await WinUIDialogHelper.ShowAlertAsync("Sync Complete", "Your data has been successfully synced with the server.", "OK");
+                if (_subSyncFailed)
+                    await WinUIDialogHelper.ShowAlertAsync("Sync Failed", "Some data could not be downloaded from the server. Please sync again.", "OK");
+                else
+                    await WinUIDialogHelper.ShowAlertAsync("Sync Complete", "Your data has been successfully synced with the server.", "OK");
             });
             FileLogger.Log("[RunSyncRoutineAsync] Success dialog shown to user.");
             } // end try
@@ -607,6 +615,7 @@ namespace CalraNex.Services
                 }
 
                 _isBatchSyncing = true;
+                _subSyncFailed = false;
                 // Set before any member-table loader runs. DoOnlineMandatoryRoutineAsync and the
                 // role routines below read it through the team-member sync helpers.
                 _isHardSync     = true;
@@ -686,7 +695,7 @@ namespace CalraNex.Services
                 }
 
                 _loadingService.Show("Hard sync step 5 of 6 — finalising sync record...");
-                if (syncRecord is not null)
+                if (syncRecord is not null && !_subSyncFailed)
                 {
                     await _sqliteDbUpdateService.UpdateSqliteDatabaseUpdateOnSqlServerAsync(syncRecord);
                     FileLogger.Log("[RunHardSyncAsync] Sync record marked as successful.");
@@ -701,7 +710,10 @@ namespace CalraNex.Services
 
                 await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
-                    await WinUIDialogHelper.ShowAlertAsync("Hard Sync Complete", "Your data has been fully re-synced from the server.", "OK");
+                    if (_subSyncFailed)
+                        await WinUIDialogHelper.ShowAlertAsync("Hard Sync Failed", "Some data could not be downloaded from the server. Please sync again.", "OK");
+                    else
+                        await WinUIDialogHelper.ShowAlertAsync("Hard Sync Complete", "Your data has been fully re-synced from the server.", "OK");
                 });
                 FileLogger.Log("[RunHardSyncAsync] Success dialog shown.");
             }
@@ -876,7 +888,7 @@ namespace CalraNex.Services
 
             // With no officials loaded locally, every user counts as non-official, and nothing
             // else is checked.
-            if (!officials.Any()) return false;
+            if (officials?.Any() != true) return false;
 
             // Step 1: direct email match
             if (officials.Any(o => string.Equals(o.MemberEmail, userEmail, StringComparison.OrdinalIgnoreCase)))
@@ -1052,7 +1064,7 @@ namespace CalraNex.Services
                 var svc = _serviceProvider.GetRequiredService<ISyncSqliteFromSql_FederationOfficialService>();
                 await svc.RecreateAndLoadSqliteFederationOfficialsAsync().ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncFederationOfficialsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncFederationOfficialsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncTechTableAdminOfficialsAsync()
@@ -1063,7 +1075,7 @@ namespace CalraNex.Services
                 var svc = _serviceProvider.GetRequiredService<ISyncSqliteFromSql_FederationOfficialService>();
                 await svc.RecreateAndLoadSqliteFederationOfficialsAsync().ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncTechTableAdminOfficialsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncTechTableAdminOfficialsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncAssociationFederationAffiliatesAsync(int calendarSeasonId, IEnumerable<int> associationFederationIds)
@@ -1075,7 +1087,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_AssociationFederationAffiliateService resolved successfully.");
                 await service.RecreateAndLoadSqliteAssociationFederationAffiliatesAsync(associationFederationIds).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncAssociationFederationAffiliatesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncAssociationFederationAffiliatesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncFederationFixturesAsync(int federationId, int calendarSeasonId)
@@ -1087,7 +1099,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_FederationFixtureService resolved successfully.");
                 await service.RecreateAndLoadSqliteFederationFixturesAsync(federationId, calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncFederationFixturesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncFederationFixturesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncFixtureMembersAsync(int calendarSeasonId)
@@ -1099,7 +1111,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_FixtureMemberService resolved successfully.");
                 await service.RecreateAndLoadSqliteFixtureMembersByCalendarSeasonIdAsync(calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncFixtureMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncFixtureMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncGoalTypesAsync()
@@ -1111,7 +1123,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_GoalTypeService resolved successfully.");
                 await service.RecreateAndLoadSqliteGoalTypesAsync().ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncGoalTypesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncGoalTypesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncCardOffencesAsync()
@@ -1123,7 +1135,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_CardOffenceService resolved successfully.");
                 await service.RecreateAndLoadSqliteCardOffencesAsync().ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncCardOffencesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncCardOffencesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncFeatureflagsAsync()
@@ -1135,7 +1147,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_FeatureflagService resolved successfully.");
                 await service.RecreateAndLoadSqliteFeatureflagsAsync().ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncFeatureflagsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncFeatureflagsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncFixtureGoalEventsAsync(int calendarSeasonId)
@@ -1147,7 +1159,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_FixtureGoalEventService resolved successfully.");
                 await service.RecreateAndLoadSqliteFixtureGoalEventsByCalendarSeasonIdAsync(calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncFixtureGoalEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncFixtureGoalEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncFixturePenaltyEventsAsync(int calendarSeasonId)
@@ -1159,7 +1171,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_FixturePenaltyEventService resolved successfully.");
                 await service.RecreateAndLoadSqliteFixturePenaltyEventsByCalendarSeasonIdAsync(calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncFixturePenaltyEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncFixturePenaltyEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncFixtureCardEventsAsync(int calendarSeasonId)
@@ -1171,7 +1183,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_FixtureCardEventService resolved successfully.");
                 await service.RecreateAndLoadSqliteFixtureCardEventsByCalendarSeasonIdAsync(calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncFixtureCardEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncFixtureCardEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncFixturePenaltyCornerEventsAsync(int calendarSeasonId)
@@ -1183,7 +1195,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_FixturePenaltyCornerEventService resolved successfully.");
                 await service.RecreateAndLoadSqliteFixturePenaltyCornerEventsByCalendarSeasonIdAsync(calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncFixturePenaltyCornerEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncFixturePenaltyCornerEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncFixturePenaltyStrokeEventsAsync(int calendarSeasonId)
@@ -1195,7 +1207,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_FixturePenaltyStrokeEventService resolved successfully.");
                 await service.RecreateAndLoadSqliteFixturePenaltyStrokeEventsByCalendarSeasonIdAsync(calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncFixturePenaltyStrokeEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncFixturePenaltyStrokeEventsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncActiveFederationVenuesAsync()
@@ -1207,7 +1219,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_ActiveFederationVenueService resolved successfully.");
                 await service.RecreateAndLoadSqliteFederationVenuesAsync().ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncActiveFederationVenuesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncActiveFederationVenuesAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncCurrentSeasonMembersByAffiliateAdminsAsync(IEnumerable<int> associationFederationAffiliateIds, int calendarSeasonId)
@@ -1219,7 +1231,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_CurrentSeasonMemberService resolved successfully.");
                 await service.RecreateAndLoadSqliteCurrentSeasonMemberByAffiliateAdminsAsync(associationFederationAffiliateIds, calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncCurrentSeasonMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncCurrentSeasonMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncCurrentSeasonMembersAsync(int calendarSeasonId, string userEmail, string userRole)
@@ -1231,7 +1243,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_CurrentSeasonMemberService resolved successfully.");
                 await service.RecreateAndLoadSqliteCurrentSeasonMembersAsync().ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncCurrentSeasonMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncCurrentSeasonMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
         private async Task SyncCurrentSeasonMembersAsync(int calendarSeasonId)
         {
@@ -1242,7 +1254,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_CurrentSeasonMemberService resolved successfully.");
                 await service.RecreateAndLoadSqliteCurrentSeasonMembersAsync().ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncCurrentSeasonMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncCurrentSeasonMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
          private async Task SyncAllActiveCurrentSeasonMembersAsync( int calendarSeasonId )
         {
@@ -1253,7 +1265,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_CurrentSeasonMemberService resolved successfully.");
                 await service.RecreateAndLoadSqliteAllCurrentSeasonMembersAsync().ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncAllActiveCurrentSeasonMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncAllActiveCurrentSeasonMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncCalendarSeasonsAsync()
@@ -1275,7 +1287,7 @@ namespace CalraNex.Services
                 await service.RecreateAndLoadSqliteCalendarSeasonsAsync().ConfigureAwait(false);
                 FileLogger.Log("[SyncCalendarSeasonsAsync] Completed successfully.");
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncCalendarSeasonsAsync] EXCEPTION: {ex.Message}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncCalendarSeasonsAsync] EXCEPTION: {ex.Message}"); }
         }
 
         private async Task SyncLeaguesAsync()
@@ -1297,11 +1309,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncLeaguesAsync] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncLeaguesAsync] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -1324,7 +1338,7 @@ namespace CalraNex.Services
                 var adminAffiliates = await service.RecreateAndLoadSqliteAffiliateAdminsAsync(calendarSeasonId, userEmail).ConfigureAwait(false);
                 FileLogger.Log($"[SyncAffiliateAdminsAsync] Loaded {adminAffiliates.Count()} admin record(s) for {userEmail}");
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncAffiliateAdminsAsync(season,email)] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncAffiliateAdminsAsync(season,email)] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncAffiliateAdminsAsync(int calendarSeasonId)
@@ -1341,7 +1355,7 @@ namespace CalraNex.Services
                 FileLogger.Log("[SyncAffiliateAdminsAsync(season)] Service resolved — syncing.");
                 await service.RecreateAndLoadSqliteAffiliateAdminsAsync(calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncAffiliateAdminsAsync(season)] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncAffiliateAdminsAsync(season)] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncAffiliateAdminsAsync(string userEmail)
@@ -1358,7 +1372,7 @@ namespace CalraNex.Services
                 FileLogger.Log("[SyncAffiliateAdminsAsync(email)] Service resolved — syncing.");
                 await service.RecreateAndLoadSqliteAffiliateAdminsAsync(userEmail).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncAffiliateAdminsAsync(email)] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncAffiliateAdminsAsync(email)] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncAffiliateAdminMembersAsync(int calendarSeasonId, string userEmail)
@@ -1370,7 +1384,7 @@ namespace CalraNex.Services
                 Console.WriteLine("ISyncSqliteFromSql_AffiliateAdminMemberService resolved successfully.");
                 await service.RecreateAndLoadSqliteAffiliateAdminMembersAsync(calendarSeasonId, userEmail).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncAffiliateAdminMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncAffiliateAdminMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncMembersAsync(int calendarSeasonId, string userEmail, string userRole)
@@ -1383,6 +1397,7 @@ namespace CalraNex.Services
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 FileLogger.Log($"[SyncMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
         }
@@ -1410,6 +1425,7 @@ namespace CalraNex.Services
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 FileLogger.Log($"[SyncMemberRolesAsync] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
         }
@@ -1428,11 +1444,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeaguesAsync(affiliateIds,season)] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeaguesAsync(affiliateIds,season)] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -1451,11 +1469,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeaguesAsync(season,adminIds)] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeaguesAsync(season,adminIds)] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -1473,11 +1493,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeaguesAsync(season)] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeaguesAsync(season)] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -1495,11 +1517,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeaguesByAdminAsync] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeaguesByAdminAsync] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -1519,11 +1543,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeagueMembersByCalendarSeasonId_FederationAsync] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeagueMembersByCalendarSeasonId_FederationAsync] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -1548,11 +1574,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeagueMembersByCalendarSeasonId_FederationAsync] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeagueMembersByCalendarSeasonId_FederationAsync] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -1576,11 +1604,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeagueMembersAsync] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeagueMembersAsync] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -1607,11 +1637,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeagueMembersByAdminAsync] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncAffiliateLeagueMembersByAdminAsync] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -1632,11 +1664,13 @@ namespace CalraNex.Services
             }
             catch (TimeoutException tex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncCalendarSeasonFixturesAsync] TIMEOUT: {tex.Message}\n{tex.StackTrace}");
             }
             catch (Exception ex)
             {
+                _subSyncFailed = true;
                 HideLoading();
                 FileLogger.Log($"[SyncCalendarSeasonFixturesAsync] ERROR: {ex.Message}\n{ex.StackTrace}");
             }
@@ -2111,7 +2145,7 @@ ON SqliteAffiliateLeagueMembers (AffiliateMemberV1Id, AffiliateLeagueV1Id, Calen
                 await service.RecreateAndLoadSqliteAspNetUsersAsync().ConfigureAwait(false);
                 FileLogger.Log("[SyncAspNetUsersAsync] Completed successfully.");
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncAspNetUsersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncAspNetUsersAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
         private async Task SyncMemberOtpAsync()
@@ -2123,7 +2157,7 @@ ON SqliteAffiliateLeagueMembers (AffiliateMemberV1Id, AffiliateLeagueV1Id, Calen
                 await service.RecreateAndLoadSqliteMemberOtpsAsync().ConfigureAwait(false);
                 FileLogger.Log("[SyncMemberOtpAsync] Completed.");
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncMemberOtpAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncMemberOtpAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
 
 
@@ -2138,7 +2172,7 @@ ON SqliteAffiliateLeagueMembers (AffiliateMemberV1Id, AffiliateLeagueV1Id, Calen
                 var service = _serviceProvider.GetRequiredService<ISyncSqliteFromSql_LeagueStandingsService>();
                 await service.RecreateAndLoadSqliteLeagueStandingsAsync(calendarSeasonId).ConfigureAwait(false);
             }
-            catch (Exception ex) { FileLogger.Log($"[SyncLeagueStandingsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
+            catch (Exception ex) { _subSyncFailed = true; FileLogger.Log($"[SyncLeagueStandingsAsync] ERROR: {ex.Message}\n{ex.StackTrace}"); }
         }
     }
 }
