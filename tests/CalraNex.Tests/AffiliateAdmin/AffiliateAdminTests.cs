@@ -438,6 +438,38 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
     }
 
     [Fact]
+    public async Task Sync_up_page_sync_now_uploads_a_pending_fixture_too()
+    {
+        var (app, screen, _) = await AdminAsync("syncnow");
+        using (var db = Db())
+        {
+            var fixture = db.SqliteFederationFixtures.Single(f => f.FederationFixtureId == Fixture);
+            (fixture.HomeLeagueName, fixture.SyncRequired) = ("Riverside Sync Now", true);
+            db.SaveChanges();
+        }
+        Do(app, screen, "go AffiliateAdminSyncUpPage", "tap Sync Now", "answer Sync");
+        Eventually(app, () => standIns.ApiRows("FederationFixture").Any(r => (string?)r?["homeLeagueName"] == "Riverside Sync Now"));
+    }
+
+    [Fact]
+    public async Task Sync_up_page_discards_pending_team_members_and_administrators()
+    {
+        var (app, screen) = await PendingTeamAsync("DiscardRest");
+        using (var db = Db())
+        {
+            db.SqliteAffiliateLeagueMembers.Single(m => m.MemberId == 101).SyncRequired = true;
+            db.SqliteAffiliateAdmins.Single().SyncRequired = true;
+            db.SaveChanges();
+        }
+        Do(app, screen, "go AffiliateAdminSyncUpPage", "tap Discard Team Members", "answer Discard", "tap Discard Administrators", "answer Discard");
+        Eventually(app, () =>
+        {
+            using var db = Db();
+            return db.SqliteAffiliateLeagueMembers.Single(m => m.MemberId == 101).SyncRequired != true && db.SqliteAffiliateAdmins.Single().SyncRequired != true;
+        });
+    }
+
+    [Fact]
     public async Task Sync_up_page_discard_teams_leaves_them_no_longer_pending()
     {
         var (app, screen) = await PendingTeamAsync("Discard");

@@ -81,4 +81,33 @@ public sealed class SqliteStoreTests : IDisposable
         var row = Assert.Single(await journal.GetSqliteEntityUpdatesAsync());
         Assert.Equal(true, row.IsSyncToSqlServerSuccess);
     }
+
+    [Fact]
+    public async Task Equal_official_pins_are_stored_under_different_hashes_and_each_still_verifies()
+    {
+        var pins = new SqliteOfficialPinService(_factory.CreateDbContext());
+        Assert.True(await pins.SetPinAsync(1, "4821"));
+        Assert.True(await pins.SetPinAsync(2, "4821"));
+
+        Assert.NotEqual((await pins.GetPinByMemberIdAsync(1))!.PinHash, (await pins.GetPinByMemberIdAsync(2))!.PinHash);
+        Assert.True(await pins.VerifyPinAsync(2, "4821"));
+        Assert.False(await pins.VerifyPinAsync(2, "4822"));
+    }
+
+    [Fact]
+    public async Task Members_not_in_a_league_leave_out_those_already_in_one_this_season()
+    {
+        var service = new SqliteCurrentSeasonMemberService(null!, new SqliteCrudService<SqliteCurrentSeasonMember>(_factory, new LogChangeService(_factory)),
+            new SqliteAffiliateLeagueMemberService(_factory, null!), new MapperService());
+        foreach (var id in new[] { 61, 62 })
+            await service.AddAsync(new SqliteCurrentSeasonMember { MemberId = id, AffiliateMemberV1Id = id + 100, AssociationFederationAffiliateId = 5, GenderId = 2, CalendarSeasonId = 3 });
+        using (var ctx = _factory.CreateDbContext())
+        {
+            ctx.SqliteAffiliateLeagueMembers.Add(new SqliteAffiliateLeagueMember { AffiliateLeagueMemberV1Id = 1, AffiliateLeagueV1Id = 9, AssociationFederationAffiliateId = 5,
+                AffiliateMemberV1Id = 161, MemberId = 61, GenderId = 2, CalendarSeasonId = 3 });
+            await ctx.SaveChangesAsync();
+        }
+
+        Assert.Equal(62, Assert.Single(await service.GetSqliteCurrentSeasonMembersNotInLeagueAsync(5, 2)).MemberId);
+    }
 }

@@ -168,8 +168,10 @@ public class FederationAdminJobTests(StandIns standIns)
         Settle(app, chat.SendCommand.ExecuteAsync(null));   // blank: ignored
         chat.UserInput = " Who plays on Saturday? ";
         Settle(app, chat.SendCommand.ExecuteAsync(null));
+        chat.UserInput = "And on Sunday?";
+        Settle(app, chat.SendCommand.ExecuteAsync(null));
 
-        Assert.Equal(["Who plays on Saturday?"], chat.Messages.Where(m => m.IsUser).Select(m => m.Text));
+        Assert.Equal(["Who plays on Saturday?", "And on Sunday?"], chat.Messages.Where(m => m.IsUser).Select(m => m.Text));
         Assert.Equal("", chat.UserInput);
         chat.ClearHistoryCommand.Execute(null);
         Assert.DoesNotContain(chat.Messages, m => m.IsUser);

@@ -137,6 +137,21 @@ public class ScorecardTests(StandIns standIns)
     }
 
     [Fact]
+    public void Running_clock_still_holds_the_scorecard_after_it_was_left_and_shown_again()
+    {
+        var vm = Open(8612);
+        var scorecard = _app.CurrentPage;
+        Do("go about", "back");
+        Assert.Same(scorecard, _app.CurrentPage);
+
+        Do("tap Start Chakka 1", "answer Yes, Start", "back");
+        Assert.Contains(_app.Alerts, a => a.Title == "Match In Progress");
+        Assert.Same(scorecard, _app.CurrentPage);
+        Do("answer OK", "tap End Chakka");
+        Assert.False(vm.IsChakkaTimerRunning);
+    }
+
+    [Fact]
     public void Goal_is_recorded_uploaded_and_deleted()
     {
         var vm = Open(8602);

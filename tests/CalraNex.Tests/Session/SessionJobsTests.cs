@@ -69,6 +69,10 @@ public class SessionJobsTests(StandIns standIns)
         SignIn(app, screen, email, "Secret1!");
 
         Assert.IsType(page, app.CurrentPage);
+        // The landing page is the root of the role's own flyout section, not a page over the main one.
+        Assert.DoesNotContain("//main", Shell.Current.CurrentState.Location.ToString());
+        // The bearer token is kept in secure storage only.
+        Assert.Null(Preferences.Get("AuthToken", (string?)null));
     }
 
     [Fact]

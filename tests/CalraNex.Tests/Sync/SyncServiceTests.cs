@@ -100,14 +100,84 @@ public sealed class SyncServiceTests : IDisposable
         return db.SqliteFixtureCardEvents.Single(c => c.FixtureCardEventId == card.FixtureCardEventId);
     }
 
-    /// <summary>Answers "METHOD /path" from a table and keeps the request bodies it was sent.</summary>
+    [Fact]
+    public async Task Member_roles_by_email_ask_the_server_for_that_user_with_the_bearer_token()
+    {
+        _handler.Answers["GET /api/MemberRole/GetMemberRoles"] = (HttpStatusCode.OK, "[]");
+        var auth = new WelvaDor.Data.Services.AuthService.AuthService(null!, _config)
+            { CurrentUser = new("u1", "ann", "tok-1", ["Member"], "ann@mail.example", DateTime.UtcNow.AddHours(1)) };
+
+        await new SqlServerMemberRoleService(new HttpClient(_handler), _config, auth).GetSqlServerMemberRolesFromApiAsync("ann@mail.example");
+
+        var request = _handler.Requests.Single();
+        Assert.Equal("?memberEmail=ann%40mail.example", request.RequestUri!.Query);
+        Assert.Equal("Bearer tok-1", request.Headers.Authorization?.ToString());
+    }
+
+    [Fact]
+    public async Task Home_and_away_fixture_members_keep_to_their_own_tables()
+    {
+        using (var db = _factory.CreateDbContext())
+        {
+            db.SqliteCalendarSeasonFixtureMembers.Add(new SqliteCalendarSeasonFixtureMember { CalendarSeasonFixtureMemberId = 1, CalendarSeasonFixtureId = 8, AffiliateLeagueId = 11, MemberId = 71 });
+            db.SqliteCalendarSeasonFixtureMembersAway.AddRange(
+                new SqliteCalendarSeasonFixtureMemberAway { CalendarSeasonFixtureMemberId = 5, CalendarSeasonFixtureId = 8, AwayAffiliateLeagueId = 12, AwayMemberId = 75 },
+                new SqliteCalendarSeasonFixtureMemberAway { CalendarSeasonFixtureMemberId = 6, CalendarSeasonFixtureId = 9, AwayAffiliateLeagueId = 13, AwayMemberId = 76 });
+            db.SaveChanges();
+        }
+        _handler.Answers["GET /api/SqlServerCalendarSeasonFixtureMembersHome"] = (HttpStatusCode.OK,
+            """
+            [{"calendarSeasonFixtureMemberId":3,"calendarSeasonFixtureId":8,"homeAffiliateLeagueId":11,"homeMemberId":73,"homeMemberName":"Hana"},
+             {"calendarSeasonFixtureMemberId":4,"calendarSeasonFixtureId":8,"homeAffiliateLeagueId":11,"homeMemberId":74,"homeMemberName":"Hugo"}]
+            """);
+        var home = new SqliteCalendarSeasonFixtureMembersHomeService(new SqliteDbContext(_options),
+            new SqlServerCalendarSeasonFixtureMembersHomeService(new HttpClient(_handler), _config),
+            new SqliteCrudService<SqliteCalendarSeasonFixtureMemberHome>(_factory, new LogChangeService(_factory)), new MapperService());
+        var away = new SqliteCalendarSeasonFixtureMembersAwayService(new SqliteDbContext(_options), null!,
+            new SqliteCrudService<SqliteCalendarSeasonFixtureMemberAway>(_factory, new LogChangeService(_factory)), new MapperService());
+
+        await home.LoadSqliteCalendarSeasonFixtureMembersHomeFromSqlServerAsync();
+
+        Assert.Equal(new[] { 73, 74 }, (await home.GetSqliteCalendarSeasonFixtureMembersHomeAsync()).Select(m => m.HomeMemberId).Order());
+        using (var db = _factory.CreateDbContext())
+            Assert.Equal(71, db.SqliteCalendarSeasonFixtureMembers.Single().MemberId);
+        Assert.Equal(75, Assert.Single(await away.GetSqliteCalendarSeasonFixtureMembersAwayAsync(3, 12)).AwayMemberId);
+    }
+
+    [Fact]
+    public async Task Reloading_affiliate_admin_members_keeps_the_affiliate_admins()
+    {
+        using (var db = _factory.CreateDbContext())
+        {
+            db.SqliteAffiliateAdmins.Add(new SqliteAffiliateAdmin { AffiliateAdminId = 1, AssociationFederationAffiliateId = 7, CalendarSeasonId = 3, MemberEmail = "ada@mail.example", RowVersion = [1] });
+            db.SaveChanges();
+        }
+        _handler.Answers["GET /api/AffiliateAdminMember/GetAffiliateAdminMembers"] = (HttpStatusCode.OK,
+            """
+            [{"affiliateAdminId":1,"affiliateAdminMemberMemberId":40,"affiliateAdminMemberMemberCode":"M40","affiliateAdminMemberMemberName":"Ada","affiliateAdminMemberSurname":"Admin",
+              "affiliateAdminMemberAffiliateName":"Riverside HC","affiliateAdminMemberAffiliateDescription":"","affiliateAdminCode":"A1","affiliateAdminName":"Ada","affiliateAdminSurname":"Admin"}]
+            """);
+        var members = new SqliteAffiliateAdminMemberService(new SqliteDbContext(_options),
+            new SqlServerAffiliateAdminMemberService(new HttpClient(_handler), _config),
+            new SqliteCrudService<WelvaDor.Data.Models.SqlServer.SqliteAffiliateAdminMember>(_factory, new LogChangeService(_factory)), new MapperService());
+
+        await new SyncSqliteFromSql_AffiliateAdminMemberService(members, new SqliteDropAndRecreateTableService(_factory)).RecreateAndLoadSqliteAffiliateAdminsAsync();
+
+        using var check = _factory.CreateDbContext();
+        Assert.Equal("ada@mail.example", check.SqliteAffiliateAdmins.Single().MemberEmail);
+        Assert.Equal(40, check.SqliteAffiliateAdminMembers.Single().AffiliateAdminMemberMemberId);
+    }
+
+    /// <summary>Answers "METHOD /path" from a table and keeps the requests and their bodies.</summary>
     sealed class Handler : HttpMessageHandler
     {
         public Dictionary<string, (HttpStatusCode, string)> Answers { get; } = new();
         public List<string> Bodies { get; } = new();
+        public List<HttpRequestMessage> Requests { get; } = new();
 
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
+            Requests.Add(request);
             if (request.Content != null)
                 Bodies.Add(await request.Content.ReadAsStringAsync(cancellationToken));
             var (status, body) = Answers.TryGetValue($"{request.Method} {request.RequestUri!.AbsolutePath}", out var answer)
