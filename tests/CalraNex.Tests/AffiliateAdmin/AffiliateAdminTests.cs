@@ -299,7 +299,13 @@ public partial class AffiliateAdminTests(StandIns standIns) : IDisposable
         {
             var ben = db.SqliteFixtureMembers.Single(m => m.FederationFixtureId == Fixture && m.AffiliateMemberV1Id == 1101 && m.IsDeleted != true).FixtureMemberId;
             Assert.Contains(standIns.ApiRows("FixtureMember"), r => (int?)r?["FixtureMemberId"] == ben && (int?)r?["AffiliateMemberV1Id"] == 1101);
+            // With the team's roster emptied, the defaults leave the team sheet as it was.
+            db.SqliteAffiliateLeagueMembers.Where(m => m.AffiliateLeagueV1Id == HomeTeam).ExecuteDelete();
         }
+        Do(app, screen, "tap Use Default", "answer Replace");
+        Assert.Contains("No active league members found", screen.Render());
+        using (var db = Db())
+            Assert.Equal(2, db.SqliteFixtureMembers.Count(m => m.FederationFixtureId == Fixture && m.IsHomeTeam && m.IsDeleted != true));
     }
 
     [Fact]

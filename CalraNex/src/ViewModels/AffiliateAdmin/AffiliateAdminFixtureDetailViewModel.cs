@@ -666,20 +666,19 @@ public partial class AffiliateAdminFixtureDetailViewModel
                 IsBusy = true;
             }
 
-            // Existing members are soft-deleted before the league roster is read, so an empty
-            // roster leaves the side with no members.
-            foreach (var m in existing)
-                await _fixtureMemberService.SoftDeleteAsync(m.FixtureMemberId);
-
             var leagueMembers = await _memberService.GetSqliteAffiliateLeagueMembersFromSqliteAsync(leagueId)
                                     ?? new List<SqliteAffiliateLeagueMember>();
             var defaults = leagueMembers.ToList();
 
+            // Nothing is deleted when the roster is empty, so the current squad stays as it is.
             if (defaults.Count == 0)
             {
                 StatusMessage = "No active league members found to use as default.";
                 return;
             }
+
+            foreach (var m in existing)
+                await _fixtureMemberService.SoftDeleteAsync(m.FixtureMemberId);
 
             // Seeding, tracking and refresh run before the sync is queued so the background push
             // reads the new rows.
